@@ -1,0 +1,26 @@
+using System;
+using UnityEngine;
+
+public class PausableDelayedKill : PausableMonoBehaviour
+{
+	public float delay;
+
+	/// <summary>
+	/// Counts fixed time only in game and unpaused; destroys the object once delay is exceeded.
+	/// </summary>
+	public override void FixedUpdate()
+	{
+		bool flag = GameManager.GetGameState() == GameManager.GameState.Menu || GameManager.GetInGameState() != GameManager.InGameState.Game || MasterManager.playerInGamePause();
+		this.CheckPause(flag);
+		if (flag)
+		{
+			return;
+		}
+		this.myLastTime = this.myTime;
+		this.myTime += Time.fixedDeltaTime;
+		if (this.myTime > this.delay)
+		{
+			UnityEngine.Object.Destroy(base.gameObject);
+		}
+	}
+}
