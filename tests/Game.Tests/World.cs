@@ -1,0 +1,32 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Each test runs in a fresh world (the engine stand-in reset) and a fresh working directory,
+/// where the saves and PlayerPrefs are kept.
+/// </summary>
+public abstract class World : IDisposable
+{
+    readonly string previousDirectory = Directory.GetCurrentDirectory();
+    protected readonly string workDirectory = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+
+    protected World()
+    {
+        Directory.CreateDirectory(workDirectory);
+        Directory.SetCurrentDirectory(workDirectory);
+        Debug.printLogs = false;
+        Engine.Reset();
+    }
+
+    public void Dispose()
+    {
+        Directory.SetCurrentDirectory(previousDirectory);
+        try { Directory.Delete(workDirectory, true); } catch (IOException) { }
+    }
+
+    protected static void Run(float seconds) => Engine.Run(seconds);
+}
