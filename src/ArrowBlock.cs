@@ -135,8 +135,8 @@ public class ArrowBlock : MonoBehaviour
 		arrowBlockToPlayerHorizontal.Normalize();
 
 
-		if (GameManager.GetGameState() != GameManager.GameState.InGame
-		    || GameManager.GetInGameState() != GameManager.InGameState.Normal)
+		if (GameManager.GetGameState() != GameManager.GameState.Game
+		    || GameManager.GetInGameState() != GameManager.InGameState.Play)
 		{
 			return;
 		}

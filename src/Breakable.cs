@@ -90,7 +90,7 @@ public class Breakable : Damageable
 		// through buzzDelay the offset is at most buzzAmplitude/2 on x and z.
 		while (buzzTime > 0f)
 		{
-			if (GameManager.GetGameState() == GameManager.GameState.InGame
+			if (GameManager.GetGameState() == GameManager.GameState.Game
 				&& GameManager.GetInGameState() != GameManager.InGameState.WeaponMenu)
 			{
 				float ponderation = 1f;

@@ -94,7 +94,7 @@ public class HUDManager : MonoBehaviour {
 			GameObject go = (GameObject)obj;
 			CollectibleItem item = go.GetComponent<CollectibleItem>();
 			if (item != null) {
-				if (item.type == CollectibleItem.CollectibleType.Seed) {
+				if (item.type == CollectibleItem.CollectibleType.Flower) {
 					flowerPrices[item.nameItem] = item.money;
 					Debug.Log(item.nameItem + " : " + item.money);
 				}
@@ -156,7 +156,7 @@ public class HUDManager : MonoBehaviour {
 		}
 		if(item == ItemName.Arrow){
 			DrawTextureCenter(icon.x, icon.y, icon.z, arrowIcon);
-			GUI.Label(text, "" + (SavedGame.Get().hero.items[2] as Arrows).ammo);
+			GUI.Label(text, "" + SavedGame.Get().hero.items[2].ammo);
 		}
 		if(item == ItemName.Stones){
 			DrawTextureCenter(icon.x, icon.y, icon.z, stoneIcon);
@@ -166,18 +166,18 @@ public class HUDManager : MonoBehaviour {
 		}
 		if(item == ItemName.Bomb){
 			DrawTextureCenter(icon.x, icon.y, icon.z, bombIcon);
-			GUI.Label(text, "" + (SavedGame.Get().hero.items[5] as Bombs).ammo);
+			GUI.Label(text, "" + SavedGame.Get().hero.items[5].ammo);
 		}
 		if(item == ItemName.RegenFruit){
 			DrawTextureCenter(icon.x, icon.y, icon.z, regenFruitIcon);
-			GUI.Label(text, "" + (SavedGame.Get().hero.items[6] as Fruits).ammo);
+			GUI.Label(text, "" + SavedGame.Get().hero.items[6].ammo);
 		}
 		if(item == ItemName.Flute){
 			DrawTextureCenter(icon.x, icon.y, icon.z, fluteIcon);
 		}
 		if(item == ItemName.MagneticArrow){
 			DrawTextureCenter(icon.x, icon.y, icon.z, magneticIcon);
-			GUI.Label(text, "" + (SavedGame.Get().hero.items[8] as MagneticArrows).ammo);
+			GUI.Label(text, "" + SavedGame.Get().hero.items[8].ammo);
 		}
 	}
 

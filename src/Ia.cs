@@ -1449,7 +1449,7 @@ public class Ia : Damageable {
 		}
 
 		bool paused = GameManager.GetGameState () == GameManager.GameState.Menu ||
-		    GameManager.GetInGameState () != GameManager.InGameState.Game || MasterManager.playerInGamePause ();
+		    GameManager.GetInGameState () != GameManager.InGameState.Play || MasterManager.playerInGamePause ();
 		CheckPause(paused);
 		if (paused) {
 			return;

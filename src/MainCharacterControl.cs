@@ -3312,7 +3312,7 @@ public class MainCharacterControl : PausableMonoBehaviour
             moveDirection = Vector3.up * 0.5f;
         }
 
-        if (GameManager.GetGameState() == GameManager.GameState.Play && GameManager.GetInGameState() == GameManager.InGameState.Play)
+        if (GameManager.GetGameState() == GameManager.GameState.Game && GameManager.GetInGameState() == GameManager.InGameState.Play)
         {
             // Swim force drains 1 per second, only during active play and never in menus.
             SavedGame.Get().hero.swimForce = Mathf.Clamp( SavedGame.Get().hero.swimForce - Time.deltaTime,0,SavedGame.Get().hero.swimForceMax);
@@ -4115,7 +4115,7 @@ public class MainCharacterControl : PausableMonoBehaviour
         if (state != State.Climb)
             crouchDownDuringClimb = false;
 
-        if (GameManager.GetGameState() != GameManager.GameState.Play)
+        if (GameManager.GetGameState() != GameManager.GameState.Game)
             return;
 
         if (MasterManager.cutSceneManager.IsPlaying() || MasterManager.dialogPlayer.IsPlaying())
@@ -4352,7 +4352,7 @@ public class MainCharacterControl : PausableMonoBehaviour
             return;
         }
 
-		if (!(GameManager.GetGameState() == GameManager.GameState.Play) || MasterManager.dialogPlayer.IsPlaying() || MasterManager.cutSceneManager.IsPlaying())
+		if (!(GameManager.GetGameState() == GameManager.GameState.Game) || MasterManager.dialogPlayer.IsPlaying() || MasterManager.cutSceneManager.IsPlaying())
 		{
 		    Move(0, 0, 0, 0, false, false, false, false, false);
 		}
@@ -4501,7 +4501,7 @@ public class MainCharacterControl : PausableMonoBehaviour
 
     private void OnTriggerStay(Collider other)
     {
-        if(GameManager.GetGameState()!= GameManager.GameState.Play || !enableAct)
+        if(GameManager.GetGameState()!= GameManager.GameState.Game || !enableAct)
         {
             action = Action.None;
         }        
@@ -4574,7 +4574,7 @@ public class MainCharacterControl : PausableMonoBehaviour
             }
         }
 
-        if (GameManager.GetGameState() == GameManager.GameState.Play)
+        if (GameManager.GetGameState() == GameManager.GameState.Game)
         {
             if (other.CompareTag("LevelLoader"))
             {
@@ -5016,7 +5016,7 @@ public class MainCharacterControl : PausableMonoBehaviour
 	{
 		int screenW = UnityEngine.Screen.width;
 		int screenH = UnityEngine.Screen.height;
-        if (GameManager.GetGameState() != GameManager.GameState.Play || GameManager.GetInGameState() != GameManager.InGameState.Play)
+        if (GameManager.GetGameState() != GameManager.GameState.Game || GameManager.GetInGameState() != GameManager.InGameState.Play)
 			return;
 							
 		if (state == State.Climb)

@@ -227,7 +227,7 @@ public class Manta : MonoBehaviour
 		var igs = GameManager.GetInGameState ();
 		var gs = GameManager.GetGameState ();
 		// Allow time slow-motion when fish are jumping
-		if (gs == GameManager.GameState.Game && igs == GameManager.InGameState.InGame)
+		if (gs == GameManager.GameState.Game && igs == GameManager.InGameState.Play)
 			MasterManager.SetTimeScale(Mathf.Lerp (MasterManager.GetTimeScale(), timeScaleGoal, 0.04f));
 	}
 

@@ -148,7 +148,7 @@ public class MasterManager : MonoBehaviour
 	/// </summary>
 	public static bool CanDangersBeActive()
 	{
-		return GameManager.GetGameState() == GameManager.GameState.Game && GameManager.GetInGameState() == GameManager.InGameState.Empty && !cutSceneManager.IsPlaying();
+		return GameManager.GetGameState() == GameManager.GameState.Game && GameManager.GetInGameState() == GameManager.InGameState.Play && !cutSceneManager.IsPlaying();
 	}
 	/// <summary>
 	/// Assigning through the indexer overwrites existing entries, so calling this again is
@@ -307,7 +307,7 @@ public class MasterManager : MonoBehaviour
 	/// </summary>
 	public static bool playerMasterPause()
 	{
-		return GameManager.GetGameState() != GameManager.GameState.Game || GameManager.GetInGameState() != GameManager.InGameState.Empty
+		return GameManager.GetGameState() != GameManager.GameState.Game || GameManager.GetInGameState() != GameManager.InGameState.Play
 			|| playerInGamePause();
 	}
 	/// <summary>

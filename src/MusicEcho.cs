@@ -35,7 +35,7 @@ public class MusicEcho : MonoBehaviour
 		{
 			Ia component = guard.GetComponent<Ia>();
 			// Only a "sleep" echo affects a guard, and only while that guard sleeps.
-			if (component.GetState() == Ia.IaState.sleeping && this.type == "sleep")
+			if (component.GetState() == Ia.State.Sleep && this.type == "sleep")
 			{
 				component.SetSleepState(Vector3.zero);
 			}

@@ -89,7 +89,7 @@ public class NotificationManager : MonoBehaviour {
 	void Update () {
 
 		// Fire1 restarts the two-second hint only during an escapable cutscene while in game.
-		if (MasterManager.input.GetButtonDown("Fire1") && MasterManager.cutSceneManager.IsPlaying() && GameManager.GetGameState() == GameState.InGame && CutSceneManager.Get().IsCurrentSceneEscapable())
+		if (MasterManager.input.GetButtonDown("Fire1") && MasterManager.cutSceneManager.IsPlaying() && GameManager.GetGameState() == GameManager.GameState.Game && CutSceneManager.Get().IsCurrentSceneEscapable())
         {
             timeBeforeCutSceneHelpDisappears = 2.0f;
         }
@@ -301,7 +301,7 @@ public class NotificationManager : MonoBehaviour {
 			DrawIconHelpBox(0.01f * w, 0.08f * w, 0.05f * h, rmbHoldIcon, 1.0f, globalLocalization.GetLine("helpAim"));
 			DrawIconHelpBox(0.01f * w, 0.09f * w + 0.05f * h, 0.05f * h, rmbHoldlmbIcon, 2.0f, globalLocalization.GetLine("helpShoot"));
         }
-        else if ( SavedGame.Get().hero.HasUnreadMission() && GameManager.GetGameState() == GameState.InGame && GameManager.GetInGameState() == InGameState.Controlling){
+        else if ( SavedGame.Get().hero.HasUnreadMission() && GameManager.GetGameState() == GameManager.GameState.Game && GameManager.GetInGameState() == GameManager.InGameState.Play){
             DrawIconHelpBox(0.01f * w, 0.08f * w, 0.05f * h, tabIcon, 1.0f, globalLocalization.GetLine("newMission"));
         }
 	}

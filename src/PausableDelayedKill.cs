@@ -10,7 +10,7 @@ public class PausableDelayedKill : PausableMonoBehaviour
 	/// </summary>
 	public override void FixedUpdate()
 	{
-		bool flag = GameManager.GetGameState() == GameManager.GameState.Menu || GameManager.GetInGameState() != GameManager.InGameState.Game || MasterManager.playerInGamePause();
+		bool flag = GameManager.GetGameState() == GameManager.GameState.Menu || GameManager.GetInGameState() != GameManager.InGameState.Play || MasterManager.playerInGamePause();
 		this.CheckPause(flag);
 		if (flag)
 		{

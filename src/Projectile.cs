@@ -107,7 +107,7 @@ public class Projectile : PausableMonoBehaviour
             //Player damage
             else if ((player = Utils.GetPlayer(a.gameObject)) != null)
             {
-                player.GetComponent<MainCharacterControl>().Damage(1f, (player.transform.position - position).normalized * 15f, Time.frameCount);
+                player.GetComponent<MainCharacterControl>().Damage(1f, (player.transform.position - position).normalized * 15f, Time.frameCount, "bomb");
             }
             else if (a.name == "damagebomb")
             {
@@ -192,7 +192,7 @@ public class Projectile : PausableMonoBehaviour
         {
             Debug.Log("!Switch!");
             s = t.parent.GetComponentInParent<Switch>();
-            if (s.triggerType == Switch.TriggerType.Hit || s.triggerType == Switch.TriggerType.LeverArm)
+            if (s.triggerType == Switch.TriggerType.Normal || s.triggerType == Switch.TriggerType.LeverArm)
             {
                 // Requires an empty key and a non-magnetic projectile. Only this trigger type
                 // checks IsSwitchable before switching.

@@ -62,7 +62,7 @@ public class RendererOptimisation : MonoBehaviour
                 {
                     // While the map menu is open, mesh and skinned renderers are forced on
                     // whatever the distance.
-                    isMap = GameManager.GetGameState() == GameManager.GameState.LinkMenu && GameManager.GetInGameState() == GameManager.InGameState.LinkMenu && SavedGame.Get().menu.linkCurrentMenu == MenuSaveData.Menu.Map;
+                    isMap = GameManager.GetGameState() == GameManager.GameState.Game && GameManager.GetInGameState() == GameManager.InGameState.LinkMenu && SavedGame.Get().menu.linkCurrentMenu == MenuSaveData.Menu.Map;
                     if (sr.enabled && dist > parameters.renderDistance && !isMap)
                     {
                         sr.enabled = false;
@@ -74,7 +74,7 @@ public class RendererOptimisation : MonoBehaviour
                 }
                 if (parameters.optimizeSkinnedMeshRenderer)
                 {
-                    isMap = GameManager.GetGameState() == GameManager.GameState.LinkMenu && GameManager.GetInGameState() == GameManager.InGameState.LinkMenu && SavedGame.Get().menu.linkCurrentMenu == MenuSaveData.Menu.Map;
+                    isMap = GameManager.GetGameState() == GameManager.GameState.Game && GameManager.GetInGameState() == GameManager.InGameState.LinkMenu && SavedGame.Get().menu.linkCurrentMenu == MenuSaveData.Menu.Map;
                     if (smr.enabled && dist > parameters.renderDistance && !isMap)
                     {
                         smr.enabled = false;

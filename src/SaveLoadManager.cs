@@ -181,7 +181,7 @@ public class SaveLoadManager : MonoBehaviour
     private bool isSavable()
     {
         if ((GameManager.GetGameState() != GameManager.GameState.Game) ||
-            (GameManager.GetInGameState() != GameManager.InGameState.InGame))
+            (GameManager.GetInGameState() != GameManager.InGameState.Play))
         {
             return false;
         }

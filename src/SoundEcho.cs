@@ -67,7 +67,7 @@ public class SoundEcho : MonoBehaviour
             {
                 // Only idle or already wondering guards react. Guards in other states ignore the
                 // noise.
-                if (ia.GetState() == Ia.State.Idle || ia.GetState() == Ia.State.Wonder)
+                if (ia.GetState() == Ia.State.Normal || ia.GetState() == Ia.State.Wonder)
                 {
                     ia.SetWonderState(transform.position);
                 }

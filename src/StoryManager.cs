@@ -256,7 +256,7 @@ public class StoryManager : MonoBehaviour
         o = Resources.Load("Prefabs/Animals/turtle");
     }
     //#########
-    public void LoadLevel(string levelName, CallbackFinish callback,bool setGameState,bool initSequences, Color fadeColor, float fadeSpeed)
+    public void LoadLevel(string levelName, CallbackFinish callback,bool setGameState,bool initSequences, Color fadeColor, float fadeSpeed = 1f)
     {
         if ((levelName == null) || (levelName == string.Empty))
             Debug.LogError("Impossible to load Empty LevelName");

@@ -123,7 +123,7 @@ public class TakenItem : MonoBehaviour
         // Afterwards it jumps and is destroyed.
         bool isEqualZero = GameManager.GetInGameState() == GameManager.InGameState.Dialog && !SavedGame.Get().dialogs.ContainsKey(dialogStopKey);
 
-        if (GameManager.GetGameState() == GameManager.GameState.InGame)
+        if (GameManager.GetGameState() == GameManager.GameState.Game)
         {
             transform.localScale = Vector3.one;
             if (isEqualZero)

@@ -226,8 +226,8 @@ public class TurtleControl : MonoBehaviour
 
         var inputVector = GetDirectionFromCamera(MasterManager.input.GetAxis("Vertical"), MasterManager.input.GetAxis("Horizontal"));
 
-        if (GameManager.GetGameState() != GameManager.GameState.Playing
-            || GameManager.GetInGameState() != GameManager.InGameState.Free)
+        if (GameManager.GetGameState() != GameManager.GameState.Game
+            || GameManager.GetInGameState() != GameManager.InGameState.Play)
         {
             inputVector = Vector3.zero;
         }

@@ -97,7 +97,7 @@ public class TutorialManager : MonoBehaviour
     //#########
     void TutorialSee()
     {
-        if ((GameManager.GetGameState() == GameManager.GameState.Game) && (GameManager.GetInGameState() == GameManager.InGameState.InGame))
+        if ((GameManager.GetGameState() == GameManager.GameState.Game) && (GameManager.GetInGameState() == GameManager.InGameState.Play))
         {
             playerControl.enableMove = false;
             playerControl.enableAct = false;
@@ -140,7 +140,7 @@ public class TutorialManager : MonoBehaviour
     //#########
     void TutorialRun()
     {
-        if ((GameManager.GetGameState() == GameManager.GameState.Game) && (GameManager.GetInGameState() == GameManager.InGameState.InGame))
+        if ((GameManager.GetGameState() == GameManager.GameState.Game) && (GameManager.GetInGameState() == GameManager.InGameState.Play))
         {
             playerControl.enableAct = false;
             if (Vector3.Distance(player.transform.position, target.position) < 1.5f)
@@ -152,7 +152,7 @@ public class TutorialManager : MonoBehaviour
     //#########
     void TutorialRunAndSee()
     {
-        if ((GameManager.GetGameState() == GameManager.GameState.Game) && (GameManager.GetInGameState() == GameManager.InGameState.InGame))
+        if ((GameManager.GetGameState() == GameManager.GameState.Game) && (GameManager.GetInGameState() == GameManager.InGameState.Play))
         {
             playerControl.enableAct = false;
             if (!Utils.CameraSees(mainCamera, target, Utils.tutorialSeeMask))
@@ -172,7 +172,7 @@ public class TutorialManager : MonoBehaviour
     //#########
     void TutorialClimb()
     {
-        if ((GameManager.GetGameState() == GameManager.GameState.Game) && (GameManager.GetInGameState() == GameManager.InGameState.InGame))
+        if ((GameManager.GetGameState() == GameManager.GameState.Game) && (GameManager.GetInGameState() == GameManager.InGameState.Play))
         {
             if (Vector3.Distance(player.transform.position, target.position) < 1.5f)
             {
@@ -183,7 +183,7 @@ public class TutorialManager : MonoBehaviour
     //#########
     void TutorialSlingshot()
     {
-        if ((GameManager.GetGameState() == GameManager.GameState.Game) && (GameManager.GetInGameState() == GameManager.InGameState.InGame))
+        if ((GameManager.GetGameState() == GameManager.GameState.Game) && (GameManager.GetInGameState() == GameManager.InGameState.Play))
         {
             if (bob.GetComponent<Ia>().GetState() == Ia.State.Track)
             {
@@ -201,7 +201,7 @@ public class TutorialManager : MonoBehaviour
     //#########
     void TutorialBo()
     {
-        if ((GameManager.GetGameState() == GameManager.GameState.Game) && (GameManager.GetInGameState() == GameManager.InGameState.InGame))
+        if ((GameManager.GetGameState() == GameManager.GameState.Game) && (GameManager.GetInGameState() == GameManager.InGameState.Play))
         {
             if (bob.GetComponent<Ia>().GetState() == Ia.State.Sleep)
             {

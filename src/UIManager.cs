@@ -2221,7 +2221,7 @@ public class UIManager : MonoBehaviour
 
   public enum MenuState
   {
-    MainMenu, InGameMenu, SaveMenu, LoadMenu, Options, Controls
+    MainMenu, InGameMenu, SaveMenu, LoadMenu, Options, Controls, Empty
   };
 
   public LinkState linkState;

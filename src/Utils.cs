@@ -1189,6 +1189,26 @@ public class Utils {
 		return g.transform.root.name.Contains(level);
 	}
 	
+	/// <summary>
+	/// Whether black water, a collider on the black water layer still wearing the black water
+	/// material, lies below pos within height. breakDirection points from it back out, flat on the
+	/// sea when horizontalOnly.
+	/// </summary>
+	public static bool CheckBlackWater(Vector3 pos, float height, Material blackWaterMat, bool horizontalOnly, out Vector3 breakDirection)
+	{
+		breakDirection = Vector3.zero;
+		RaycastHit hit;
+		if (!Physics.Raycast(pos, Vector3.down, out hit, height, playerBlackWater, QueryTriggerInteraction.Collide))
+			return false;
+		Renderer r = hit.collider.GetComponent<Renderer>();
+		if (r == null || r.sharedMaterial != blackWaterMat)
+			return false;
+		breakDirection = pos - hit.collider.bounds.center;
+		if (horizontalOnly)
+			breakDirection.y = 0;
+		return true;
+	}
+
 	public static Bounds GetSceneBounds()
 	{
 		Collider[] colliders = (UnityEngine.Object.FindObjectsOfType(typeof(Collider)) as Collider[]);

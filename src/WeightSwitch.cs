@@ -30,7 +30,7 @@ public class WeightSwitch : Mechanics
     void FixedUpdate()
     {
         // Counting and timers freeze during dialogs, cutscenes and stripes.
-        if (GameManager.GetGameState() != GameManager.GameState.InGame || GameManager.GetInGameState() != GameManager.InGameState.None) return;
+        if (GameManager.GetGameState() != GameManager.GameState.Game || GameManager.GetInGameState() != GameManager.InGameState.Play) return;
         if (MasterManager.cutSceneManager.IsPlaying() || MasterManager.cutSceneManager.IsMiniPlaying() || !StripesManager.IsOff()) return;
 
         // The weight must stay for delay to press the plate. After it leaves, the plate rises only

@@ -1,0 +1,11 @@
+/// <summary>
+/// The flute's songs.
+/// </summary>
+public enum MusicName
+{
+	Lia,
+	Grow,
+	DayNight,
+	Sleep,
+	Hidden,
+}

@@ -1,0 +1,77 @@
+using UnityEngine;
+
+/// <summary>
+/// Base of the components that stop while the game is paused. Subclasses call CheckPause with
+/// their pause state on each step and advance their own clock, myTime, only while it runs.
+/// </summary>
+public class PausableMonoBehaviour : MonoBehaviour
+{
+	[HideInInspector]
+	public float myTime;
+	[HideInInspector]
+	public float myLastTime;
+	[HideInInspector]
+	public float lastPause;
+	[HideInInspector]
+	public Vector3 beforePauseVelocity;
+
+	// the Animator and the legacy Animation found on the object
+	[HideInInspector]
+	public Animator ij;
+	[HideInInspector]
+	public Animation ik;
+
+	private bool paused;
+	private float animatorSpeed = 1.0f;
+
+	public virtual void Start()
+	{
+		ij = GetComponentInChildren<Animator>();
+		ik = GetComponentInChildren<Animation>();
+	}
+
+	public virtual void FixedUpdate()
+	{
+	}
+
+	/// <summary>
+	/// Calls Pause or Unpause when the pause state changes.
+	/// </summary>
+	public void CheckPause(bool pause)
+	{
+		if (pause == paused)
+		{
+			return;
+		}
+		paused = pause;
+		if (pause)
+		{
+			lastPause = myTime;
+			Pause();
+		}
+		else
+		{
+			Unpause();
+		}
+	}
+
+	/// <summary>
+	/// Freezes the Animator.
+	/// </summary>
+	protected virtual void Pause()
+	{
+		if (ij)
+		{
+			animatorSpeed = ij.speed;
+			ij.speed = 0;
+		}
+	}
+
+	protected virtual void Unpause()
+	{
+		if (ij)
+		{
+			ij.speed = animatorSpeed;
+		}
+	}
+}
