@@ -302,7 +302,7 @@ public class MasterManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The broadest pause: any state other than Game, any in-game state other than Empty, or an
+	/// The broadest pause: any state other than Game, any in-game state other than Play, or an
 	/// in-game pause.
 	/// </summary>
 	public static bool playerMasterPause()

@@ -25,6 +25,12 @@ namespace UnityEngine
         /// <summary>Forgets every object, scene and timer: a fresh world.</summary>
         public static void Reset()
         {
+            // objects kept in static fields from the last world compare equal to null from now on
+            foreach (GameObject go in objects)
+            {
+                go.destroyed = true;
+                foreach (Component c in go.components) c.destroyed = true;
+            }
             objects.Clear(); behaviours.Clear(); coroutines.Clear(); pendingDestroy.Clear();
             fixedAccumulator = 0; quitRequested = false;
             Time.ResetClock();

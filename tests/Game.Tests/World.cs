@@ -29,4 +29,11 @@ public abstract class World : IDisposable
     }
 
     protected static void Run(float seconds) => Engine.Run(seconds);
+
+    /// <summary>A manager as the game finds it: an object with the manager's tag.</summary>
+    protected static T Manager<T>(string tag) where T : Component
+    {
+        var go = new GameObject(tag) { tag = tag };
+        return go.AddComponent<T>();
+    }
 }
