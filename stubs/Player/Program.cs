@@ -1,0 +1,161 @@
+// Stand-in for Unity's player executable: boots the game as the player does its first scene
+// (which holds the masterManager prefab), runs frames and reads typed commands, one a line, from
+// standard input or from the file named as the argument. See DESIGN.md, "The start".
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public static class Player
+{
+    static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
+
+    public static int Main(string[] args)
+    {
+        TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
+        Boot();
+        string line;
+        while (!Engine.quitRequested && (line = input.ReadLine()) != null)
+        {
+            int hash = line.IndexOf('#');
+            if (hash >= 0) line = line.Substring(0, hash);
+            line = line.Trim();
+            if (line == "") continue;
+            Console.WriteLine("> " + line);
+            try
+            {
+                if (!Command(line)) break;
+            }
+            catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException)
+            {
+                Console.WriteLine("? " + e.Message);
+            }
+        }
+        Console.WriteLine("Bye");
+        return 0;
+    }
+
+    /// <summary>The first scene: the masterManager prefab, as Unity's player loads it.</summary>
+    public static void Boot()
+    {
+        var master = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Utils/Managers/masterManager"));
+        master.name = "masterManager";
+        Engine.Frame();
+    }
+
+    static bool Command(string line)
+    {
+        string[] w = line.Split(new[] { ' ', '\t' }, 2, StringSplitOptions.RemoveEmptyEntries);
+        string verb = w[0], rest = w.Length > 1 ? w[1].Trim() : "";
+        switch (verb)
+        {
+            case "wait": Engine.Run(float.Parse(rest, Inv)); break;
+            case "press": Press(rest, true); break;
+            case "release": Press(rest, false); break;
+            case "tap": Press(rest, true); Engine.Frame(); Press(rest, false); break;
+            case "axis":
+                {
+                    int i = rest.LastIndexOf(' ');
+                    Rewired.ReInput.SetAxis(rest.Substring(0, i), float.Parse(rest.Substring(i + 1), Inv));
+                    break;
+                }
+            case "click": Click(rest); break;
+            case "set":
+                {
+                    int i = rest.IndexOf(' ');
+                    Set(i < 0 ? rest : rest.Substring(0, i), i < 0 ? "" : rest.Substring(i + 1));
+                    break;
+                }
+            case "screen": Console.Write(Screen()); break;
+            case "quit": return false;
+            default: Console.WriteLine("? unknown command " + verb); break;
+        }
+        return true;
+    }
+
+    static void Press(string name, bool down)
+    {
+        if (Rewired.ReInput.IsAction(name))
+        {
+            if (down) Rewired.ReInput.Press(name); else Rewired.ReInput.Release(name);
+        }
+        else if (Enum.TryParse(name, out KeyCode key))
+        {
+            if (down) Input.Press(key); else Input.Release(key);
+        }
+        else Console.WriteLine("? no action or key " + name);
+    }
+
+    static GameObject FindPath(string path)
+    {
+        GameObject go = GameObject.Find(path);
+        if (go == null) Console.WriteLine("? no active object " + path);
+        return go;
+    }
+
+    static void Click(string path)
+    {
+        GameObject go = FindPath(path);
+        if (go == null) return;
+        Button b = go.GetComponent<Button>();
+        if (b == null) { Console.WriteLine("? no button at " + path); return; }
+        if (!b.IsInteractable()) { Console.WriteLine("? button not interactable: " + path); return; }
+        b.OnPointerClick(new PointerEventData(EventSystem.current) { pointerPress = go });
+    }
+
+    static void Set(string path, string value)
+    {
+        GameObject go = FindPath(path);
+        if (go == null) return;
+        if (go.GetComponent<Slider>() is Slider s) s.value = float.Parse(value, Inv);
+        else if (go.GetComponent<Dropdown>() is Dropdown d) d.value = int.Parse(value, Inv);
+        else if (go.GetComponent<InputField>() is InputField f) { f.text = value; f.onEndEdit.Invoke(value); }
+        else Console.WriteLine("? nothing to set at " + path);
+    }
+
+    /// <summary>Hidden: under a panel faded out by its Animator, or a transparent CanvasGroup.</summary>
+    static bool Shown(Transform t)
+    {
+        for (; t != null; t = t.parent)
+        {
+            Animator a = t.GetComponent<Animator>();
+            if (a != null && a.GetCurrentAnimatorStateInfo(0).IsName("FadeOut")) return false;
+            CanvasGroup g = t.GetComponent<CanvasGroup>();
+            if (g != null && g.alpha == 0) return false;
+        }
+        return true;
+    }
+
+    static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+
+    /// <summary>What a player would see: states, scenes, the fade, the texts on screen, the hero.</summary>
+    public static string Screen()
+    {
+        var o = new System.Text.StringBuilder();
+        o.AppendLine("== screen at " + Time.time.ToString("F2", Inv) + " s");
+        o.AppendLine("state: " + GameManager.GetGameState() + " / " + GameManager.GetInGameState());
+        var scenes = new List<string>();
+        for (int i = 0; i < SceneManager.sceneCount; i++) scenes.Add(SceneManager.GetSceneAt(i).name);
+        o.AppendLine("scenes: " + string.Join(", ", scenes) + " (active " + SceneManager.GetActiveScene().name + ")");
+        UIManager ui = UnityEngine.Object.FindObjectOfType<UIManager>();
+        if (ui != null) o.AppendLine("fade: " + ui.GetFadeAlpha().ToString("F2", Inv) + ", menu: " + ui.GetMenuState());
+        foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>())
+            if (!string.IsNullOrEmpty(t.text) && Shown(t.transform)) o.AppendLine("  " + PathOf(t.transform) + ": " + t.text.Replace("\n", " / "));
+        foreach (var (rect, text) in GUI.DrawnLabels) o.AppendLine("  [gui] " + text.Replace("\n", " / "));
+        GameObject hero = MasterManager.player;
+        if (hero)
+        {
+            object state = typeof(MainCharacterControl).GetField("state", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(hero.GetComponent<MainCharacterControl>());
+            o.AppendLine("hero: at " + hero.transform.position.ToString("F2") + ", state " + state
+                + ", life " + SavedGame.Get().hero.life + "/" + SavedGame.Get().hero.lifeMax + ", money " + SavedGame.Get().hero.money);
+        }
+        else o.AppendLine("hero: none");
+        return o.ToString();
+    }
+}
