@@ -58,9 +58,12 @@ public class MouseCameraControl : MonoBehaviour
 		Place(0);
 	}
 
+	/// <summary>
+	/// Follows the hero in play; in the menus and while loading the camera stays where it is.
+	/// </summary>
 	public void UpdateCamera()
 	{
-		if (!MasterManager.player)
+		if (!MasterManager.player || GameManager.GetGameState() != GameManager.GameState.Game)
 		{
 			return;
 		}

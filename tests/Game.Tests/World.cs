@@ -30,6 +30,19 @@ public abstract class World : IDisposable
 
     protected static void Run(float seconds) => Engine.Run(seconds);
 
+    /// <summary>Boots as the player does (its first scene holds the masterManager prefab), to the title screen.</summary>
+    protected static void Boot()
+    {
+        UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Utils/Managers/masterManager")).name = "masterManager";
+        Run(3);
+    }
+
+    /// <summary>The object at a path under the UI, which the UIManager prefab puts under the master manager.</summary>
+    protected static GameObject UI(string path) => GameObject.Find("masterManager/uiManager(Clone)/" + path);
+
+    protected static void Click(string path) =>
+        UI(path).GetComponent<UnityEngine.UI.Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+
     /// <summary>A manager as the game finds it: an object with the manager's tag.</summary>
     protected static T Manager<T>(string tag) where T : Component
     {
