@@ -139,7 +139,9 @@ public static class Player
     {
         var o = new System.Text.StringBuilder();
         o.AppendLine("== screen at " + Time.time.ToString("F2", Inv) + " s");
-        o.AppendLine("state: " + GameManager.GetGameState() + " / " + GameManager.GetInGameState());
+        o.AppendLine("state: " + GameManager.GetGameState() + " / " + GameManager.GetInGameState()
+            + (MasterManager.cutSceneManager != null && MasterManager.cutSceneManager.IsPlaying() ? ", cutscene playing" : "")
+            + (MasterManager.dialogPlayer != null && MasterManager.dialogPlayer.IsPlaying() ? ", dialog playing" : ""));
         var scenes = new List<string>();
         for (int i = 0; i < SceneManager.sceneCount; i++) scenes.Add(SceneManager.GetSceneAt(i).name);
         o.AppendLine("scenes: " + string.Join(", ", scenes) + " (active " + SceneManager.GetActiveScene().name + ")");

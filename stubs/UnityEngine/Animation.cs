@@ -30,6 +30,29 @@ namespace UnityEngine
         public string function { get => functionName; set => functionName = value; }
     }
 
+    /// <summary>A constant curve of a clip: the value a property takes while the clip plays.</summary>
+    [Serializable]
+    public class ClipConstant
+    {
+        public string path = "";
+        public string type;
+        public string property;
+        public string value;
+
+        internal void Apply(GameObject root)
+        {
+            Transform t = path == "" ? root.transform : root.transform.Find(path);
+            Component c = t != null ? t.GetComponent(PrefabLoader.TypeByName(type)) : null;
+            if (c == null) return;
+            var p = c.GetType().GetProperty(property);
+            var f = c.GetType().GetField(property);
+            Type vt = p?.PropertyType ?? f?.FieldType;
+            if (vt == null) return;
+            object v = vt == typeof(bool) ? bool.Parse(value) : Convert.ChangeType(value, vt, System.Globalization.CultureInfo.InvariantCulture);
+            if (p != null) p.SetValue(c, v); else f.SetValue(c, v);
+        }
+    }
+
     public class AnimationClip : Motion
     {
         public float length = 1;
@@ -37,6 +60,7 @@ namespace UnityEngine
         public WrapMode wrapMode;
         public bool legacy = true;
         public AnimationEvent[] events = new AnimationEvent[0];
+        public ClipConstant[] constants = new ClipConstant[0];
         public void AddEvent(AnimationEvent e) { events = events.Concat(new[] { e }).ToArray(); }
     }
 
@@ -253,6 +277,8 @@ namespace UnityEngine
             int l = Math.Max(0, layer);
             float t = float.IsNegativeInfinity(normalizedTime) ? 0 : normalizedTime * ClipLength(state);
             layers[l] = (state, t);
+            AnimationClip c = clips.FirstOrDefault(x => x != null && x.name == state);
+            if (c != null) foreach (ClipConstant k in c.constants) k.Apply(gameObject);
         }
         public void CrossFade(string state, float duration) => Play(state, 0, 0);
         public void CrossFade(string state, float duration, int layer) => Play(state, layer, 0);

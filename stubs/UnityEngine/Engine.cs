@@ -260,7 +260,7 @@ namespace UnityEngine
                 IEnumerator e = co.routines.Peek();
                 bool more;
                 try { more = e.MoveNext(); }
-                catch (Exception ex) { Debug.LogException(ex); more = false; co.routines.Clear(); }
+                catch (Exception ex) { Debug.LogException(ex); co.routines.Clear(); break; }
                 if (!more) { co.routines.Pop(); if (co.routines.Count > 0) continue; break; }
                 object y = e.Current;
                 if (y is IEnumerator nested) { co.routines.Push(nested); continue; }
