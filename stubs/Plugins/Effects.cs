@@ -19,7 +19,6 @@ namespace UnityStandardAssets.ImageEffects
 public class Bloom : MonoBehaviour
 {
     public float bloomIntensity = 0.5f, bloomThreshhold = 0.5f, bloomBlurIterations = 2, sepBlurSpread = 2.5f;
-    public Color bloomThreshholdColor = Color.white;
 }
 
 namespace OilPaint

@@ -40,7 +40,6 @@ namespace Rewired
 
         public class PlayerHelper
         {
-            public int playerCount => 1;
             public Player GetPlayer(int id)
             {
                 if (!isReady) throw new InvalidOperationException("Rewired is not initialized: no Rewired Input Manager in the scene.");
@@ -68,7 +67,6 @@ namespace Rewired
         public static void Press(string action) => player0.Set(action, 1);
         public static void Release(string action) => player0.Set(action, 0);
         public static void SetAxis(string action, float value) => player0.Set(action, value);
-        public static void ResetInput() => player0.Clear();
     }
 
     public class Player
@@ -97,16 +95,11 @@ namespace Rewired
         public bool GetButtonUp(string action) => upFrame.TryGetValue(action, out int f) && f == Time.frameCount;
         public float GetAxis(string action) => values.TryGetValue(action, out float v) ? v : 0;
         public float GetAxisRaw(string action) => GetAxis(action);
-        public bool GetAnyButton() => values.Values.Any(v => v != 0);
-        public bool GetAnyButtonDown() => downFrame.Values.Any(f => f == Time.frameCount);
 
         public class ControllerHelper
         {
             internal Controller last = new Controller { type = ControllerType.Keyboard, name = "Keyboard" };
             public MapHelper maps { get; } = new MapHelper();
-            public bool hasKeyboard => true;
-            public bool hasMouse => true;
-            public int joystickCount => 0;
             public Controller GetLastActiveController() => last;
         }
 

@@ -13,9 +13,6 @@ namespace UnityEngine
     public enum PlayMode { StopSameLayer, StopAll }
     public enum QueueMode { CompleteOthers, PlayNow }
     public enum AvatarIKGoal { LeftFoot, RightFoot, LeftHand, RightHand }
-    public enum AnimatorUpdateMode { Normal, AnimatePhysics, UnscaledTime }
-    public enum AnimatorCullingMode { AlwaysAnimate, CullUpdateTransforms, CullCompletely }
-    public enum HumanBodyBones { Hips, LeftUpperLeg, RightUpperLeg, LeftLowerLeg, RightLowerLeg, LeftFoot, RightFoot, Spine, Chest, Neck, Head }
 
     [Serializable]
     public class AnimationEvent
@@ -56,12 +53,10 @@ namespace UnityEngine
     public class AnimationClip : Motion
     {
         public float length = 1;
-        public float frameRate = 30;
         public WrapMode wrapMode;
         public bool legacy = true;
         public AnimationEvent[] events = new AnimationEvent[0];
         public ClipConstant[] constants = new ClipConstant[0];
-        public void AddEvent(AnimationEvent e) { events = events.Concat(new[] { e }).ToArray(); }
     }
 
     public class TrackedReference { }
@@ -93,7 +88,6 @@ namespace UnityEngine
         public AnimationClip[] clips = new AnimationClip[0];
         public bool playAutomatically = true, animatePhysics;
         public WrapMode wrapMode;
-        public AnimatorCullingMode cullingType;
         readonly List<string> queue = new List<string>();
 
         public Animation() { lock (all) all.Add(this); }
@@ -125,7 +119,6 @@ namespace UnityEngine
             states[name] = new AnimationState { owner = this, clip = c, name = name, wrapMode = c.wrapMode };
             if (clip == null) clip = c;
         }
-        public void RemoveClip(string name) => states.Remove(name);
         public IEnumerator GetEnumerator()
         {
             foreach (AnimationClip c in clips) if (c != null) State(c.name);
@@ -218,17 +211,13 @@ namespace UnityEngine
         internal string stateName;
         internal float time, stateLength, stateSpeed;
         public bool IsName(string name) => stateName == name || (stateName != null && stateName.EndsWith("." + name));
-        public bool IsTag(string tag) => false;
         public float normalizedTime => stateLength > 0 ? time / stateLength : 0;
         public float length => stateLength;
         public float speed => stateSpeed;
         public bool loop => true;
         public int shortNameHash => stateName?.GetHashCode() ?? 0;
-        public int fullPathHash => shortNameHash;
-        public int nameHash => shortNameHash;
     }
 
-    public class RuntimeAnimatorController : Object { }
 
     public class Animator : Behaviour
     {
@@ -242,20 +231,9 @@ namespace UnityEngine
         public float speed = 1;
         public bool applyRootMotion, stabilizeFeet, keepAnimatorControllerStateOnDisable, fireEvents = true, logWarnings = true;
         public Avatar avatar;
-        public RuntimeAnimatorController runtimeAnimatorController;
-        public AnimatorUpdateMode updateMode;
-        public AnimatorCullingMode cullingMode;
         public float feetPivotActive, gravityWeight, pivotWeight = 0.5f, leftFeetBottomHeight, rightFeetBottomHeight;
         public Vector3 pivotPosition => transform.position;
-        public Vector3 deltaPosition => Vector3.zero;
-        public Quaternion deltaRotation => Quaternion.identity;
-        public Vector3 rootPosition { get => transform.position; set => transform.position = value; }
-        public Quaternion rootRotation { get => transform.rotation; set => transform.rotation = value; }
-        public Vector3 bodyPosition { get => transform.position; set { } }
         public bool isHuman => true;
-        public bool hasRootMotion => false;
-        public bool isInitialized => true;
-        public int layerCount => Math.Max(1, layers.Count);
 
         public Animator() { lock (all) all.Add(this); }
 
@@ -268,7 +246,6 @@ namespace UnityEngine
         public void SetInteger(string name, int v) => parameters[name] = v;
         public int GetInteger(string name) => Get<int>(name);
         public void SetTrigger(string name) => parameters[name] = true;
-        public void ResetTrigger(string name) => parameters.Remove(name);
 
         public void Play(string state) => Play(state, 0, 0);
         public void Play(string state, int layer) => Play(state, layer, 0);
@@ -294,19 +271,13 @@ namespace UnityEngine
             return new AnimatorStateInfo { stateName = s.name, time = s.time, stateLength = ClipLength(s.name), stateSpeed = speed };
         }
         public AnimatorStateInfo GetNextAnimatorStateInfo(int layer) => new AnimatorStateInfo { stateName = "", stateLength = 1 };
-        public bool IsInTransition(int layer) => false;
         public void SetLayerWeight(int layer, float w) => layerWeights[layer] = w;
-        public float GetLayerWeight(int layer) => layerWeights.TryGetValue(layer, out float w) ? w : layer == 0 ? 1 : 0;
         public void SetIKPosition(AvatarIKGoal goal, Vector3 p) => ikPositions[goal] = p;
         public Vector3 GetIKPosition(AvatarIKGoal goal) => ikPositions.TryGetValue(goal, out Vector3 p) ? p : transform.position;
         public void SetIKPositionWeight(AvatarIKGoal goal, float w) { }
-        public void SetIKRotation(AvatarIKGoal goal, Quaternion r) { }
-        public void SetIKRotationWeight(AvatarIKGoal goal, float w) { }
         public void SetLookAtPosition(Vector3 p) { }
         public void SetLookAtWeight(float w) { }
         public void SetLookAtWeight(float w, float body, float head, float eyes, float clamp) { }
-        public Transform GetBoneTransform(HumanBodyBones bone) => transform;
-        public void Rebind() { layers.Clear(); }
         public void Update(float dt) => Tick(dt);
 
         internal static void TickAll()

@@ -316,10 +316,8 @@ namespace UnityEngine
         public static float timeScale { get; set; } = 1;
         public static float fixedDeltaTime { get => fixedDelta; set => fixedDelta = value; }
         public static float deltaTime => inFixedStep ? fixedDelta : scaledDelta;
-        public static float smoothDeltaTime => scaledDelta;
         public static float unscaledDeltaTime => unscaledDelta;
         public static float realtimeSinceStartup => unscaledTime;
-        public static float timeSinceLevelLoad => time - levelLoadTime;
         internal static float levelLoadTime;
         public static int frameCount { get; private set; }
         public static int renderedFrameCount => frameCount;
@@ -371,17 +369,12 @@ namespace UnityEngine
         static readonly Dictionary<KeyCode, int> downFrame = new Dictionary<KeyCode, int>();
         static readonly Dictionary<KeyCode, int> upFrame = new Dictionary<KeyCode, int>();
         public static Vector3 mousePosition { get; set; }
-        public static bool anyKey => held.Count > 0;
 
         internal static void Reset() { held.Clear(); downFrame.Clear(); upFrame.Clear(); mousePosition = Vector3.zero; }
         /// <summary>Presses a key: it is down from the next frame on.</summary>
         public static void Press(KeyCode key) { if (held.Add(key)) downFrame[key] = Time.frameCount + 1; }
         public static void Release(KeyCode key) { if (held.Remove(key)) upFrame[key] = Time.frameCount + 1; }
-        public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => downFrame.TryGetValue(key, out int f) && f == Time.frameCount;
-        public static bool GetKeyUp(KeyCode key) => upFrame.TryGetValue(key, out int f) && f == Time.frameCount;
-        public static bool GetMouseButton(int b) => false;
-        public static bool GetMouseButtonDown(int b) => false;
     }
 
     public enum KeyCode
@@ -425,13 +418,8 @@ namespace UnityEngine
         public static int GetInt(string key, int def) => Values.TryGetValue(key, out string v) && v.StartsWith("i:") && int.TryParse(v.Substring(2), out int r) ? r : def;
         public static float GetFloat(string key) => GetFloat(key, 0);
         public static float GetFloat(string key, float def) => Values.TryGetValue(key, out string v) && v.StartsWith("f:") && float.TryParse(v.Substring(2), System.Globalization.NumberStyles.Float, Fmt.Inv, out float r) ? r : def;
-        public static string GetString(string key) => GetString(key, "");
-        public static string GetString(string key, string def) => Values.TryGetValue(key, out string v) && v.StartsWith("s:") ? v.Substring(2) : def;
         public static void SetInt(string key, int v) => Set(key, "i", v.ToString(Fmt.Inv));
         public static void SetFloat(string key, float v) => Set(key, "f", v.ToString("R", Fmt.Inv));
-        public static void SetString(string key, string v) => Set(key, "s", v.Replace("\n", " "));
-        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
         public static void Save()
         {
             System.IO.File.WriteAllLines(FileName, Values.Select(kv => kv.Key + "\t" + kv.Value));
@@ -448,18 +436,12 @@ namespace UnityEngine
         public static int targetFrameRate { get; set; } = -1;
         public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static string dataPath => AppContext.BaseDirectory;
-        public static string persistentDataPath => System.IO.Directory.GetCurrentDirectory();
         public static string version => "1.0";
-        public static bool runInBackground { get; set; }
         public static string lastOpenedURL { get; private set; }
         public static void OpenURL(string url) { lastOpenedURL = url; Debug.Log("Open URL: " + url); }
         public static void Quit() { Engine.quitRequested = true; Debug.Log("Application.Quit"); }
         public static string loadedLevelName => SceneManagement.SceneManager.GetActiveScene().name;
-        public static int loadedLevel => SceneManagement.SceneManager.GetActiveScene().buildIndex;
-        public static void LoadLevel(string name) => SceneManagement.SceneManager.LoadScene(name);
         public static void LoadLevelAdditive(string name) => SceneManagement.SceneManager.LoadScene(name, SceneManagement.LoadSceneMode.Additive);
-        public static AsyncOperation LoadLevelAsync(string name) => SceneManagement.SceneManager.LoadSceneAsync(name);
         public static AsyncOperation LoadLevelAdditiveAsync(string name) => SceneManagement.SceneManager.LoadSceneAsync(name, SceneManagement.LoadSceneMode.Additive);
     }
 
@@ -469,7 +451,6 @@ namespace UnityEngine
         public override string ToString() => width + " x " + height + " @ " + refreshRate + "Hz";
     }
 
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
 
     public static class Screen
     {
@@ -494,7 +475,6 @@ namespace UnityEngine
     {
         public static bool visible { get; set; } = true;
         public static CursorLockMode lockState { get; set; }
-        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode mode) { }
     }
 
     public static class QualitySettings
@@ -504,8 +484,5 @@ namespace UnityEngine
         public static int GetQualityLevel() => level;
         public static void SetQualityLevel(int index) => level = Mathf.Clamp(index, 0, names.Length - 1);
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) => SetQualityLevel(index);
-        public static int vSyncCount { get; set; }
-        public static float shadowDistance { get; set; } = 150;
-        public static float lodBias { get; set; } = 1;
     }
 }

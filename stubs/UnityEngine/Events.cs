@@ -26,9 +26,6 @@ namespace UnityEngine.Events
     {
         [SerializeField] internal List<PersistentCall> persistentCalls = new List<PersistentCall>();
 
-        public int GetPersistentEventCount() => persistentCalls.Count;
-        public string GetPersistentMethodName(int index) => persistentCalls[index].methodName;
-        public Object GetPersistentTarget(int index) => persistentCalls[index].target;
         public void AddPersistentListener(Object target, string methodName, string argument = null)
         {
             persistentCalls.Add(new PersistentCall { target = target, methodName = methodName, argument = argument, hasArgument = argument != null });

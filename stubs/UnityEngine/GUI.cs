@@ -6,7 +6,6 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
-    public enum ImagePosition { ImageLeft, ImageAbove, ImageOnly, TextOnly }
 
     public class GUIStyleState
     {
@@ -22,10 +21,7 @@ namespace UnityEngine
         public FontStyle fontStyle;
         public Font font;
         public bool wordWrap, richText = true, stretchWidth, stretchHeight;
-        public float fixedWidth, fixedHeight;
-        public ImagePosition imagePosition;
         public GUIStyleState normal = new GUIStyleState(), hover = new GUIStyleState(), active = new GUIStyleState(), focused = new GUIStyleState();
-        public RectOffset padding = new RectOffset(), margin = new RectOffset(), border = new RectOffset();
         public GUIStyle() { }
         public GUIStyle(GUIStyle other)
         {
@@ -36,7 +32,6 @@ namespace UnityEngine
         }
         public static GUIStyle none => new GUIStyle();
         public Vector2 CalcSize(GUIContent content) => new Vector2((content.text?.Length ?? 0) * Mathf.Max(fontSize, 12) * 0.5f, Mathf.Max(fontSize, 12));
-        public float CalcHeight(GUIContent content, float width) => CalcSize(content).y;
     }
 
     public class GUIContent
@@ -73,7 +68,6 @@ namespace UnityEngine
         public static int depth { get; set; }
         public static Color color { get; set; } = Color.white;
         public static Color backgroundColor { get; set; } = Color.white;
-        public static Color contentColor { get; set; } = Color.white;
         public static bool enabled { get; set; } = true;
         public static bool changed { get; set; }
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
@@ -105,17 +99,11 @@ namespace UnityEngine
         public static void DrawTexture(Rect r, Texture image, ScaleMode mode) { }
         public static void DrawTexture(Rect r, Texture image, ScaleMode mode, bool alphaBlend) { }
         public static void DrawTexture(Rect r, Texture image, ScaleMode mode, bool alphaBlend, float aspect) { }
-        public static void DrawTextureWithTexCoords(Rect r, Texture image, Rect coords) { }
-        public static void BeginGroup(Rect r) { }
-        public static void EndGroup() { }
-        public static float HorizontalSlider(Rect r, float value, float left, float right) => value;
-        public static float VerticalSlider(Rect r, float value, float top, float bottom) => value;
     }
 
     public struct Matrix4x4
     {
         public float m00, m11, m22, m33;
         public static Matrix4x4 identity => new Matrix4x4 { m00 = 1, m11 = 1, m22 = 1, m33 = 1 };
-        public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s) => new Matrix4x4 { m00 = s.x, m11 = s.y, m22 = s.z, m33 = 1 };
     }
 }

@@ -14,7 +14,6 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string t) { } }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public class RequireComponent : Attribute { public RequireComponent(Type t) { } }
 
-    public enum HideFlags { None = 0, HideAndDontSave = 61 }
     public enum Space { World, Self }
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
@@ -24,7 +23,6 @@ namespace UnityEngine
         internal readonly int id = ++nextId;
         internal bool destroyed;
         string objectName = "";
-        public HideFlags hideFlags;
 
         public virtual string name { get => objectName; set => objectName = value ?? ""; }
         public int GetInstanceID() => id;
@@ -178,7 +176,6 @@ namespace UnityEngine
             }
             return Engine.LiveObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
         public static GameObject FindGameObjectWithTag(string tag) => Engine.LiveObjects().FirstOrDefault(g => g.goTag == tag && g.activeInHierarchy);
         public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.LiveObjects().Where(g => g.goTag == tag && g.activeInHierarchy).ToArray();
     }
@@ -241,7 +238,6 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal bool awakened, started, onEnabledCalled;
-        public bool useGUILayout = true;
 
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutine(routine);
@@ -278,7 +274,6 @@ namespace UnityEngine
         internal float progressValue;
         public bool isDone => finished;
         public float progress => finished ? 1 : progressValue;
-        public bool allowSceneActivation { get; set; } = true;
         public int priority { get; set; }
     }
 }

@@ -10,9 +10,6 @@ namespace UnityEngine
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
     [Flags] public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
     public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
-    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
-    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic }
-    [Flags] public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126 }
 
     public class PhysicMaterial : Object { public float bounciness, dynamicFriction = 0.6f, staticFriction = 0.6f; }
 
@@ -36,7 +33,6 @@ namespace UnityEngine
             return b;
         }
         public Vector3 ClosestPoint(Vector3 p) => bounds.ClosestPoint(p);
-        public Vector3 ClosestPointOnBounds(Vector3 p) => bounds.ClosestPoint(p);
         public bool Raycast(Ray ray, out RaycastHit hit, float maxDistance) => Physics.RayBox(this, ray.origin, ray.direction, maxDistance, 0, out hit);
     }
 
@@ -79,14 +75,12 @@ namespace UnityEngine
         public Collider collider { get; set; }
         public Transform transform => collider != null ? collider.transform : null;
         public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
-        public Vector2 textureCoord => Vector2.zero;
     }
 
     public struct ContactPoint
     {
         public Vector3 point { get; internal set; }
         public Vector3 normal { get; internal set; }
-        public Collider thisCollider { get; internal set; }
         public Collider otherCollider { get; internal set; }
     }
 
@@ -189,10 +183,6 @@ namespace UnityEngine
         public Vector3 velocity, angularVelocity;
         public float mass = 1, drag, angularDrag = 0.05f, maxAngularVelocity = 7, sleepThreshold = 0.005f;
         public bool useGravity = true, isKinematic, freezeRotation, detectCollisions = true;
-        public RigidbodyConstraints constraints;
-        public RigidbodyInterpolation interpolation;
-        public CollisionDetectionMode collisionDetectionMode;
-        public Vector3 centerOfMass;
         internal readonly HashSet<Collider> contacts = new HashSet<Collider>();
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
@@ -211,15 +201,8 @@ namespace UnityEngine
         public void AddForce(float x, float y, float z) => AddForce(new Vector3(x, y, z));
         public void AddTorque(Vector3 t) => angularVelocity += t * Time.fixedDeltaTime / mass;
         public void AddTorque(Vector3 t, ForceMode mode) => angularVelocity += t;
-        public void AddExplosionForce(float force, Vector3 pos, float radius)
-        {
-            Vector3 d = position - pos;
-            if (d.magnitude < radius) velocity += d.normalized * force * (1 - d.magnitude / radius) / mass;
-        }
-        public void MovePosition(Vector3 p) => position = p;
         public void MoveRotation(Quaternion r) => rotation = r;
         public void Sleep() { velocity = Vector3.zero; angularVelocity = Vector3.zero; }
-        public void WakeUp() { }
         public bool IsSleeping() => velocity == Vector3.zero;
     }
 
@@ -229,7 +212,6 @@ namespace UnityEngine
         public static bool queriesHitTriggers { get; set; } = true;
         public const int DefaultRaycastLayers = ~(1 << 2);
         public const int AllLayers = -1;
-        public const int IgnoreRaycastLayer = 1 << 2;
         static readonly Dictionary<(Collider, Collider), bool> triggerPairs = new Dictionary<(Collider, Collider), bool>();
         static readonly HashSet<(int, int)> ignoredLayers = new HashSet<(int, int)>();
 
@@ -248,8 +230,6 @@ namespace UnityEngine
             return All().Where(c => (mask & (1 << c.gameObject.layer)) != 0 && (triggers || !c.isTrigger) && !(c is CharacterController cc && !cc.detectCollisions));
         }
 
-        public static void IgnoreLayerCollision(int a, int b, bool ignore = true) { if (ignore) ignoredLayers.Add((a, b)); else ignoredLayers.Remove((a, b)); }
-        public static void IgnoreCollision(Collider a, Collider b, bool ignore = true) { }
 
         // ---- rays ----
         internal static bool RayBox(Collider c, Vector3 origin, Vector3 dir, float maxDistance, float inflate, out RaycastHit hit)
@@ -315,7 +295,6 @@ namespace UnityEngine
             return hits.Length > 0;
         }
         public static bool SphereCast(Ray ray, float radius, out RaycastHit hit, float maxDistance = float.PositiveInfinity, int mask = DefaultRaycastLayers) => SphereCast(ray.origin, radius, ray.direction, out hit, maxDistance, mask);
-        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = float.PositiveInfinity, int mask = DefaultRaycastLayers) => Cast(origin, direction, maxDistance, radius, mask, QueryTriggerInteraction.UseGlobal);
 
         public static RaycastHit[] CapsuleCastAll(Vector3 p1, Vector3 p2, float radius, Vector3 direction, float maxDistance = float.PositiveInfinity, int mask = DefaultRaycastLayers)
             => Cast(p1, direction, maxDistance, radius, mask, QueryTriggerInteraction.UseGlobal).Concat(Cast(p2, direction, maxDistance, radius, mask, QueryTriggerInteraction.UseGlobal))

@@ -11,11 +11,7 @@ namespace UnityEngine
     {
         public int width { get; protected set; } = 4;
         public int height { get; protected set; } = 4;
-        public FilterMode filterMode { get; set; }
-        public TextureWrapMode wrapMode { get; set; }
     }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp }
     public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
     public enum RenderTextureFormat { ARGB32, Depth, Default }
 
@@ -25,8 +21,6 @@ namespace UnityEngine
         public Texture2D(int width, int height) { this.width = width; this.height = height; pixels = new Color[width * height]; }
         public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { }
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
-        public Color GetPixel(int x, int y) => x >= 0 && y >= 0 && x < width && y < height ? pixels[y * width + x] : Color.clear;
-        public void ReadPixels(Rect source, int destX, int destY) { }
         public void Apply() { }
         public bool Resize(int w, int h) { width = w; height = h; pixels = new Color[w * h]; return true; }
         /// <summary>A real PNG of the texture's pixels (RGBA, no compression).</summary>
@@ -88,8 +82,6 @@ namespace UnityEngine
         public static int PropertyToID(string name) { if (!ids.TryGetValue(name, out int id)) ids[name] = id = ids.Count + 1; return id; }
         public static void SetGlobalColor(int id, Color c) => globalColors[id] = c;
         public static void SetGlobalColor(string name, Color c) => SetGlobalColor(PropertyToID(name), c);
-        public static void SetGlobalFloat(string name, float f) { }
-        public static void SetGlobalVector(string name, Vector4 v) { }
     }
 
     public class Material : Object
@@ -101,9 +93,7 @@ namespace UnityEngine
         public Material(Shader shader) { this.shader = shader; }
         public Material(Material source) { shader = source.shader; foreach (var kv in source.props) props[kv.Key] = kv.Value; name = source.name; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
         public Vector2 mainTextureScale { get; set; } = Vector2.one;
-        public Vector2 mainTextureOffset { get; set; }
         public bool HasProperty(string name) => props.ContainsKey(name);
         public void SetColor(string name, Color c) => props[name] = c;
         public Color GetColor(string name) => props.TryGetValue(name, out object v) && v is Color c ? c : Color.white;
@@ -114,8 +104,6 @@ namespace UnityEngine
         public Vector4 GetVector(string name) => props.TryGetValue(name, out object v) && v is Vector4 f ? f : Vector4.zero;
         public void SetTexture(string name, Texture t) => props[name] = t;
         public Texture GetTexture(string name) => props.TryGetValue(name, out object v) ? v as Texture : null;
-        public void EnableKeyword(string k) { }
-        public void DisableKeyword(string k) { }
     }
 
     public class Mesh : Object
@@ -128,8 +116,6 @@ namespace UnityEngine
         public int[] triangles = new int[0];
         public int vertexCount => vertices.Length;
         public Bounds bounds { get { if (vertices.Length == 0) return new Bounds(); var b = new Bounds(vertices[0], Vector3.zero); foreach (Vector3 v in vertices) b.Encapsulate(v); return b; } }
-        public void RecalculateNormals() { if (normals.Length != vertices.Length) normals = new Vector3[vertices.Length]; }
-        public void RecalculateBounds() { }
         public void Clear() { vertices = new Vector3[0]; normals = new Vector3[0]; triangles = new int[0]; colors = new Color[0]; uv = new Vector2[0]; uv2 = new Vector2[0]; }
     }
 
@@ -148,7 +134,6 @@ namespace UnityEngine
         public Material[] materials { get => new[] { material }; set => sharedMaterials = value; }
         public bool receiveShadows = true;
         public Rendering.ShadowCastingMode shadowCastingMode;
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
         public int sortingOrder;
         public Bounds bounds => new Bounds(transform.position, transform.lossyScale);
     }
@@ -158,18 +143,15 @@ namespace UnityEngine
         readonly Dictionary<int, float> weights = new Dictionary<int, float>();
         public Mesh sharedMesh;
         public void SetBlendShapeWeight(int index, float w) => weights[index] = w;
-        public float GetBlendShapeWeight(int index) => weights.TryGetValue(index, out float w) ? w : 0;
     }
     public class LineRenderer : Renderer
     {
         Vector3[] positions = new Vector3[2];
         public Color startColor = Color.white, endColor = Color.white;
         public float startWidth = 1, endWidth = 1;
-        public bool useWorldSpace = true;
         public int positionCount { get => positions.Length; set => Array.Resize(ref positions, Math.Max(0, value)); }
         public void SetVertexCount(int n) => positionCount = n;
         public void SetPosition(int i, Vector3 p) { if (i >= 0 && i < positions.Length) positions[i] = p; }
-        public Vector3 GetPosition(int i) => positions[i];
         public void SetColors(Color a, Color b) { startColor = a; endColor = b; }
         public void SetWidth(float a, float b) { startWidth = a; endWidth = b; }
     }
@@ -186,8 +168,6 @@ namespace UnityEngine
         public float duration = 1;
         bool playing = true;
         public bool isPlaying => playing;
-        public bool isStopped => !playing;
-        public int particleCount => playing && enableEmission ? 1 : 0;
         public void Play() => playing = true;
         public void Play(bool withChildren) => playing = true;
         public void Stop() => playing = false;
@@ -232,7 +212,6 @@ namespace UnityEngine
     public class Skybox : Behaviour { public Material material; }
 
     public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-    public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2 }
 
     /// <summary>Camera with a simple perspective (or orthographic) projection for the point conversions.</summary>
     public class Camera : Behaviour
@@ -244,12 +223,10 @@ namespace UnityEngine
         public int cullingMask = -1;
         public RenderTexture targetTexture;
         public Rect rect = new Rect(0, 0, 1, 1);
-        public DepthTextureMode depthTextureMode;
         public Shader replacementShader;
         public string replacementTag;
         float aspectValue = -1;
         public float aspect { get => aspectValue > 0 ? aspectValue : (float)pixelWidth / pixelHeight; set => aspectValue = value; }
-        public void ResetAspect() => aspectValue = -1;
         public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
         public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
         public int renderCount;
@@ -257,12 +234,10 @@ namespace UnityEngine
         public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.CompareTag("MainCamera"));
         public static Camera current => main;
         public static Camera[] allCameras => Object.FindObjectsOfType<Camera>();
-        public static int allCamerasCount => allCameras.Length;
 
         public void Render() => renderCount++;
         public void RenderWithShader(Shader shader, string tag) => renderCount++;
         public void SetReplacementShader(Shader shader, string tag) { replacementShader = shader; replacementTag = tag; }
-        public void ResetReplacementShader() { replacementShader = null; }
 
         public Vector3 WorldToViewportPoint(Vector3 p)
         {
@@ -279,9 +254,7 @@ namespace UnityEngine
             return transform.TransformPoint(new Vector3((v.x - 0.5f) * 2 * v.z * t * aspect, (v.y - 0.5f) * 2 * v.z * t, v.z));
         }
         public Vector3 WorldToScreenPoint(Vector3 p) { Vector3 v = WorldToViewportPoint(p); return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z); }
-        public Vector3 ScreenToWorldPoint(Vector3 s) => ViewportToWorldPoint(new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z));
         public Vector3 ScreenToViewportPoint(Vector3 s) => new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z);
-        public Vector3 ViewportToScreenPoint(Vector3 v) => new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
         public Ray ViewportPointToRay(Vector3 v) { Vector3 a = ViewportToWorldPoint(new Vector3(v.x, v.y, nearClipPlane)); Vector3 b = ViewportToWorldPoint(new Vector3(v.x, v.y, nearClipPlane + 1)); return new Ray(a, b - a); }
         public Ray ScreenPointToRay(Vector3 s) => ViewportPointToRay(ScreenToViewportPoint(s));
     }
@@ -290,15 +263,12 @@ namespace UnityEngine
     public static class RenderSettings
     {
         public static Color ambientLight { get; set; } = Color.grey;
-        public static Color ambientSkyColor { get => ambientLight; set => ambientLight = value; }
         public static bool fog { get; set; }
         public static Color fogColor { get; set; } = Color.grey;
         public static float fogStartDistance { get; set; }
         public static float fogEndDistance { get; set; } = 300;
-        public static float fogDensity { get; set; } = 0.01f;
         public static FogMode fogMode { get; set; } = FogMode.ExponentialSquared;
         public static Material skybox { get; set; }
-        public static float ambientIntensity { get; set; } = 1;
         public static Light sun { get; set; }
     }
 
@@ -314,27 +284,22 @@ namespace UnityEngine
         public static float volume { get; set; } = 1;
         public static bool pause { get; set; }
     }
-    public enum AudioRolloffMode { Logarithmic, Linear, Custom }
     public class AudioSource : AudioBehaviour
     {
         public AudioClip clip;
         public float volume = 1, pitch = 1, spatialBlend, minDistance = 1, maxDistance = 500, time, panStereo;
         public bool loop, playOnAwake = true, mute;
-        public Audio.AudioMixerGroup outputAudioMixerGroup;
-        public AudioRolloffMode rolloffMode;
         bool playing;
         public bool isPlaying => playing && enabled && gameObject.activeInHierarchy;
         public void Play() => playing = true;
         public void Play(ulong delay) => playing = true;
-        public void PlayDelayed(float delay) => playing = true;
         public void PlayOneShot(AudioClip c) { }
         public void PlayOneShot(AudioClip c, float v) { }
         public void Stop() => playing = false;
         public void Pause() => playing = false;
-        public void UnPause() => playing = true;
         internal override void EngineAwake() { if (playOnAwake && clip != null) playing = true; }
     }
-    public class Avatar : Object { public bool isValid => true; public bool isHuman => true; }
+    public class Avatar : Object { }
     public class Motion : Object { }
 }
 
@@ -351,7 +316,6 @@ namespace UnityEngine.Audio
         readonly Dictionary<string, float> values = new Dictionary<string, float>();
         public bool SetFloat(string name, float value) { values[name] = value; return true; }
         public bool GetFloat(string name, out float value) => values.TryGetValue(name, out value);
-        public AudioMixerGroup[] FindMatchingGroups(string path) => new AudioMixerGroup[0];
     }
 }
 

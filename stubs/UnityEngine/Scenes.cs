@@ -117,7 +117,6 @@ namespace UnityEngine.SceneManagement
         public int buildIndex => Data?.buildIndex ?? -1;
         public bool isLoaded => Data != null && Data.loaded;
         public string path => Data == null ? null : "Assets/Scenes/" + Data.name + ".unity";
-        public int rootCount => Data?.roots.Count ?? 0;
         public bool IsValid() => Data != null;
         public GameObject[] GetRootGameObjects() => Data?.roots.Where(g => g).ToArray() ?? new GameObject[0];
         public static bool operator ==(Scene a, Scene b) => a.handleValue == b.handleValue;

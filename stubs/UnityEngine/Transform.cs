@@ -47,8 +47,6 @@ namespace UnityEngine
             parentRef.children.Remove(this);
             parentRef.children.Insert(Mathf.Clamp(index, 0, parentRef.children.Count), this);
         }
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
         public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.parentRef) if (t == p) return true; return false; }
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
@@ -71,7 +69,6 @@ namespace UnityEngine
             Engine.RefreshActive(go);
         }
         static float Div(float a, float b) => b == 0 ? 0 : a / b;
-        public void DetachChildren() { foreach (Transform c in children.ToArray()) c.SetParent(null); }
 
         public Transform Find(string path)
         {
@@ -86,7 +83,6 @@ namespace UnityEngine
             }
             return t;
         }
-        public Transform FindChild(string path) => Find(path);
 
         public Vector3 TransformPoint(Vector3 p)
         {
@@ -103,10 +99,8 @@ namespace UnityEngine
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
         public Vector3 TransformDirection(float x, float y, float z) => rotation * new Vector3(x, y, z);
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 TransformVector(Vector3 v) => TransformPoint(v) - TransformPoint(Vector3.zero);
         public Vector3 InverseTransformVector(Vector3 v) => InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);
 
-        public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
         public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
         public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
         public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
@@ -146,8 +140,6 @@ namespace UnityEngine
     {
         public Vector2 anchorMin = new Vector2(0.5f, 0.5f), anchorMax = new Vector2(0.5f, 0.5f);
         public Vector2 offsetMin, offsetMax, pivot = new Vector2(0.5f, 0.5f);
-        public Vector2 sizeDelta { get => offsetMax - offsetMin; set { Vector2 c = (offsetMin + offsetMax) / 2; offsetMin = c - value / 2; offsetMax = c + value / 2; } }
-        public Vector2 anchoredPosition { get => (offsetMin + offsetMax) / 2; set { Vector2 s = sizeDelta; offsetMin = value - s / 2; offsetMax = value + s / 2; } }
         public Rect rect
         {
             get
@@ -166,6 +158,5 @@ namespace UnityEngine
             corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0));
             corners[3] = TransformPoint(new Vector3(r.xMax, r.y, 0));
         }
-        public void SetSizeWithCurrentAnchors(int axis, float size) { Vector2 s = sizeDelta; if (axis == 0) s.x = size; else s.y = size; sizeDelta = s; }
     }
 }

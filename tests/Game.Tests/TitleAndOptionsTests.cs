@@ -39,9 +39,9 @@ public class TitleAndOptionsTests : World
         GameManager.SetGameGameState();
         MasterManager.mainCameraControl.UpdateCamera();
         Rewired.ReInput.SetAxis("Mouse X", 1);
-        float before = MasterManager.mainCamera.transform.eulerAngles.y;
+        Quaternion before = MasterManager.mainCamera.transform.rotation;
         MasterManager.mainCameraControl.UpdateCamera();
-        float turn = Mathf.DeltaAngle(before, MasterManager.mainCamera.transform.eulerAngles.y);
+        float turn = Quaternion.Angle(before, MasterManager.mainCamera.transform.rotation);
         Rewired.ReInput.SetAxis("Mouse X", 0);
         GameManager.SetMenuGameState();
         Assert.Equal(2 * 180 * Time.deltaTime, turn, 1);
