@@ -18,8 +18,6 @@ namespace UnityEngine
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<(Object obj, float time)> pendingDestroy = new List<(Object, float)>();
         static float fixedAccumulator;
-        public static event System.Action FixedStep;
-        public static event System.Action EndOfFrame;
         public static bool quitRequested;
 
         /// <summary>Forgets every object, scene and timer: a fresh world.</summary>
@@ -65,7 +63,6 @@ namespace UnityEngine
                 Time.fixedTime += Time.fixedDeltaTime;
                 ForEachLive("FixedUpdate");
                 Physics.Step();
-                FixedStep?.Invoke();
                 StepCoroutines(c => c.waitingFor is WaitForFixedUpdate);
                 Time.inFixedStep = false;
             }
@@ -75,7 +72,6 @@ namespace UnityEngine
             Animation.TickAll();
             Animator.TickAll();
             ForEachLive("LateUpdate");
-            EndOfFrame?.Invoke();
             GUI.BeginFrame();
             ForEachLive("OnGUI");
             ProcessDestroy();
@@ -341,11 +337,9 @@ namespace UnityEngine
     {
         public static bool isDebugBuild => true;
         public static bool printLogs = true;
-        public static event System.Action<string> Logged;
         static void Write(string kind, object message)
         {
             string line = kind + message;
-            Logged?.Invoke(line);
             if (printLogs) Console.WriteLine(line);
         }
         public static void Log(object message) => Write("", message);
@@ -411,7 +405,6 @@ namespace UnityEngine
             }
         }
         internal static void Reload() { values = null; }
-        static string Get(string key) => Values.TryGetValue(key, out string v) ? v.Substring(2) : null;
         static void Set(string key, string kind, string v) { Values[key] = kind + ":" + v; Save(); }
         public static bool HasKey(string key) => Values.ContainsKey(key);
         public static int GetInt(string key) => GetInt(key, 0);

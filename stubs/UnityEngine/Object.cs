@@ -200,7 +200,10 @@ namespace UnityEngine
         public T GetComponentInParent<T>()
         {
             for (Transform t = transform; t != null; t = t.parentRef)
-                if (t.go.activeChain || !go.activeChain) { T c = t.go.GetComponent<T>(); if (c != null && !(c is Object o && !o)) return c; }
+            {
+                T c = t.go.GetComponent<T>();
+                if (c != null) return c;
+            }
             return default;
         }
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
