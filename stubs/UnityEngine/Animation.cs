@@ -254,14 +254,20 @@ namespace UnityEngine
             int l = Math.Max(0, layer);
             float t = float.IsNegativeInfinity(normalizedTime) ? 0 : normalizedTime * ClipLength(state);
             layers[l] = (state, t);
-            AnimationClip c = clips.FirstOrDefault(x => x != null && x.name == state);
-            if (c != null) foreach (ClipConstant k in c.constants) k.Apply(gameObject);
+            ApplyConstants(state);
         }
         public void CrossFade(string state, float duration) => Play(state, 0, 0);
         public void CrossFade(string state, float duration, int layer) => Play(state, layer, 0);
         public void CrossFade(string state, float duration, int layer, float normalizedTime) => Play(state, layer, float.IsNegativeInfinity(normalizedTime) ? 0 : normalizedTime);
         public void CrossFadeInFixedTime(string state, float duration) => Play(state, 0, 0);
         public void CrossFadeInFixedTime(string state, float duration, int layer) => Play(state, layer, 0);
+
+        /// <summary>The state's clip writes its animated values, on entry and every frame it plays.</summary>
+        void ApplyConstants(string state)
+        {
+            AnimationClip c = clips.FirstOrDefault(x => x != null && x.name == state);
+            if (c != null) foreach (ClipConstant k in c.constants) k.Apply(gameObject);
+        }
 
         float ClipLength(string state) => clips.FirstOrDefault(c => c != null && c.name == state)?.length ?? 1;
 
@@ -296,6 +302,7 @@ namespace UnityEngine
                 float before = s.time;
                 layers[l] = (s.name, s.time + dt * speed);
                 AnimationClip c = clips.FirstOrDefault(x => x != null && x.name == s.name);
+                ApplyConstants(s.name);
                 if (c != null && fireEvents && c.length > 0)
                     foreach (AnimationEvent e in c.events)
                         if (e.time > Mathf.Repeat(before, c.length) && e.time <= Mathf.Repeat(before, c.length) + dt * speed)
