@@ -442,13 +442,15 @@ namespace UnityEngine
     [Serializable]
     public struct LayerMask
     {
-        // The fixed layer table of the stand-in: Unity's built-in layers, then the game's own.
+        // The fixed layer table of the stand-in: Unity's built-in layers, then the game's own, at
+        // the numbers its code uses (Utils: water 4, player 8, guards 11, overlay 19, boss 21,
+        // lava 22, projectiles only 23, reflection only 25, physics 26, black water 27, map only 29).
         static readonly string[] names =
         {
             "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "",
-            "Player", "Ground", "BlackWater", "Enemy", "Climbable", "Map", "Projectile", "NPC",
-            "Item", "Trigger", "Camera", "Cutscene", "Obstacle", "Vegetation", "Invisible", "Interactive",
-            "", "", "", "", "", "", "", ""
+            "Player", "", "", "Guard", "", "", "", "",
+            "", "DontRenderOnMap", "OnlyCameraRaycast", "Overlay", "", "Boss", "Lava", "ProjectileOnly",
+            "", "ReflectionOnly", "Physics", "BlackWater", "", "MapOnly", "", ""
         };
         public int value;
         public static implicit operator int(LayerMask m) => m.value;
