@@ -67,8 +67,7 @@ public class SaveLoadAndPauseTests : World
         SavedGame.Get().story["tutorialFinished"] = "Done";
         SavedGame.Get().hero.money = 77;
         Run(3);
-        for (int i = 0; i < 200 && manager.isSaving; i++) System.Threading.Thread.Sleep(10);
-        System.Threading.Thread.Sleep(50);
+        WaitForSave(manager, file);
         Assert.NotEqual(written, File.GetLastWriteTimeUtc(file));
         Assert.True(manager.LoadSaveDataOnly(file));
         Assert.Equal(77, manager.GetSaves()[0].hero.money);

@@ -20,8 +20,7 @@ public class SaveTests : World
         save.hero.MissionComplete("theEgg");
 
         manager.CreateAndSaveNewSlot(false);
-        for (int i = 0; i < 500 && (manager.isSaving || !File.Exists(save.saveName)); i++) System.Threading.Thread.Sleep(10);
-        System.Threading.Thread.Sleep(50);
+        WaitForSave(manager, save.saveName);
 
         Object.DestroyImmediate(manager.gameObject);
         SaveLoadManager reader = Manager<SaveLoadManager>("SaveLoadManager");

@@ -43,6 +43,20 @@ public abstract class World : IDisposable
     protected static void Click(string path) =>
         UI(path).GetComponent<UnityEngine.UI.Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
 
+    /// <summary>Waits for SaveLoadManager's writing thread to finish and close the file.</summary>
+    protected static void WaitForSave(SaveLoadManager manager, string file)
+    {
+        for (int i = 0; i < 300; i++)
+        {
+            if (!manager.isSaving && File.Exists(file))
+            {
+                try { using (File.Open(file, FileMode.Open, FileAccess.Read, FileShare.None)) return; }
+                catch (IOException) { }
+            }
+            System.Threading.Thread.Sleep(10);
+        }
+    }
+
     /// <summary>A manager as the game finds it: an object with the manager's tag.</summary>
     protected static T Manager<T>(string tag) where T : Component
     {
