@@ -160,7 +160,6 @@ namespace UnityEngine
                 transform.position = pos;
                 hits.Add(new ControllerColliderHit { controller = this, collider = blocker, point = other.ClosestPoint(me.center), normal = normal, moveDirection = motion.normalized, moveLength = motion.magnitude });
             }
-            if (motion.y == 0 && (flags & CollisionFlags.Below) == 0) { }
             isGrounded = (flags & CollisionFlags.Below) != 0;
             collisionFlags = flags;
             velocity = Time.deltaTime > 0 ? (transform.position - start) / Time.deltaTime : Vector3.zero;

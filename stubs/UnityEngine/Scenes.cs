@@ -15,7 +15,7 @@ namespace UnityEngine
         public readonly int handle = ++nextHandle;
         public string name;
         public int buildIndex = -1;
-        public bool runtime, loaded = true, hidden;
+        public bool runtime, loaded = true;
         public readonly List<GameObject> roots = new List<GameObject>();
     }
 
@@ -35,7 +35,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             scenes.Clear(); pending.Clear();
-            dontDestroy = new SceneData { name = "DontDestroyOnLoad", runtime = true, hidden = true };
+            dontDestroy = new SceneData { name = "DontDestroyOnLoad", runtime = true };
             active = new SceneData { name = "boot", buildIndex = 0 };
             scenes.Add(active);
         }
