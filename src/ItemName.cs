@@ -1,7 +1,8 @@
 /// <summary>
 /// Indexes HeroSaveData.items (14 slots). The order is fixed by the numeric indexes the code uses.
 /// The last names share a slot with the item that gives them: the slingshot fires stones, the
-/// conch shell calls the turtle that sails the sea, the fins let the hero swim.
+/// conch shell calls the turtle that sails the sea, the magnetic gauntlet climbs and shields (slot
+/// 12, as the keypad cheat checks it), the fins let the hero swim.
 /// </summary>
 public enum ItemName
 {
@@ -16,8 +17,7 @@ public enum ItemName
 	MagneticArrow = 8,
 	Acid = 9,
 	ConchShell = 10,
-	MagneticGauntlet = 11,
-	Shield = 12,
+	MagneticGauntlet = 12,
 	Fins = 13,
 
 	Slingshot = Stones,
@@ -26,5 +26,6 @@ public enum ItemName
 	Turtle = ConchShell,
 	Boat = ConchShell,
 	Magnetite = MagneticGauntlet,
+	Shield = MagneticGauntlet,
 	Swim = Fins,
 }

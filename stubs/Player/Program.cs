@@ -149,13 +149,17 @@ public static class Player
         if (ui != null) o.AppendLine("fade: " + ui.GetFadeAlpha().ToString("F2", Inv) + ", menu: " + ui.GetMenuState());
         foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>())
             if (!string.IsNullOrEmpty(t.text) && Shown(t.transform)) o.AppendLine("  " + PathOf(t.transform) + ": " + t.text.Replace("\n", " / "));
+        foreach (Image i in UnityEngine.Object.FindObjectsOfType<Image>())
+            if (i.fillAmount < 1 && Shown(i.transform)) o.AppendLine("  " + PathOf(i.transform) + ": gauge " + i.fillAmount.ToString("F2", Inv));
         foreach (var (rect, text) in GUI.DrawnLabels) o.AppendLine("  [gui] " + text.Replace("\n", " / "));
         GameObject hero = MasterManager.player;
         if (hero)
         {
             object state = typeof(MainCharacterControl).GetField("state", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(hero.GetComponent<MainCharacterControl>());
+            HeroSaveData h = SavedGame.Get().hero;
             o.AppendLine("hero: at " + hero.transform.position.ToString("F2") + ", state " + state
-                + ", life " + SavedGame.Get().hero.life + "/" + SavedGame.Get().hero.lifeMax + ", money " + SavedGame.Get().hero.money);
+                + (state?.ToString() == "Run" && hero.GetComponentInChildren<Animator>().GetBool("IsCrouching") ? " (crouching)" : "")
+                + ", swim force " + h.swimForce.ToString("F1", Inv) + ", life " + SavedGame.Get().hero.life + "/" + SavedGame.Get().hero.lifeMax + ", money " + SavedGame.Get().hero.money);
         }
         else o.AppendLine("hero: none");
         return o.ToString();

@@ -27,14 +27,14 @@ namespace Rewired
     /// <summary>The component of the "Rewired Input Manager" prefab: while it lives, input is ready.</summary>
     public class InputManager : MonoBehaviour
     {
-        void Awake() { ReInput.manager = this; }
+        void Awake() { ReInput.manager = this; ReInput.player0.Clear(); }
         void OnDestroy() { if (ReInput.manager == this) ReInput.manager = null; }
     }
 
     public static class ReInput
     {
         internal static InputManager manager;
-        static readonly Player player0 = new Player(0);
+        internal static readonly Player player0 = new Player(0);
         public static bool isReady => manager;
         public static PlayerHelper players { get; } = new PlayerHelper();
 

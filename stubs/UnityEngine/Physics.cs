@@ -138,16 +138,18 @@ namespace UnityEngine
                 Vector3 step = Vector3.zero; step[a] = d;
                 if (a == 1 && d == 0) step[1] = -0.001f;
                 transform.position += step;
-                Collider blocker = Physics.Solids().FirstOrDefault(c => c != this && !c.transform.IsChildOf(transform) && c.bounds.Intersects(Shrunk()));
+                Collider[] others = Physics.Solids().Where(c => c != this && !c.transform.IsChildOf(transform)).ToArray();
+                Collider blocker = others.FirstOrDefault(c => c.bounds.Intersects(Shrunk()));
                 if (blocker == null) continue;
                 Bounds me = bounds, other = blocker.bounds;
                 Vector3 pos = transform.position, normal = Vector3.zero;
                 if (a == 1)
                 {
-                    if (step.y < 0) { pos.y += other.max.y - me.min.y; flags |= CollisionFlags.Below; normal = Vector3.up; }
+                    // the side it overlaps least is the side it is on: a body already sunk into a floor rises out of it
+                    if (step.y < 0 || other.max.y - me.min.y < me.max.y - other.min.y) { pos.y += other.max.y - me.min.y; flags |= CollisionFlags.Below; normal = Vector3.up; }
                     else { pos.y -= me.max.y - other.min.y; flags |= CollisionFlags.Above; normal = Vector3.down; }
                 }
-                else if (other.max.y - me.min.y <= stepOffset && !Physics.Solids().Any(c => c != this && c != blocker && c.bounds.Intersects(Shrunk(other.max.y - me.min.y))))
+                else if (other.max.y - me.min.y <= stepOffset && !others.Any(c => c != blocker && c.bounds.Intersects(Shrunk(other.max.y - me.min.y))))
                 {
                     pos.y += other.max.y - me.min.y; flags |= CollisionFlags.Below; normal = Vector3.up;
                 }
@@ -249,7 +251,9 @@ namespace UnityEngine
                 tmax = Math.Min(tmax, t2);
                 if (tmin > tmax) return false;
             }
-            hit = new RaycastHit { collider = c, distance = tmin, point = origin + dir * tmin, normal = n };
+            // A swept sphere touches the collider itself at the point nearest its centre.
+            Vector3 at = origin + dir * tmin;
+            hit = new RaycastHit { collider = c, distance = tmin, point = inflate > 0 ? c.bounds.ClosestPoint(at) : at, normal = n };
             return true;
         }
 
