@@ -24,6 +24,8 @@ namespace UnityEngine
         /// <summary>The world-space box of the collider.</summary>
         public Bounds bounds => WorldBox(LocalBox());
         internal abstract Bounds LocalBox();
+        /// <summary>A turned box is met as the box it is (a slope), not as its world bounds.</summary>
+        internal bool Oriented => this is BoxCollider && transform.rotation != Quaternion.identity;
         protected Bounds WorldBox(Bounds local)
         {
             Vector3 min = local.min, max = local.max;
@@ -32,7 +34,7 @@ namespace UnityEngine
                 b.Encapsulate(transform.TransformPoint(new Vector3((i & 1) == 0 ? min.x : max.x, (i & 2) == 0 ? min.y : max.y, (i & 4) == 0 ? min.z : max.z)));
             return b;
         }
-        public Vector3 ClosestPoint(Vector3 p) => bounds.ClosestPoint(p);
+        public Vector3 ClosestPoint(Vector3 p) => Oriented ? transform.TransformPoint(LocalBox().ClosestPoint(transform.InverseTransformPoint(p))) : bounds.ClosestPoint(p);
         public bool Raycast(Ray ray, out RaycastHit hit, float maxDistance) => Physics.RayBox(this, ray.origin, ray.direction, maxDistance, 0, out hit);
     }
 
@@ -139,19 +141,22 @@ namespace UnityEngine
                 if (a == 1 && d == 0) step[1] = -0.001f;
                 transform.position += step;
                 Collider[] others = Physics.Solids().Where(c => c != this && !c.transform.IsChildOf(transform)).ToArray();
-                Collider blocker = others.FirstOrDefault(c => c.bounds.Intersects(Shrunk()));
+                Collider blocker = others.FirstOrDefault(c => Physics.Overlaps(c, Shrunk()));
                 if (blocker == null) continue;
                 Bounds me = bounds, other = blocker.bounds;
                 Vector3 pos = transform.position, normal = Vector3.zero;
+                Vector3 up = Vector3.up;
+                float top = Physics.Top(blocker, me, ref up);
                 if (a == 1)
                 {
                     // the side it overlaps least is the side it is on: a body already sunk into a floor rises out of it
-                    if (step.y < 0 || other.max.y - me.min.y < me.max.y - other.min.y) { pos.y += other.max.y - me.min.y; flags |= CollisionFlags.Below; normal = Vector3.up; }
+                    if (step.y < 0 || top - me.min.y < me.max.y - other.min.y) { pos.y += top - me.min.y; flags |= CollisionFlags.Below; normal = up; }
+                    else if (blocker.Oriented) { pos.y -= step.y; flags |= CollisionFlags.Above; normal = Vector3.down; }
                     else { pos.y -= me.max.y - other.min.y; flags |= CollisionFlags.Above; normal = Vector3.down; }
                 }
-                else if (other.max.y - me.min.y <= stepOffset && !others.Any(c => c != blocker && c.bounds.Intersects(Shrunk(other.max.y - me.min.y))))
+                else if (Math.Max(0, top - me.min.y) <= stepOffset && !others.Any(c => c != blocker && Physics.Overlaps(c, Shrunk(Math.Max(0, top - me.min.y)))))
                 {
-                    pos.y += other.max.y - me.min.y; flags |= CollisionFlags.Below; normal = Vector3.up;
+                    pos.y += Math.Max(0, top - me.min.y); flags |= CollisionFlags.Below; normal = up;
                 }
                 else
                 {
@@ -160,7 +165,7 @@ namespace UnityEngine
                     normal[a] = -Mathf.Sign(step[a]);
                 }
                 transform.position = pos;
-                hits.Add(new ControllerColliderHit { controller = this, collider = blocker, point = other.ClosestPoint(me.center), normal = normal, moveDirection = motion.normalized, moveLength = motion.magnitude });
+                hits.Add(new ControllerColliderHit { controller = this, collider = blocker, point = blocker.ClosestPoint(me.center), normal = normal, moveDirection = motion.normalized, moveLength = motion.magnitude });
             }
             isGrounded = (flags & CollisionFlags.Below) != 0;
             collisionFlags = flags;
@@ -236,8 +241,16 @@ namespace UnityEngine
         internal static bool RayBox(Collider c, Vector3 origin, Vector3 dir, float maxDistance, float inflate, out RaycastHit hit)
         {
             hit = default;
-            Bounds b = c.bounds;
+            bool turned = c.Oriented;
+            Bounds b = turned ? c.LocalBox() : c.bounds;
             b.extents += Vector3.one * inflate;
+            Vector3 start = origin, way = dir;
+            if (turned)
+            {
+                // a turned box is crossed in its own space
+                origin = c.transform.InverseTransformPoint(start);
+                dir = c.transform.InverseTransformPoint(start + way) - origin;
+            }
             if (b.Contains(origin)) return false;
             float tmin = 0, tmax = maxDistance;
             Vector3 n = Vector3.zero;
@@ -252,8 +265,9 @@ namespace UnityEngine
                 if (tmin > tmax) return false;
             }
             // A swept sphere touches the collider itself at the point nearest its centre.
-            Vector3 at = origin + dir * tmin;
-            hit = new RaycastHit { collider = c, distance = tmin, point = inflate > 0 ? c.bounds.ClosestPoint(at) : at, normal = n };
+            Vector3 at = start + way * tmin;
+            if (turned) n = c.transform.TransformDirection(n).normalized;
+            hit = new RaycastHit { collider = c, distance = tmin, point = inflate > 0 ? c.ClosestPoint(at) : at, normal = n };
             return true;
         }
 
@@ -311,7 +325,44 @@ namespace UnityEngine
         }
 
         // ---- overlaps ----
-        static bool SphereTouches(Collider c, Vector3 p, float r) => (c.bounds.ClosestPoint(p) - p).sqrMagnitude <= r * r;
+        static bool SphereTouches(Collider c, Vector3 p, float r) => (c.ClosestPoint(p) - p).sqrMagnitude <= r * r;
+
+        /// <summary>Whether a collider meets a world box: its bounds, or for a turned box the separating axes of both.</summary>
+        internal static bool Overlaps(Collider c, Bounds box)
+        {
+            if (!c.Oriented) return c.bounds.Intersects(box);
+            Transform t = c.transform;
+            Bounds l = c.LocalBox();
+            Vector3 e = Vector3.Scale(l.extents, t.lossyScale), d = t.TransformPoint(l.center) - box.center;
+            Vector3[] own = { t.right, t.up, t.forward };
+            foreach (Vector3 a in new[] { Vector3.right, Vector3.up, Vector3.forward, own[0], own[1], own[2] })
+            {
+                float r = e.x * Math.Abs(Vector3.Dot(own[0], a)) + e.y * Math.Abs(Vector3.Dot(own[1], a)) + e.z * Math.Abs(Vector3.Dot(own[2], a))
+                    + box.extents.x * Math.Abs(a.x) + box.extents.y * Math.Abs(a.y) + box.extents.z * Math.Abs(a.z);
+                if (Math.Abs(Vector3.Dot(d, a)) > r) return false;
+            }
+            return true;
+        }
+
+        /// <summary>The height of a collider's top under a body's footprint (for a turned box, its highest point there, with its normal).</summary>
+        internal static float Top(Collider c, Bounds body, ref Vector3 normal)
+        {
+            if (!c.Oriented) return c.bounds.max.y;
+            float top = float.NegativeInfinity;
+            foreach (Vector3 o in new[] { Vector3.zero, new Vector3(1, 0, 1), new Vector3(1, 0, -1), new Vector3(-1, 0, 1), new Vector3(-1, 0, -1) })
+                if (RayBox(c, new Vector3(body.center.x + o.x * body.extents.x, body.max.y + 100, body.center.z + o.z * body.extents.z), Vector3.down, 200, 0, out RaycastHit h) && h.point.y > top)
+                {
+                    top = h.point.y;
+                    normal = h.normal;
+                }
+            Bounds l = c.LocalBox();
+            for (int i = 0; i < 8; i++)
+            {
+                Vector3 v = c.transform.TransformPoint(l.center + Vector3.Scale(l.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1)));
+                if (v.y > top && Math.Abs(v.x - body.center.x) <= body.extents.x && Math.Abs(v.z - body.center.z) <= body.extents.z) top = v.y;
+            }
+            return top == float.NegativeInfinity ? c.bounds.max.y : top;
+        }
         public static Collider[] OverlapSphere(Vector3 p, float radius) => OverlapSphere(p, radius, AllLayers);
         public static Collider[] OverlapSphere(Vector3 p, float radius, int mask, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) => Candidates(mask, q).Where(c => SphereTouches(c, p, radius)).ToArray();
         public static bool CheckSphere(Vector3 p, float radius) => CheckSphere(p, radius, DefaultRaycastLayers);

@@ -72,6 +72,26 @@ public class HeroMovesTests : World
     }
 
     [Fact]
+    public void ASlopeTooSteepToWalkSlidesTheHeroBackDown()
+    {
+        NewGame();
+        Hero.SetPosition(new Vector3(13, 0.5f, -14), Quaternion.Euler(0, 180, 0));
+        ReInput.SetAxis("Horizontal", 1);
+        bool slid = false;
+        for (int i = 0; i < 60; i++)
+        {
+            Engine.Frame();
+            slid |= Hero.GetState() == State.Slide;
+        }
+        ReInput.SetAxis("Horizontal", 0);
+        Run(1);
+        Assert.True(slid);
+        Assert.Equal(State.Run, Hero.GetState());
+        Assert.Equal(0.5f, Hero.transform.position.y, 2);
+        Assert.True(Hero.transform.position.x > 10.5f);
+    }
+
+    [Fact]
     public void WithoutFinsTheHeroDrownsAndComesBackOnTheLastGround()
     {
         NewGame();
