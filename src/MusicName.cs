@@ -1,5 +1,5 @@
 /// <summary>
-/// The flute's songs.
+/// The flute's songs. The hidden song, the wheel's fourth, is the one that lulls guards to sleep.
 /// </summary>
 public enum MusicName
 {
@@ -7,5 +7,5 @@ public enum MusicName
 	Grow,
 	DayNight,
 	Sleep,
-	Hidden,
+	Hidden = Sleep,
 }

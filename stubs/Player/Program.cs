@@ -65,6 +65,12 @@ public static class Player
                     Rewired.ReInput.SetAxis(rest.Substring(0, i), float.Parse(rest.Substring(i + 1), Inv));
                     break;
                 }
+            case "mouse":
+                {
+                    string[] xy = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    Input.mousePosition = new Vector3(float.Parse(xy[0], Inv), float.Parse(xy[1], Inv), 0);
+                    break;
+                }
             case "click": Click(rest); break;
             case "set":
                 {
@@ -141,7 +147,8 @@ public static class Player
         o.AppendLine("== screen at " + Time.time.ToString("F2", Inv) + " s");
         o.AppendLine("state: " + GameManager.GetGameState() + " / " + GameManager.GetInGameState()
             + (MasterManager.cutSceneManager != null && MasterManager.cutSceneManager.IsPlaying() ? ", cutscene playing" : "")
-            + (MasterManager.dialogPlayer != null && MasterManager.dialogPlayer.IsPlaying() ? ", dialog playing" : ""));
+            + (MasterManager.dialogPlayer != null && MasterManager.dialogPlayer.IsPlaying() ? ", dialog playing" : "")
+            + (GameObject.FindGameObjectWithTag("DayManager") is GameObject day ? ", time of day " + day.GetComponent<DayManager>().normalizedTime.ToString("F2", Inv) : ""));
         var scenes = new List<string>();
         for (int i = 0; i < SceneManager.sceneCount; i++) scenes.Add(SceneManager.GetSceneAt(i).name);
         o.AppendLine("scenes: " + string.Join(", ", scenes) + " (active " + SceneManager.GetActiveScene().name + ")");
@@ -152,6 +159,8 @@ public static class Player
         foreach (Image i in UnityEngine.Object.FindObjectsOfType<Image>())
             if (i.fillAmount < 1 && Shown(i.transform)) o.AppendLine("  " + PathOf(i.transform) + ": gauge " + i.fillAmount.ToString("F2", Inv));
         foreach (var (rect, text) in GUI.DrawnLabels) o.AppendLine("  [gui] " + text.Replace("\n", " / "));
+        var devices = SavedGame.Get().mechanics.Where(m => !m.Key.EndsWith("Powered")).Select(m => m.Key + " " + m.Value).ToArray();
+        if (devices.Length > 0) o.AppendLine("devices: " + string.Join(", ", devices));
         GameObject hero = MasterManager.player;
         if (hero)
         {

@@ -57,6 +57,8 @@ namespace UnityEngine
         public bool legacy = true;
         public AnimationEvent[] events = new AnimationEvent[0];
         public ClipConstant[] constants = new ClipConstant[0];
+        /// <summary>For an Animator's clip, the controller's transition into it: "Parameter=value"; it plays while that holds.</summary>
+        public string when;
     }
 
     public class TrackedReference { }
@@ -293,9 +295,20 @@ namespace UnityEngine
             foreach (Animator a in list) if (a.go != null && a.isActiveAndEnabled) a.Tick(Time.deltaTime);
         }
 
+        bool Holds(string condition)
+        {
+            string[] w = condition.Split('=');
+            return parameters.TryGetValue(w[0], out object v) && string.Equals(Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture), w[1], StringComparison.OrdinalIgnoreCase);
+        }
+
         void Tick(float dt)
         {
             if (layers.Count == 0 && !string.IsNullOrEmpty(entryState)) layers[0] = (entryState, 0);
+            // the controller's transitions: a clip whose condition holds plays; when none holds, the entry state comes back
+            AnimationClip next = clips.FirstOrDefault(c => c != null && c.when != null && Holds(c.when));
+            string current = layers.TryGetValue(0, out var cur) ? cur.name : entryState;
+            if (next != null && next.name != current) Play(next.name);
+            else if (next == null && clips.Any(c => c != null && c.when != null && c.name == current)) layers[0] = (entryState, 0);
             foreach (int l in layers.Keys.ToArray())
             {
                 var s = layers[l];

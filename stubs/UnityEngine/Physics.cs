@@ -402,11 +402,12 @@ namespace UnityEngine
                     Send(rb.gameObject, first ? "OnCollisionEnter" : "OnCollisionStay", hit);
                     if (own.Length > 0)
                         Send(other.gameObject, first ? "OnCollisionEnter" : "OnCollisionStay", new Collision { collider = own[0], relativeVelocity = -rb.velocity, contacts = hit.contacts });
-                    if (first)
-                    {
-                        rb.transform.position -= rb.velocity * dt;
-                        rb.velocity = Vector3.zero;
-                    }
+                }
+                // a body that meets a solid collider stays where it was: it rests on the ground
+                if (touching.Count > 0)
+                {
+                    rb.transform.position -= rb.velocity * dt;
+                    rb.velocity = Vector3.zero;
                 }
                 foreach (Collider gone in rb.contacts.Where(c => !touching.Contains(c)).ToArray())
                 {
