@@ -168,6 +168,7 @@ public static class Player
             HeroSaveData h = SavedGame.Get().hero;
             o.AppendLine("hero: at " + hero.transform.position.ToString("F2") + ", state " + state
                 + (state?.ToString() == "Run" && hero.GetComponentInChildren<Animator>().GetBool("IsCrouching") ? " (crouching)" : "")
+                + (state?.ToString() == "Run" && hero.GetComponentInChildren<Animator>().GetBool("IsFightIdle") ? " (guarding)" : "")
                 + ", swim force " + h.swimForce.ToString("F1", Inv) + ", life " + SavedGame.Get().hero.life + "/" + SavedGame.Get().hero.lifeMax + ", money " + SavedGame.Get().hero.money);
         }
         else o.AppendLine("hero: none");
