@@ -6,7 +6,8 @@ using System.Collections.Generic;
 /// and text in the dialog UI, steps on Fire1, proposes the activated answers, runs the actions of
 /// the line or answer taken, and records every line said in SavedGame.dialogs.
 /// Actions are space-separated: "Money n", "Story key", "LoadLevel level",
-/// "LoadLevelFrom level spawn", "Mission name", "MissionComplete name", "Item name", "Apple n";
+/// "LoadLevelFrom level spawn", "Mission name", "MissionComplete name", "Item name", "Apple n",
+/// "SellFlowers" (the flowers not yet sold, at MasterManager.flowerPrices);
 /// other words (Move, EnableBob...) are left to the callback.
 /// </summary>
 public class DialogPlayer : MonoBehaviour
@@ -36,9 +37,12 @@ public class DialogPlayer : MonoBehaviour
 		return playing;
 	}
 
+	/// <summary>
+	/// A line whose only next has no answer key goes on by itself, on Fire1.
+	/// </summary>
 	public bool IsProposingAnswers()
 	{
-		return playing && dialog.GetAnswersCount() > 0;
+		return playing && dialog.GetAnswersCount() > 0 && dialog.GetAnswerKey(0) != string.Empty;
 	}
 
 	public void Play(string dialogKey)
@@ -111,7 +115,7 @@ public class DialogPlayer : MonoBehaviour
 		ui.avatar.sprite = ui.GetAvatarSprite(character);
 
 		List<int> shown = dialog.GetActivatedAnswerIndices();
-		int n = dialog.GetAnswersCount() > 0 ? shown.Count : 0;
+		int n = IsProposingAnswers() ? shown.Count : 0;
 		ui.SetAnswerNb(n);
 		for (int i = 0; i < n; i++)
 		{
@@ -207,6 +211,13 @@ public class DialogPlayer : MonoBehaviour
 				case "Item":
 					hero.EnableItem(arg);
 					i++;
+					break;
+				case "SellFlowers":
+					hero.money += Utils.GetFlowerPrice();
+					foreach (KeyValuePair<string, int> flower in SavedGame.Get().flowers)
+					{
+						SavedGame.Get().soldFlowers[flower.Key] = flower.Value;
+					}
 					break;
 				case "Apple":
 					hero.EnableItem(ItemName.Apple);

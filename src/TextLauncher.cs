@@ -25,7 +25,7 @@ public class TextLauncher : MonoBehaviour
         return false;
     }
 
-    public bool IsReadable() { return (textName != string.Empty && IsPrerequisiteKeyOK()); }
+    public bool IsReadable() { return ((textName != string.Empty || spawnName != string.Empty) && IsPrerequisiteKeyOK()); }
 
     /// <summary>
     /// Text takes priority. If text is set but the prerequisite fails, nothing is played at all.
