@@ -159,6 +159,9 @@ public static class Player
         foreach (Image i in UnityEngine.Object.FindObjectsOfType<Image>())
             if (i.fillAmount < 1 && Shown(i.transform)) o.AppendLine("  " + PathOf(i.transform) + ": gauge " + i.fillAmount.ToString("F2", Inv));
         foreach (var (rect, text) in GUI.DrawnLabels) o.AppendLine("  [gui] " + text.Replace("\n", " / "));
+        GameObject musics = GameObject.FindGameObjectWithTag("MusicManager");
+        AudioSource loudest = musics ? musics.GetComponentsInChildren<AudioSource>().OrderByDescending(a => a.volume).FirstOrDefault(a => a.volume > 0.01f) : null;
+        if (loudest) o.AppendLine("music: " + loudest.name);
         var devices = SavedGame.Get().mechanics.Where(m => !m.Key.EndsWith("Powered")).Select(m => m.Key + " " + m.Value).ToArray();
         if (devices.Length > 0) o.AppendLine("devices: " + string.Join(", ", devices));
         GameObject hero = MasterManager.player;

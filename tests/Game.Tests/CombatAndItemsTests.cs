@@ -69,6 +69,9 @@ public class CombatAndItemsTests : World
         Assert.Null(GameObject.Find("thiefGuild/crate"));
         Assert.Equal("destroy", SavedGame.Get().items["thiefGuild/crate"]);
         Assert.Equal(State.Run, Hero.GetState());
+        // the crate may drop something, whose first pickup speaks
+        while (MasterManager.dialogPlayer.IsPlaying()) Tap("Fire1");
+        Run(3);
 
         Hold("Fire1", 1.5f);
         Assert.Equal(State.Slash, Hero.GetState());
