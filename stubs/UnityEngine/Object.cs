@@ -196,7 +196,8 @@ namespace UnityEngine
         public Component GetComponent(string type) => go.GetComponent(type);
         public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
-        public T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+        /// <summary>The object's own component comes first, even while it is inactive; then its active children's.</summary>
+        public T GetComponentInChildren<T>(bool includeInactive) => go.components.OfType<T>().Concat(GetComponentsInChildren<T>(includeInactive)).FirstOrDefault();
         public T GetComponentInParent<T>()
         {
             for (Transform t = transform; t != null; t = t.parentRef)

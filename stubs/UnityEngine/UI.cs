@@ -219,4 +219,5 @@ namespace UnityEngine.UI
     }
 
     public abstract class LayoutGroup : UIBehaviour { }
+    public class GridLayoutGroup : LayoutGroup { }
 }

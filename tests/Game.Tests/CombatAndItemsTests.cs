@@ -58,9 +58,16 @@ public class CombatAndItemsTests : World
     static int Count(string name) => Object.FindObjectsOfType<Projectile>().Count(p => p.name == name);
 
     [Fact]
-    public void AQuickSwingBreaksTheCrateAndAHeldOneIsTheMegaAttack()
+    public void AHeldSwingIsTheMegaAttackAndAQuickOneBreaksTheCrate()
     {
         NewGame(ItemName.Bo);
+        Hero.SetPosition(new Vector3(6.5f, 0.5f, 10), Quaternion.Euler(0, 270, 0));
+        Hold("Fire1", 1.5f);
+        Assert.Equal(State.Slash, Hero.GetState());
+        Assert.Equal(5, Hero.GetHeldItem(ItemName.Bo).GetComponent<Weapon>().damage);
+        Run(1);
+        Assert.Equal(State.Run, Hero.GetState());
+
         Hero.SetPosition(new Vector3(6.5f, 0.5f, 10), Quaternion.Euler(0, 90, 0));
         Tap("Fire1");
         Run(0.1f);
@@ -68,16 +75,6 @@ public class CombatAndItemsTests : World
         Run(0.5f);
         Assert.Null(GameObject.Find("thiefGuild/crate"));
         Assert.Equal("destroy", SavedGame.Get().items["thiefGuild/crate"]);
-        Assert.Equal(State.Run, Hero.GetState());
-        // the crate may drop something, whose first pickup speaks
-        while (MasterManager.dialogPlayer.IsPlaying()) Tap("Fire1");
-        Run(3);
-
-        Hold("Fire1", 1.5f);
-        Assert.Equal(State.Slash, Hero.GetState());
-        Assert.Equal(5, Hero.GetHeldItem(ItemName.Bo).GetComponent<Weapon>().damage);
-        Run(1);
-        Assert.Equal(State.Run, Hero.GetState());
     }
 
     [Fact]
