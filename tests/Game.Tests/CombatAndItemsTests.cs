@@ -11,14 +11,11 @@ using State = MainCharacterControl.State;
 /// </summary>
 public class CombatAndItemsTests : World
 {
-    static MainCharacterControl Hero => MasterManager.playerControl;
     static HeroSaveData Saved => SavedGame.Get().hero;
 
     static void NewGame(params ItemName[] items)
     {
-        Boot();
-        Click("mainMenu/buttons/play");
-        Run(10);
+        World.NewGame();
         foreach (ItemName i in items) Saved.EnableItem(i);
     }
 
@@ -28,14 +25,6 @@ public class CombatAndItemsTests : World
         Run(seconds);
         ReInput.Release(action);
         Run(0.1f);
-    }
-
-    static void Tap(string action)
-    {
-        ReInput.Press(action);
-        Engine.Frame();
-        ReInput.Release(action);
-        Engine.Frame();
     }
 
     /// <summary>Opens the wheel and clicks with the mouse at that angle from the screen's centre.</summary>

@@ -10,14 +10,6 @@ using State = MainCharacterControl.State;
 /// </summary>
 public class HeroMovesTests : World
 {
-    static MainCharacterControl Hero => MasterManager.playerControl;
-
-    static void NewGame()
-    {
-        Boot();
-        Click("mainMenu/buttons/play");
-        Run(10);
-    }
 
     static void Walk(float vertical, float seconds)
     {

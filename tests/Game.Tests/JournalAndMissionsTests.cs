@@ -10,23 +10,7 @@ using Xunit;
 /// </summary>
 public class JournalAndMissionsTests : World
 {
-    static MainCharacterControl Hero => MasterManager.playerControl;
     static SavedGame Save => SavedGame.Get();
-
-    static void NewGame()
-    {
-        Boot();
-        Click("mainMenu/buttons/play");
-        Run(10);
-    }
-
-    static void Tap(string action)
-    {
-        ReInput.Press(action);
-        Engine.Frame();
-        ReInput.Release(action);
-        Run(0.2f);
-    }
 
     static string Text(string path) => UI(path).GetComponent<Text>().text;
 

@@ -8,7 +8,7 @@ public class SaveLoadAndPauseTests : World
 {
     const string Slot0 = "saveMenu/Scroll View/Viewport/Content/slot0";
 
-    static void NewGame()
+    static new void NewGame()
     {
         Boot();
         Click("mainMenu/buttons/play");

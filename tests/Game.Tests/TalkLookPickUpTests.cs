@@ -10,31 +10,7 @@ using Xunit;
 /// </summary>
 public class TalkLookPickUpTests : World
 {
-    static MainCharacterControl Hero => MasterManager.playerControl;
     static SavedGame Save => SavedGame.Get();
-
-    static void NewGame()
-    {
-        Boot();
-        Click("mainMenu/buttons/play");
-        Run(10);
-    }
-
-    static void Tap(string action)
-    {
-        ReInput.Press(action);
-        Engine.Frame();
-        ReInput.Release(action);
-        Run(0.2f);
-    }
-
-    /// <summary>Puts the hero at x, z facing +z and presses Fire1 there.</summary>
-    static void ActAt(float x, float z)
-    {
-        Hero.SetPosition(new Vector3(x, 0.5f, z), Quaternion.identity);
-        Run(0.2f);
-        Tap("Fire1");
-    }
 
     static string Line => UIManager.Get().dialogLine.text;
 

@@ -37,6 +37,33 @@ public abstract class World : IDisposable
         Run(3);
     }
 
+    protected static MainCharacterControl Hero => MasterManager.playerControl;
+
+    /// <summary>A new game from the title, into thiefGuild, the intro played.</summary>
+    protected static void NewGame()
+    {
+        Boot();
+        Click("mainMenu/buttons/play");
+        Run(10);
+    }
+
+    /// <summary>An action pressed for one frame, then a little time.</summary>
+    protected static void Tap(string action)
+    {
+        Rewired.ReInput.Press(action);
+        Engine.Frame();
+        Rewired.ReInput.Release(action);
+        Run(0.2f);
+    }
+
+    /// <summary>Puts the hero at x, z facing +z and presses Fire1 there.</summary>
+    protected static void ActAt(float x, float z)
+    {
+        Hero.SetPosition(new Vector3(x, 0.5f, z), Quaternion.identity);
+        Run(0.2f);
+        Tap("Fire1");
+    }
+
     /// <summary>The object at a path under the UI, which the UIManager prefab puts under the master manager.</summary>
     protected static GameObject UI(string path) => GameObject.Find("masterManager/uiManager(Clone)/" + path);
 
