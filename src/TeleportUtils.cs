@@ -47,16 +47,31 @@ public static class TeleportUtils
 			return;
 		}
 		teleportList.RemoveAll(go => !go);
-		// A registered object parented to another one moves with its parent.
+		// What carries the hero (the turtle he rides) moves with him; a registered object
+		// parented to another one moves with its parent; a turtle moves itself, trails and all.
+		GameObject carrier = player.transform.root.gameObject;
 		foreach (GameObject go in teleportList)
 		{
-			if (go.transform.parent == null && go != player)
+			if (go.transform.parent == null && go != carrier)
 			{
-				go.transform.position += shift;
+				Move(go, shift);
 			}
 		}
-		player.transform.position += shift;
+		Move(carrier, shift);
 		Debug.Log("Teleport " + shift);
+	}
+
+	static void Move(GameObject go, Vector3 shift)
+	{
+		TurtleControl turtle = go.GetComponent<TurtleControl>();
+		if (turtle != null)
+		{
+			turtle.Teleport(shift);
+		}
+		else
+		{
+			go.transform.position += shift;
+		}
 	}
 
 	public static List<GameObject> GetNearbyTurtleList()

@@ -164,6 +164,7 @@ public static class Player
         if (loudest) o.AppendLine("music: " + loudest.name);
         var devices = SavedGame.Get().mechanics.Where(m => !m.Key.EndsWith("Powered")).Select(m => m.Key + " " + m.Value).ToArray();
         if (devices.Length > 0) o.AppendLine("devices: " + string.Join(", ", devices));
+        foreach (BoatControl boat in UnityEngine.Object.FindObjectsOfType<BoatControl>()) o.AppendLine("boat: at " + boat.transform.position.ToString("F2"));
         GameObject hero = MasterManager.player;
         if (hero)
         {

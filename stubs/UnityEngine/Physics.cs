@@ -393,7 +393,7 @@ namespace UnityEngine
                 var touching = new HashSet<Collider>();
                 foreach (Collider mine in own)
                     foreach (Collider other in all)
-                        if (!other.isTrigger && other.Live && other.attachedRigidbody != rb && mine.bounds.Intersects(other.bounds)) touching.Add(other);
+                        if (!other.isTrigger && other.Live && other.attachedRigidbody != rb && !other.transform.IsChildOf(rb.transform) && mine.bounds.Intersects(other.bounds)) touching.Add(other);
                 foreach (Collider other in touching)
                 {
                     Vector3 normal = (rb.transform.position - other.bounds.ClosestPoint(rb.transform.position)).normalized;
