@@ -37,6 +37,7 @@ namespace UnityEngine
             Resources.ClearCache();
             PlayerPrefs.Reload();
             Physics.Reset();
+            Random.InitState(1);
         }
 
         internal static void Register(GameObject go) { if (!objects.Contains(go)) objects.Add(go); }
