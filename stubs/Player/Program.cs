@@ -165,6 +165,9 @@ public static class Player
         var devices = SavedGame.Get().mechanics.Where(m => !m.Key.EndsWith("Powered")).Select(m => m.Key + " " + m.Value).ToArray();
         if (devices.Length > 0) o.AppendLine("devices: " + string.Join(", ", devices));
         foreach (BoatControl boat in UnityEngine.Object.FindObjectsOfType<BoatControl>()) o.AppendLine("boat: at " + boat.transform.position.ToString("F2"));
+        foreach (TextMesh t in UnityEngine.Object.FindObjectsOfType<TextMesh>())
+            if (!string.IsNullOrEmpty(t.text) && t.transform.lossyScale.x > 0.01f) o.AppendLine("  [bubble] " + t.text);
+        foreach (Ia ia in UnityEngine.Object.FindObjectsOfType<Ia>()) o.AppendLine("enemy: " + ia.name + " at " + ia.transform.position.ToString("F2") + ", " + ia.GetState());
         GameObject hero = MasterManager.player;
         if (hero)
         {

@@ -35,6 +35,8 @@ namespace UnityEngine
         public string type;
         public string property;
         public string value;
+        /// <summary>The clip's time from which the value holds (a step in the curve).</summary>
+        public float at;
 
         internal void Apply(GameObject root)
         {
@@ -44,6 +46,8 @@ namespace UnityEngine
             var p = c.GetType().GetProperty(property);
             var f = c.GetType().GetField(property);
             Type vt = p?.PropertyType ?? f?.FieldType;
+            // a curve named as an Animator parameter drives that parameter
+            if (vt == null && c is Animator a) a.SetFloat(property, float.Parse(value, System.Globalization.CultureInfo.InvariantCulture));
             if (vt == null) return;
             object v = vt == typeof(bool) ? bool.Parse(value) : Convert.ChangeType(value, vt, System.Globalization.CultureInfo.InvariantCulture);
             if (p != null) p.SetValue(c, v); else f.SetValue(c, v);
@@ -256,7 +260,7 @@ namespace UnityEngine
             int l = Math.Max(0, layer);
             float t = float.IsNegativeInfinity(normalizedTime) ? 0 : normalizedTime * ClipLength(state);
             layers[l] = (state, t);
-            ApplyConstants(state);
+            ApplyConstants(state, t);
         }
         public void CrossFade(string state, float duration) => Play(state, 0, 0);
         public void CrossFade(string state, float duration, int layer) => Play(state, layer, 0);
@@ -265,10 +269,10 @@ namespace UnityEngine
         public void CrossFadeInFixedTime(string state, float duration, int layer) => Play(state, layer, 0);
 
         /// <summary>The state's clip writes its animated values, on entry and every frame it plays.</summary>
-        void ApplyConstants(string state)
+        void ApplyConstants(string state, float time)
         {
             AnimationClip c = clips.FirstOrDefault(x => x != null && x.name == state);
-            if (c != null) foreach (ClipConstant k in c.constants) k.Apply(gameObject);
+            if (c != null) foreach (ClipConstant k in c.constants) if (k.at <= time) k.Apply(gameObject);
         }
 
         float ClipLength(string state) => clips.FirstOrDefault(c => c != null && c.name == state)?.length ?? 1;
@@ -315,7 +319,7 @@ namespace UnityEngine
                 float before = s.time;
                 layers[l] = (s.name, s.time + dt * speed);
                 AnimationClip c = clips.FirstOrDefault(x => x != null && x.name == s.name);
-                ApplyConstants(s.name);
+                ApplyConstants(s.name, layers[l].time);
                 if (c != null && fireEvents && c.length > 0)
                     foreach (AnimationEvent e in c.events)
                         if (e.time > Mathf.Repeat(before, c.length) && e.time <= Mathf.Repeat(before, c.length) + dt * speed)

@@ -394,19 +394,26 @@ namespace UnityEngine
                 foreach (Collider mine in own)
                     foreach (Collider other in all)
                         if (!other.isTrigger && other.Live && other.attachedRigidbody != rb && !other.transform.IsChildOf(rb.transform) && mine.bounds.Intersects(other.bounds)) touching.Add(other);
+                Vector3 middle = own.Length > 0 ? own[0].bounds.center : rb.transform.position;
                 foreach (Collider other in touching)
                 {
-                    Vector3 normal = (rb.transform.position - other.bounds.ClosestPoint(rb.transform.position)).normalized;
-                    var hit = new Collision { collider = other, relativeVelocity = rb.velocity, contacts = new[] { new ContactPoint { point = other.bounds.ClosestPoint(rb.transform.position), normal = normal, otherCollider = other } } };
+                    Vector3 normal = (middle - other.bounds.ClosestPoint(middle)).normalized;
+                    var hit = new Collision { collider = other, relativeVelocity = rb.velocity, contacts = new[] { new ContactPoint { point = other.bounds.ClosestPoint(middle), normal = normal, otherCollider = other } } };
                     bool first = rb.contacts.Add(other);
                     Send(rb.gameObject, first ? "OnCollisionEnter" : "OnCollisionStay", hit);
                     if (own.Length > 0)
                         Send(other.gameObject, first ? "OnCollisionEnter" : "OnCollisionStay", new Collision { collider = own[0], relativeVelocity = -rb.velocity, contacts = hit.contacts });
                 }
                 // a body that meets a solid collider stays where it was: it rests on the ground
+                // and slides on it: its level move stays unless that runs into something
                 if (touching.Count > 0)
                 {
                     rb.transform.position -= rb.velocity * dt;
+                    Vector3 level = new Vector3(rb.velocity.x, 0, rb.velocity.z) * dt;
+                    rb.transform.position += level;
+                    if (own.Any(mine => all.Any(other => !other.isTrigger && other.Live && other.attachedRigidbody != rb && !other.transform.IsChildOf(rb.transform)
+                        && new Bounds(mine.bounds.center + 0.05f * Vector3.up, mine.bounds.size).Intersects(other.bounds))))
+                        rb.transform.position -= level;
                     rb.velocity = Vector3.zero;
                 }
                 foreach (Collider gone in rb.contacts.Where(c => !touching.Contains(c)).ToArray())

@@ -47,19 +47,23 @@ public class CombatAndItemsTests : World
     static int Count(string name) => Object.FindObjectsOfType<Projectile>().Count(p => p.name == name);
 
     [Fact]
-    public void AHeldSwingIsTheMegaAttackAndAQuickOneBreaksTheCrate()
+    public void AHeldSwingIsTheMegaAttack()
     {
         NewGame(ItemName.Bo);
-        Hero.SetPosition(new Vector3(6.5f, 0.5f, 10), Quaternion.Euler(0, 270, 0));
+        Hero.SetPosition(new Vector3(2.5f, 0.5f, 10), Quaternion.Euler(0, 270, 0));
         Hold("Fire1", 1.5f);
         Assert.Equal(State.Slash, Hero.GetState());
         Assert.Equal(5, Hero.GetHeldItem(ItemName.Bo).GetComponent<Weapon>().damage);
         Run(1);
         Assert.Equal(State.Run, Hero.GetState());
+    }
 
+    [Fact]
+    public void AQuickSwingBreaksTheCrate()
+    {
+        NewGame(ItemName.Bo);
         Hero.SetPosition(new Vector3(6.5f, 0.5f, 10), Quaternion.Euler(0, 90, 0));
         Tap("Fire1");
-        Run(0.1f);
         Assert.Equal(State.Slash, Hero.GetState());
         Run(0.5f);
         Assert.Null(GameObject.Find("thiefGuild/crate"));
@@ -153,5 +157,21 @@ public class CombatAndItemsTests : World
         Run(1.1f);
         Assert.Equal(1, SavedGame.Get().mechanics["thiefGuild/growingTree"]);
         Assert.Equal("Climbable", GameObject.Find("thiefGuild/growingTree").tag);
+    }
+
+    [Fact]
+    public void TheSleepSongPutsAGuardOnItsRoundsToSleep()
+    {
+        NewGame(ItemName.Flute);
+        SavedGame.Get().inventory["musicHidden"] = 1;
+        SavedGame.Get().controls.secondary = ItemName.Flute;
+        Ia guard = GameObject.Find("thiefGuild/guard").GetComponent<Ia>();
+        Hero.SetPosition(guard.transform.position - 5 * guard.transform.forward, guard.transform.rotation);
+        Tap("Fire2");
+        Run(0.2f);
+        Wheel(-90);
+        Assert.Equal(MusicName.Sleep, SavedGame.Get().controls.music);
+        Run(1.1f);
+        Assert.Equal(Ia.State.Sleep, guard.GetState());
     }
 }
