@@ -40,6 +40,9 @@ public class TutorialManager : MonoBehaviour
         if (player)
         {
             playerControl = player.GetComponent<MainCharacterControl>();
+            // Each step sets the limits it needs every frame; a new step starts without the last one's.
+            playerControl.enableMove = true;
+            playerControl.enableAct = true;
         }
         if (!SavedGame.Get().story.ContainsKey("tutorial1"))
         {

@@ -158,7 +158,7 @@ public static class Player
             if (!string.IsNullOrEmpty(t.text) && Shown(t.transform)) o.AppendLine("  " + PathOf(t.transform) + ": " + t.text.Replace("\n", " / "));
         foreach (Image i in UnityEngine.Object.FindObjectsOfType<Image>())
             if (i.fillAmount < 1 && Shown(i.transform)) o.AppendLine("  " + PathOf(i.transform) + ": gauge " + i.fillAmount.ToString("F2", Inv));
-        foreach (var (rect, text) in GUI.DrawnLabels) o.AppendLine("  [gui] " + text.Replace("\n", " / "));
+        foreach (string text in GUI.DrawnLabels.Select(l => l.text).Distinct()) o.AppendLine("  [gui] " + text.Replace("\n", " / "));
         GameObject musics = GameObject.FindGameObjectWithTag("MusicManager");
         AudioSource loudest = musics ? musics.GetComponentsInChildren<AudioSource>().OrderByDescending(a => a.volume).FirstOrDefault(a => a.volume > 0.01f) : null;
         if (loudest) o.AppendLine("music: " + loudest.name);

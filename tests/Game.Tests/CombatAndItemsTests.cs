@@ -165,7 +165,7 @@ public class CombatAndItemsTests : World
         NewGame(ItemName.Flute);
         SavedGame.Get().inventory["musicHidden"] = 1;
         SavedGame.Get().controls.secondary = ItemName.Flute;
-        Ia guard = GameObject.Find("thiefGuild/guard").GetComponent<Ia>();
+        Ia guard = GameObject.Find("thiefGuild/bob").GetComponent<Ia>();
         Hero.SetPosition(guard.transform.position - 5 * guard.transform.forward, guard.transform.rotation);
         Tap("Fire2");
         Run(0.2f);

@@ -18,6 +18,7 @@ public class TalkLookPickUpTests : World
     public void MasterJoshSpeaksByTheStoryAndSellsALesson()
     {
         NewGame();
+        Save.story.Remove("tutorialFinished");
         ActAt(-4, 23.2f);
         Assert.True(MasterManager.dialogPlayer.IsPlaying());
         Assert.Equal("masterJoshFollowBoris", Line);

@@ -103,6 +103,7 @@ public class TurtleBoatEagleTests : World
     public void TheEagleCatchesAFallInTheTutorialAndSetsTheHeroDown()
     {
         NewGame();
+        SavedGame.Get().story.Remove("tutorialFinished");
         Hero.SetPosition(new Vector3(-80, 0.5f, -33), Quaternion.Euler(0, 180, 0));
         Run(0.3f);
         ReInput.SetAxis("Vertical", 1);

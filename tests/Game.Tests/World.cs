@@ -39,11 +39,12 @@ public abstract class World : IDisposable
 
     protected static MainCharacterControl Hero => MasterManager.playerControl;
 
-    /// <summary>A new game from the title, into thiefGuild, the intro played.</summary>
+    /// <summary>A new game from the title, into thiefGuild, with the tutorial marked finished before the level loads (as the debug keys F6 and Keypad0 mark it).</summary>
     protected static void NewGame()
     {
         Boot();
         Click("mainMenu/buttons/play");
+        SavedGame.Get().story["tutorialFinished"] = string.Empty;
         Run(10);
     }
 

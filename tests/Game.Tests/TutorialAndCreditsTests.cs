@@ -1,0 +1,98 @@
+using System.Linq;
+using Rewired;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>
+/// The tutorial in thiefGuildTutorial000 (masterJosh tagged Instructor in thiefGuild), the Bo
+/// lesson in boDungeon, the credits (README, scene stand-ins).
+/// </summary>
+public class TutorialAndCreditsTests : World
+{
+    static bool Said(string key) => SavedGame.Get().dialogs.ContainsKey(key);
+
+    static bool Loaded(string scene) => Enumerable.Range(0, SceneManager.sceneCount).Any(i => SceneManager.GetSceneAt(i).name == scene);
+
+    [Fact]
+    public void ANewGameWalksTheTutorialFromLookingAtTheMasterToItsEnd()
+    {
+        Boot();
+        Click("mainMenu/buttons/play");
+        Run(5.5f);
+        Tap("Fire1");
+        Tap("Fire1");
+        Run(3);
+        Assert.True(Loaded("thiefGuildTutorial000"));
+
+        // See: moving instead of looking is a fault; looking at him two seconds passes
+        ReInput.SetAxis("Horizontal", 1);
+        Run(0.2f);
+        ReInput.SetAxis("Horizontal", 0);
+        Assert.True(Said("tuto01Fail1"));
+        Assert.Equal(new Vector3(4, 0.5f, 10), Hero.transform.position);
+        Tap("Fire1");
+        ReInput.SetAxis("Mouse X", -1);
+        Run(1);
+        ReInput.SetAxis("Mouse X", 0);
+        Run(3);
+        Assert.True(Said("tuto01WellDone"));
+        Tap("Fire1");
+        Run(4);
+        Assert.True(SavedGame.Get().story.ContainsKey("tutorial1"));
+
+        // Run, then RunAndSee and Climb, each from the story keys after its reload
+        Hero.SetPosition(new Vector3(-3, 0.5f, 23), Quaternion.Euler(0, 315, 0));
+        Run(0.5f);
+        foreach (string key in new[] { "tuto02WellDone", "tuto03WellDone", "tuto04WellDone" })
+        {
+            Assert.True(Said(key), key);
+            Tap("Fire1");
+            Run(4.5f);
+        }
+        Assert.True(SavedGame.Get().story.ContainsKey("tutorialFinished"));
+        Assert.False(Loaded("thiefGuildTutorial000"));
+        Assert.Equal(GameManager.InGameState.Play, GameManager.GetInGameState());
+    }
+
+    [Fact]
+    public void AfterTheTutorialTheBoughtBoLessonIsTheStepAndEndsWhenBobSleeps()
+    {
+        NewGame();
+        foreach (string key in new[] { "tutorial1", "tutorial2", "tutorial3", "tutorial4", "tutorialBoToDo" })
+            SavedGame.Get().story[key] = "Done";
+        StoryManager.Get().LoadLevel("boDungeon");
+        Run(4);
+        Ia bob = GameObject.Find("boDungeon/bob").GetComponent<Ia>();
+        Assert.True(bob.keepCalm);
+
+        ActAt(0, 23);
+        Assert.True(Said("tutoBoTakeBo"));
+        Tap("Fire1");
+        Tap("Fire1");
+        Assert.False(bob.keepCalm);
+        Assert.True(SavedGame.Get().hero.items[(int)ItemName.Bo].enabled);
+
+        Hero.SetPosition(new Vector3(-4, 0.5f, 33), Quaternion.identity);
+        Run(0.2f);
+        Tap("Fire1");
+        Run(2.5f);
+        Assert.Equal(Ia.State.Sleep, bob.GetState());
+        Assert.True(Said("tutoBoWellDone"));
+        Tap("Fire1");
+        Assert.True(SavedGame.Get().story.ContainsKey("tutorialBoDone"));
+    }
+
+    [Fact]
+    public void TheCreditsScrollAndFire1ReturnsToTheTitle()
+    {
+        NewGame();
+        StoryManager.Get().LoadLevel("credits");
+        Run(4);
+        Assert.Contains(GUI.DrawnLabels, l => l.text == "Program");
+        Tap("Fire1");
+        Run(4);
+        Assert.Equal(GameManager.GameState.Menu, GameManager.GetGameState());
+        Assert.True(UI("mainMenu").activeInHierarchy);
+    }
+}
