@@ -1,0 +1,64 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Guards (Ia) in the thiefGuild stand-in: bob on his rounds from (40, 0.5, 6) to (40, 0.5, 18),
+/// the arena at (-30, 0.5, 46) and its switch (README, scene stand-ins).
+/// </summary>
+public class EnemiesTests : World
+{
+    static Ia Bob => GameObject.Find("thiefGuild/bob").GetComponent<Ia>();
+
+    [Fact]
+    public void BobOnHisRoundsSpotsTheHeroTracksAndFightsHim()
+    {
+        NewGame();
+        Vector3 start = Bob.transform.position;
+        Run(2);
+        Assert.Equal(Ia.State.Normal, Bob.GetState());
+        Assert.True(Vector3.Distance(start, Bob.transform.position) > 1);
+
+        Hero.SetPosition(Bob.transform.position + 8 * Bob.transform.forward, Quaternion.identity);
+        Run(0.8f);
+        Assert.Equal(Ia.State.Track, Bob.GetState());
+        Run(8);
+        Assert.True(SavedGame.Get().hero.life < SavedGame.Get().hero.lifeMax);
+    }
+
+    [Fact]
+    public void AHitFromBehindKnocksAnUnwaryGuardOutAndHeDropsAnItem()
+    {
+        NewGame();
+        foreach (ItemName i in new[] { ItemName.Bo, ItemName.Arrow, ItemName.Bomb }) SavedGame.Get().hero.EnableItem(i);
+        Run(2);
+        Hero.SetPosition(Bob.transform.position - 0.9f * Bob.transform.forward, Bob.transform.rotation);
+        Tap("Fire1");
+        Run(0.5f);
+        Assert.Equal(Ia.State.Sleep, Bob.GetState());
+        Assert.True(SavedGame.Get().story.ContainsKey("thiefGuild/bob"));
+        // the drop falls at the hero's feet and he picks it up: a first pickup speaks
+        Assert.Contains(new[] { "apple", "magnetite", "arrows", "bomb" }, k => SavedGame.Get().dialogs.ContainsKey(k));
+    }
+
+    [Fact]
+    public void ANoiseMakesAGuardOnHisRoundsWonder()
+    {
+        NewGame();
+        Run(1);
+        Utils.Instantiate("Prefabs/Utils/SoundEcho", Bob.transform.position + 4 * Vector3.right, Quaternion.identity);
+        Run(0.5f);
+        Assert.Equal(Ia.State.Wonder, Bob.GetState());
+    }
+
+    [Fact]
+    public void TheArenaSwitchedOnSendsAWaveOfSixPirates()
+    {
+        NewGame();
+        ActAt(-30, 35);
+        Run(10);
+        Ia[] pirates = Object.FindObjectsOfType<Ia>().Where(i => i.name.StartsWith("pirate")).ToArray();
+        Assert.Equal(6, pirates.Length);
+        Assert.All(pirates, p => Assert.NotEqual(Ia.State.Normal, p.GetState()));
+    }
+}
