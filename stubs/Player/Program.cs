@@ -168,6 +168,8 @@ public static class Player
         foreach (TextMesh t in UnityEngine.Object.FindObjectsOfType<TextMesh>())
             if (!string.IsNullOrEmpty(t.text) && t.transform.lossyScale.x > 0.01f) o.AppendLine("  [bubble] " + t.text);
         foreach (Ia ia in UnityEngine.Object.FindObjectsOfType<Ia>()) o.AppendLine("enemy: " + ia.name + " at " + ia.transform.position.ToString("F2") + ", " + ia.GetState());
+        foreach (MonoBehaviour m in UnityEngine.Object.FindObjectsOfType<WaterBombRobot>().Concat<MonoBehaviour>(UnityEngine.Object.FindObjectsOfType<PirateFleeingShip>()))
+            o.AppendLine("enemy: " + m.name + " at " + m.transform.position.ToString("F2"));
         GameObject hero = MasterManager.player;
         if (hero)
         {

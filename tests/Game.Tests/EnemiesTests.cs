@@ -61,4 +61,19 @@ public class EnemiesTests : World
         Assert.Equal(6, pirates.Length);
         Assert.All(pirates, p => Assert.NotEqual(Ia.State.Normal, p.GetState()));
     }
+
+    [Fact]
+    public void TheFleeingShipSendsRobotsAtTheSwimmingHeroAndTheyBlowUpOnHim()
+    {
+        NewGame();
+        SavedGame.Get().hero.EnableItem(ItemName.Fins);
+        StoryManager.Get().LoadLevel("greenIsland");
+        Run(4);
+        Hero.SetPosition(new Vector3(45, -1.3f, 18), Quaternion.identity);
+        Run(3);
+        Assert.Equal(MainCharacterControl.State.Swim, Hero.GetState());
+        Assert.NotEmpty(Object.FindObjectsOfType<WaterBombRobot>());
+        Run(8);
+        Assert.True(SavedGame.Get().hero.life < SavedGame.Get().hero.lifeMax);
+    }
 }
