@@ -129,9 +129,14 @@ namespace UnityEngine
     {
         public bool enabled = true;
         public Material sharedMaterial;
-        public Material[] sharedMaterials { get => sharedMaterial != null ? new[] { sharedMaterial } : new Material[0]; set => sharedMaterial = value != null && value.Length > 0 ? value[0] : null; }
+        [SerializeField] Material[] moreMaterials = new Material[0]; // the materials after the first
+        public Material[] sharedMaterials
+        {
+            get => sharedMaterial != null ? new[] { sharedMaterial }.Concat(moreMaterials).ToArray() : new Material[0];
+            set { sharedMaterial = value != null && value.Length > 0 ? value[0] : null; moreMaterials = value != null && value.Length > 1 ? value.Skip(1).ToArray() : new Material[0]; }
+        }
         public Material material { get { if (sharedMaterial == null) sharedMaterial = new Material(); return sharedMaterial; } set => sharedMaterial = value; }
-        public Material[] materials { get => new[] { material }; set => sharedMaterials = value; }
+        public Material[] materials { get => new[] { material }.Concat(moreMaterials).ToArray(); set => sharedMaterials = value; }
         public bool receiveShadows = true;
         public Rendering.ShadowCastingMode shadowCastingMode;
         public int sortingOrder;

@@ -76,6 +76,9 @@ public class TutorialAndCreditsTests : World
         Hero.SetPosition(new Vector3(-4, 0.5f, 33), Quaternion.identity);
         Run(0.2f);
         Tap("Fire1");
+        Run(0.5f);
+        // bob's drop may fall to the hero, whose first pickup of it speaks and holds the lesson
+        if (MasterManager.dialogPlayer.IsPlaying()) Tap("Fire1");
         Run(2.5f);
         Assert.Equal(Ia.State.Sleep, bob.GetState());
         Assert.True(Said("tutoBoWellDone"));

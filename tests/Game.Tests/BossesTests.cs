@@ -1,0 +1,40 @@
+using UnityEngine;
+using Xunit;
+using GuardianState = LavaGuardian.State;
+
+/// <summary>
+/// The bosses in their stand-ins: the lava guardian at (-30, 0.5, -60) in thiefGuild, woken when
+/// the hero comes within 25 m (README, scene stand-ins).
+/// </summary>
+public class BossesTests : World
+{
+    [Fact]
+    public void TheLavaGuardianRisesAsTheHeroComesAndFallsAfterThreeHitsOnItsWeakSpot()
+    {
+        NewGame();
+        LavaGuardian guardian = GameObject.Find("thiefGuild/lavaGuardian").GetComponent<LavaGuardian>();
+        Collider weakSpot = GameObject.Find("thiefGuild/lavaGuardian/lavaGuardian/damage").GetComponent<Collider>();
+        Run(1);
+        Assert.Equal(GuardianState.CutsceneWait, guardian.GetState());
+        Assert.False(weakSpot.enabled);
+
+        Hero.SetPosition(new Vector3(-30, 0.5f, -38), Quaternion.Euler(0, 180, 0));
+        Run(2);
+        Assert.Equal(GuardianState.Fight, guardian.GetState());
+        for (int hit = 1; hit <= 3; hit++)
+        {
+            Assert.True(weakSpot.enabled);
+            guardian.Damage(weakSpot, weakSpot.transform.position, Projectile.ProjectileType.Stone);
+            if (hit < 3)
+            {
+                Assert.Equal(GuardianState.Dive, guardian.GetState());
+                Run(0.5f);
+                Assert.False(weakSpot.enabled);
+                Run(10);
+            }
+        }
+        Assert.Equal(GuardianState.Happy, guardian.GetState());
+        Run(0.2f);
+        Assert.True(MasterManager.cutSceneManager.IsPlaying());
+    }
+}
