@@ -30,8 +30,18 @@ public class PausableMonoBehaviour : MonoBehaviour
 		ik = GetComponentInChildren<Animation>();
 	}
 
+	/// <summary>
+	/// The clock of the subclasses that call it: stopped by the game's pause, else one step on.
+	/// </summary>
 	public virtual void FixedUpdate()
 	{
+		CheckPause(MasterManager.playerMasterPause());
+		if (paused)
+		{
+			return;
+		}
+		myLastTime = myTime;
+		myTime += Time.fixedDeltaTime;
 	}
 
 	/// <summary>

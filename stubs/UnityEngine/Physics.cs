@@ -388,12 +388,14 @@ namespace UnityEngine
                 if (rb.destroyed || rb.isKinematic) continue;
                 if (rb.useGravity) rb.velocity += gravity * dt;
                 rb.velocity *= Mathf.Clamp01(1 - rb.drag * dt);
-                rb.transform.position += rb.velocity * dt;
                 Collider[] own = rb.GetComponentsInChildren<Collider>().Where(c => c.Live && !c.isTrigger).ToArray();
+                // bodies already inside one another (spawned together) move apart freely
+                var inside = new HashSet<Collider>(all.Where(o => o.attachedRigidbody != null && o.attachedRigidbody != rb && !o.attachedRigidbody.isKinematic && own.Any(m => m.bounds.Intersects(o.bounds))));
+                rb.transform.position += rb.velocity * dt;
                 var touching = new HashSet<Collider>();
                 foreach (Collider mine in own)
                     foreach (Collider other in all)
-                        if (!other.isTrigger && other.Live && other.attachedRigidbody != rb && !other.transform.IsChildOf(rb.transform) && mine.bounds.Intersects(other.bounds)) touching.Add(other);
+                        if (!other.isTrigger && other.Live && other.attachedRigidbody != rb && !other.transform.IsChildOf(rb.transform) && !inside.Contains(other) && mine.bounds.Intersects(other.bounds)) touching.Add(other);
                 Vector3 middle = own.Length > 0 ? own[0].bounds.center : rb.transform.position;
                 foreach (Collider other in touching)
                 {

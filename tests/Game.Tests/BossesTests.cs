@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 using GuardianState = LavaGuardian.State;
@@ -36,5 +37,27 @@ public class BossesTests : World
         Assert.Equal(GuardianState.Happy, guardian.GetState());
         Run(0.2f);
         Assert.True(MasterManager.cutSceneManager.IsPlaying());
+    }
+
+    [Fact]
+    public void TheCoralBossWakesRegrowsItsPartsAndFallsAfterThreeFruitsOnItsTorso()
+    {
+        NewGame();
+        StoryManager.Get().LoadLevel("desertFactory");
+        Run(4);
+        CoralBoss boss = GameObject.Find("desertFactory/coralBoss").GetComponent<CoralBoss>();
+        Hero.SetPosition(new Vector3(0, 0.5f, 15), Quaternion.identity);
+        Run(13);
+        Assert.NotEmpty(Object.FindObjectsOfType<BossSparePart>());
+        Collider weakSpot = Object.FindObjectsOfType<BossPart>().Select(p => p.transform.Find("damage")).First(t => t != null).GetComponent<Collider>();
+        int parts = Object.FindObjectsOfType<BossPart>().Length;
+        boss.Damage(weakSpot, weakSpot.transform.position, Projectile.ProjectileType.Stone);
+        boss.Damage(weakSpot, weakSpot.transform.position, Projectile.ProjectileType.Fruit);
+        Assert.True(Object.FindObjectsOfType<BossPart>().Length > parts);
+        boss.Damage(weakSpot, weakSpot.transform.position, Projectile.ProjectileType.Fruit);
+        Assert.False(SavedGame.Get().story.ContainsKey("coralBoss"));
+        boss.Damage(weakSpot, weakSpot.transform.position, Projectile.ProjectileType.Fruit);
+        Assert.Equal("dead", SavedGame.Get().story["coralBoss"]);
+        Assert.Equal(1, GameObject.Find("desertFactoryGenerated/switch").GetComponent<Switch>().state);
     }
 }
