@@ -170,7 +170,7 @@ public static class Player
         foreach (Ia ia in UnityEngine.Object.FindObjectsOfType<Ia>()) o.AppendLine("enemy: " + ia.name + " at " + ia.transform.position.ToString("F2") + ", " + ia.GetState());
         foreach (MonoBehaviour m in UnityEngine.Object.FindObjectsOfType<WaterBombRobot>().Concat<MonoBehaviour>(UnityEngine.Object.FindObjectsOfType<PirateFleeingShip>()))
             o.AppendLine("enemy: " + m.name + " at " + m.transform.position.ToString("F2"));
-        foreach (BossDamageable b in UnityEngine.Object.FindObjectsOfType<BossDamageable>().Where(b => !(b is BossPart)))
+        foreach (PausableMonoBehaviour b in UnityEngine.Object.FindObjectsOfType<PausableMonoBehaviour>().Where(b => b is LavaGuardian || b is CoralBoss || b is Griffin || b is FinalBoss || b is BossSparePart))
             o.AppendLine("boss: " + b.name + " at " + b.transform.position.ToString("F2") + ", " + b.GetType().GetField("state", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(b));
         GameObject hero = MasterManager.player;
         if (hero)

@@ -60,4 +60,28 @@ public class BossesTests : World
         Assert.Equal("dead", SavedGame.Get().story["coralBoss"]);
         Assert.Equal(1, GameObject.Find("desertFactoryGenerated/switch").GetComponent<Switch>().state);
     }
+
+    [Fact]
+    public void TheGriffinArrivesBlastsTheIslandUnderItsMegaAttackAndFallsAfterThreeBombs()
+    {
+        NewGame();
+        StoryManager.Get().LoadLevel("eagleIsland");
+        Run(4);
+        Hero.SetPosition(new Vector3(-60, 1, 72), Quaternion.identity);
+        Griffin griffin = GameObject.Find("eagleIsland/griffin").GetComponent<Griffin>();
+        Collider weakSpot = GameObject.Find("eagleIsland/griffin/damage").GetComponent<Collider>();
+        Run(30);
+        Assert.Equal(GameObject.Find("griffinPos1").transform.position, griffin.transform.position);
+
+        griffin.SetDamage(1, Vector3.zero, -1, "arrow", Projectile.ProjectileType.Arrow, weakSpot);
+        griffin.SetDamage(1, Vector3.zero, -1, "bomb", Projectile.ProjectileType.Bomb, weakSpot);
+        Run(8);
+        Assert.Null(GameObject.Find("collider_griffinMain"));
+        Assert.Contains(Object.FindObjectsOfType<Rigidbody>(), r => r.name.StartsWith("snowStone"));
+
+        griffin.SetDamage(1, Vector3.zero, -1, "bomb", Projectile.ProjectileType.Bomb, weakSpot);
+        griffin.SetDamage(1, Vector3.zero, -1, "bomb", Projectile.ProjectileType.Bomb, weakSpot);
+        Run(6);
+        Assert.Equal(GameObject.Find("griffinPos4").transform.position, griffin.transform.position);
+    }
 }
