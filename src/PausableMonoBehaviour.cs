@@ -1,8 +1,9 @@
 using UnityEngine;
 
 /// <summary>
-/// Base of the components that stop while the game is paused. Subclasses call CheckPause with
-/// their pause state on each step and advance their own clock, myTime, only while it runs.
+/// Base of the components that stop while the game is paused. Their clock, myTime, runs only
+/// while they are not paused: base.FixedUpdate pauses with the game and advances it, or a subclass
+/// calls CheckPause with its own pause state and advances it itself.
 /// </summary>
 public class PausableMonoBehaviour : MonoBehaviour
 {
