@@ -392,10 +392,11 @@ namespace UnityEngine
                 // bodies already inside one another (spawned together) move apart freely
                 var inside = new HashSet<Collider>(all.Where(o => o.attachedRigidbody != null && o.attachedRigidbody != rb && !o.attachedRigidbody.isKinematic && own.Any(m => m.bounds.Intersects(o.bounds))));
                 rb.transform.position += rb.velocity * dt;
+                bool Solid(Collider other) => !other.isTrigger && other.Live && other.attachedRigidbody != rb && !other.transform.IsChildOf(rb.transform);
                 var touching = new HashSet<Collider>();
                 foreach (Collider mine in own)
                     foreach (Collider other in all)
-                        if (!other.isTrigger && other.Live && other.attachedRigidbody != rb && !other.transform.IsChildOf(rb.transform) && !inside.Contains(other) && mine.bounds.Intersects(other.bounds)) touching.Add(other);
+                        if (Solid(other) && !inside.Contains(other) && mine.bounds.Intersects(other.bounds)) touching.Add(other);
                 Vector3 middle = own.Length > 0 ? own[0].bounds.center : rb.transform.position;
                 foreach (Collider other in touching)
                 {
@@ -413,8 +414,7 @@ namespace UnityEngine
                     rb.transform.position -= rb.velocity * dt;
                     Vector3 level = new Vector3(rb.velocity.x, 0, rb.velocity.z) * dt;
                     rb.transform.position += level;
-                    if (own.Any(mine => all.Any(other => !other.isTrigger && other.Live && other.attachedRigidbody != rb && !other.transform.IsChildOf(rb.transform)
-                        && new Bounds(mine.bounds.center + 0.05f * Vector3.up, mine.bounds.size).Intersects(other.bounds))))
+                    if (own.Any(mine => all.Any(other => Solid(other) && new Bounds(mine.bounds.center + 0.05f * Vector3.up, mine.bounds.size).Intersects(other.bounds))))
                         rb.transform.position -= level;
                     rb.velocity = Vector3.zero;
                 }
