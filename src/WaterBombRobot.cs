@@ -106,7 +106,7 @@ public class WaterBombRobot : Damageable
     float lifeMax = 5;
     int lastHitNumber;
 
-    public override void SetDamage(float d, Vector3 speed, int hit, string origin, Projectile.ProjectileType t)
+    public override void SetDamage(float d, Vector3 speed, int hit, string origin, Projectile.ProjectileType t, Collider c)
     {
         if (life <= 0)
         {

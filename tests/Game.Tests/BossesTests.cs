@@ -84,4 +84,38 @@ public class BossesTests : World
         Run(6);
         Assert.Equal(GameObject.Find("griffinPos4").transform.position, griffin.transform.position);
     }
+
+    [Fact]
+    public void TheFinalBossShootsIsStunnedByBombsAndFallsToBeCarriedOffByTheGriffin()
+    {
+        NewGame();
+        StoryManager.Get().LoadLevel("eagleIsland");
+        Run(4);
+        FinalBoss boss = GameObject.Find("eagleIsland/finalBoss").GetComponent<FinalBoss>();
+        Transform shield = boss.transform.Find("finalBossShield");
+        Hero.SetPosition(new Vector3(-52, 0.5f, 80), Quaternion.identity);
+        // its arrows fly at the hero within 20 m
+        Assert.Contains(Enumerable.Range(0, 50), _ => { Run(0.1f); return Object.FindObjectsOfType<Projectile>().Any(p => p.origin == boss.gameObject); });
+        Assert.Equal(Vector3.zero, shield.localScale);
+
+        // a bomb's 5 hurts stun it; the stun ends in its zone attack, behind its shield
+        Projectile.Boom(boss.transform.position, boss.transform.position, Projectile.ProjectileType.Bomb);
+        Run(4.5f);
+        Assert.Equal(Vector3.one, shield.localScale);
+
+        // bombs hit it until it falls and calls the griffin; the hero stands its arrows meanwhile
+        SavedGame.Get().hero.lifeMax = SavedGame.Get().hero.life = 99;
+        for (int i = 0; i < 30 && !boss.ik.IsPlaying("finalBoss_004_fall"); i++)
+        {
+            Projectile.Boom(boss.transform.position, boss.transform.position, Projectile.ProjectileType.Bomb);
+            Run(1.1f);
+        }
+        Run(10);
+        Assert.Null(GameObject.Find("magneticDome_collider_noclimb"));
+        Transform griffinHead = GameObject.Find("griffin(Clone)").transform.Find("griffin/Armature/root/masterHead/head/finalBossPos");
+        Run(10);
+        // it rides the griffin's head, a physics step behind it at most
+        Vector3 apart = griffinHead.position - boss.transform.position;
+        Assert.InRange(new Vector3(apart.x, 0, apart.z).magnitude, 0, 0.5f);
+    }
 }

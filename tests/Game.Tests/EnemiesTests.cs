@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
@@ -72,8 +73,33 @@ public class EnemiesTests : World
         Hero.SetPosition(new Vector3(45, -1.3f, 18), Quaternion.identity);
         Run(3);
         Assert.Equal(MainCharacterControl.State.Swim, Hero.GetState());
-        Assert.NotEmpty(Object.FindObjectsOfType<WaterBombRobot>());
+        WaterBombRobot robot = Object.FindObjectsOfType<WaterBombRobot>().First();
+        // a sling stone's hit, as Projectile reports it, blows the robot up
+        robot.SetDamage(1, Vector3.forward, -1, "stone", Projectile.ProjectileType.Stone, robot.GetComponent<Collider>());
+        Run(0.1f);
+        Assert.False(robot);
         Run(8);
         Assert.True(SavedGame.Get().hero.life < SavedGame.Get().hero.lifeMax);
+    }
+
+    [Fact]
+    public void TheChaseEndsInDesertFactoryOnceSeventeenRobotsHaveBlownUp()
+    {
+        NewGame();
+        SavedGame.Get().hero.EnableItem(ItemName.Fins);
+        SavedGame.Get().hero.EnableItem(ItemName.ConchShell);
+        StoryManager.Get().LoadLevel("greenIsland");
+        Run(4);
+        // west of the island, which the robots from the east run into
+        Hero.SetPosition(new Vector3(-5, -1.3f, 18), Quaternion.identity);
+        Run(1);
+        Tap("Fire1");
+        Tap("Fire1");
+        Assert.Equal(MainCharacterControl.State.Turtle, Hero.GetState());
+        Run(40);
+        Assert.False(SavedGame.Get().story.ContainsKey("pirateRobberyChase1"));
+        Run(30);
+        Assert.Equal("Done", SavedGame.Get().story["pirateRobberyChase1"]);
+        Assert.Equal("desertFactory", SceneManager.GetActiveScene().name);
     }
 }
