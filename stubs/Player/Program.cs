@@ -138,6 +138,13 @@ public static class Player
         return true;
     }
 
+    /// <summary>The key icon a help prompt shows beside its text (a mouse button), as "[lmb] ".</summary>
+    static string KeyIcon(Text t)
+    {
+        Image icon = t.transform.parent != null ? t.transform.parent.Find("image")?.GetComponentsInChildren<Image>(true).FirstOrDefault() : null;
+        return icon != null && icon.gameObject.activeSelf && icon.sprite != null ? "[" + icon.sprite.name + "] " : "";
+    }
+
     static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 
     /// <summary>What a player would see: states, scenes, the fade, the texts on screen, the hero.</summary>
@@ -148,14 +155,15 @@ public static class Player
         o.AppendLine("state: " + GameManager.GetGameState() + " / " + GameManager.GetInGameState()
             + (MasterManager.cutSceneManager != null && MasterManager.cutSceneManager.IsPlaying() ? ", cutscene playing" : "")
             + (MasterManager.dialogPlayer != null && MasterManager.dialogPlayer.IsPlaying() ? ", dialog playing" : "")
-            + (GameObject.FindGameObjectWithTag("DayManager") is GameObject day ? ", time of day " + day.GetComponent<DayManager>().normalizedTime.ToString("F2", Inv) : ""));
+            + (GameObject.FindGameObjectWithTag("DayManager") is GameObject day ? ", time of day " + day.GetComponent<DayManager>().normalizedTime.ToString("F2", Inv)
+                + " (night " + day.GetComponent<DayManager>().GetNightFactor().ToString("F2", Inv) + ", fog " + RenderSettings.fogColor + ")" : ""));
         var scenes = new List<string>();
         for (int i = 0; i < SceneManager.sceneCount; i++) scenes.Add(SceneManager.GetSceneAt(i).name);
         o.AppendLine("scenes: " + string.Join(", ", scenes) + " (active " + SceneManager.GetActiveScene().name + ")");
         UIManager ui = UnityEngine.Object.FindObjectOfType<UIManager>();
         if (ui != null) o.AppendLine("fade: " + ui.GetFadeAlpha().ToString("F2", Inv) + ", menu: " + ui.GetMenuState());
         foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>())
-            if (!string.IsNullOrEmpty(t.text) && Shown(t.transform)) o.AppendLine("  " + PathOf(t.transform) + ": " + t.text.Replace("\n", " / "));
+            if (!string.IsNullOrEmpty(t.text) && Shown(t.transform)) o.AppendLine("  " + PathOf(t.transform) + ": " + KeyIcon(t) + t.text.Replace("\n", " / "));
         foreach (Image i in UnityEngine.Object.FindObjectsOfType<Image>())
             if (i.fillAmount < 1 && Shown(i.transform)) o.AppendLine("  " + PathOf(i.transform) + ": gauge " + i.fillAmount.ToString("F2", Inv));
         foreach (string text in GUI.DrawnLabels.Select(l => l.text).Distinct()) o.AppendLine("  [gui] " + text.Replace("\n", " / "));
@@ -164,6 +172,9 @@ public static class Player
         if (loudest) o.AppendLine("music: " + loudest.name);
         var devices = SavedGame.Get().mechanics.Where(m => !m.Key.EndsWith("Powered")).Select(m => m.Key + " " + m.Value).ToArray();
         if (devices.Length > 0) o.AppendLine("devices: " + string.Join(", ", devices));
+        foreach (LevelEditorManager editor in UnityEngine.Object.FindObjectsOfType<LevelEditorManager>())
+            foreach (GameObject built in new[] { "Generated", "Colliders" }.Select(part => GameObject.Find(editor.levelFbx.name + part)).Where(g => g != null))
+                o.AppendLine("built: " + built.name + ": " + string.Join(", ", built.transform.Cast<Transform>().Select(t => t.name + (t.CompareTag("Climbable") ? " (Climbable)" : ""))));
         foreach (BoatControl boat in UnityEngine.Object.FindObjectsOfType<BoatControl>()) o.AppendLine("boat: at " + boat.transform.position.ToString("F2"));
         foreach (TextMesh t in UnityEngine.Object.FindObjectsOfType<TextMesh>())
             if (!string.IsNullOrEmpty(t.text) && t.transform.lossyScale.x > 0.01f) o.AppendLine("  [bubble] " + t.text);
@@ -172,6 +183,11 @@ public static class Player
             o.AppendLine("enemy: " + m.name + " at " + m.transform.position.ToString("F2"));
         foreach (PausableMonoBehaviour b in UnityEngine.Object.FindObjectsOfType<PausableMonoBehaviour>().Where(b => b is LavaGuardian || b is CoralBoss || b is Griffin || b is FinalBoss || b is BossSparePart))
             o.AppendLine("boss: " + b.name + " at " + b.transform.position.ToString("F2") + ", " + b.GetType().GetField("state", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(b));
+        OilPaint.OilPaint oil = Camera.main != null ? Camera.main.GetComponent<OilPaint.OilPaint>() : null;
+        string[] debug = { Time.timeScale != 1 && Time.timeScale != 0 ? "time scale " + Time.timeScale.ToString("F1", Inv) : null,
+            PlayerPrefs.GetFloat("MasterMusicVolume") == -80 ? "music off" : null, PlayerPrefs.GetFloat("MasterSoundVolume") == -80 ? "sound off" : null,
+            MasterManager.playerControl != null && MasterManager.playerControl.invisible ? "hero invisible" : null, oil != null && oil.enabled ? "oil paint " + oil.customStrength : null };
+        if (debug.Any(d => d != null)) o.AppendLine("debug: " + string.Join(", ", debug.Where(d => d != null)));
         GameObject hero = MasterManager.player;
         if (hero)
         {
@@ -180,7 +196,7 @@ public static class Player
             o.AppendLine("hero: at " + hero.transform.position.ToString("F2") + ", state " + state
                 + (state?.ToString() == "Run" && hero.GetComponentInChildren<Animator>().GetBool("IsCrouching") ? " (crouching)" : "")
                 + (state?.ToString() == "Run" && hero.GetComponentInChildren<Animator>().GetBool("IsFightIdle") ? " (guarding)" : "")
-                + ", swim force " + h.swimForce.ToString("F1", Inv) + ", life " + SavedGame.Get().hero.life + "/" + SavedGame.Get().hero.lifeMax + ", money " + SavedGame.Get().hero.money);
+                + ", swim force " + h.swimForce.ToString("F1", Inv) + ", climb force " + h.climbForce.ToString("F0", Inv) + "/" + h.climbForceMax.ToString("F0", Inv) + ", life " + SavedGame.Get().hero.life + "/" + SavedGame.Get().hero.lifeMax + ", money " + SavedGame.Get().hero.money);
         }
         else o.AppendLine("hero: none");
         return o.ToString();

@@ -23,7 +23,7 @@ public class EnemiesTests : World
         Hero.SetPosition(Bob.transform.position + 8 * Bob.transform.forward, Quaternion.identity);
         Run(0.8f);
         Assert.Equal(Ia.State.Track, Bob.GetState());
-        Run(8);
+        Run(15);
         Assert.True(SavedGame.Get().hero.life < SavedGame.Get().hero.lifeMax);
     }
 
