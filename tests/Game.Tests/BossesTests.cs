@@ -93,7 +93,7 @@ public class BossesTests : World
         Run(4);
         FinalBoss boss = GameObject.Find("eagleIsland/finalBoss").GetComponent<FinalBoss>();
         Transform shield = boss.transform.Find("finalBossShield");
-        Hero.SetPosition(new Vector3(-80, 0.5f, 77), Quaternion.identity);
+        Hero.SetPosition(new Vector3(-80, 0.5f, 80), Quaternion.identity);
         // its arrows fly at the hero within 20 m
         Assert.Contains(Enumerable.Range(0, 50), _ => { Run(0.1f); return Object.FindObjectsOfType<Projectile>().Any(p => p.origin == boss.gameObject); });
         Assert.Equal(Vector3.zero, shield.localScale);
