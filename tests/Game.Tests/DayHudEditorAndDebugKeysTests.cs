@@ -10,14 +10,6 @@ public class DayHudEditorAndDebugKeysTests : World
 {
     static DayManager Day => DayManager.Get();
 
-    static void Key(KeyCode key)
-    {
-        Input.Press(key);
-        Engine.Frame();
-        Input.Release(key);
-        Run(0.2f);
-    }
-
     [Fact]
     public void TheDayTurnsInAMinuteAndTheFogFollowsTheNightAndTheNearestSkyZone()
     {
@@ -67,7 +59,7 @@ public class DayHudEditorAndDebugKeysTests : World
         Animator money = UI("hud/money").GetComponent<Animator>();
         Run(5);
         Assert.True(money.GetCurrentAnimatorStateInfo(0).IsName("FadeOut"));
-        Key(KeyCode.F4);
+        Tap(KeyCode.F4);
         Assert.True(money.GetCurrentAnimatorStateInfo(0).IsName("FadeIn"));
         Assert.InRange(int.Parse(UI("hud/money/text").GetComponent<UnityEngine.UI.Text>().text), 1, 999);
         Run(25);
@@ -94,18 +86,18 @@ public class DayHudEditorAndDebugKeysTests : World
     public void TheDebugKeysGiveMoneyTimeScaleItemsAndANewGameInTheHub()
     {
         NewGame();
-        Key(KeyCode.F4);
+        Tap(KeyCode.F4);
         Assert.Equal(1000, SavedGame.Get().hero.money);
-        Key(KeyCode.O);
+        Tap(KeyCode.O);
         Assert.Equal(1.1f, Time.timeScale, 3);
-        Key(KeyCode.L);
-        Key(KeyCode.F9);
+        Tap(KeyCode.L);
+        Tap(KeyCode.F9);
         Assert.Equal(-80, PlayerPrefs.GetFloat("MasterMusicVolume"));
-        Key(KeyCode.Keypad8);
+        Tap(KeyCode.Keypad8);
         Assert.True(SavedGame.Get().hero.items[(int)ItemName.Bomb].enabled);
-        Key(KeyCode.U);
+        Tap(KeyCode.U);
         Assert.False(Camera.main.GetComponent<OilPaint.OilPaint>().enabled);
-        Key(KeyCode.End);
+        Tap(KeyCode.End);
         Run(10);
         Assert.Equal("hub", SceneManager.GetActiveScene().name);
         Assert.Equal(0, SavedGame.Get().hero.money);

@@ -57,6 +57,15 @@ public abstract class World : IDisposable
         Run(0.2f);
     }
 
+    /// <summary>A key pressed for one frame, then a little time, as Tap does an action.</summary>
+    protected static void Tap(KeyCode key)
+    {
+        Input.Press(key);
+        Engine.Frame();
+        Input.Release(key);
+        Run(0.2f);
+    }
+
     /// <summary>Puts the hero at x, z facing +z and presses Fire1 there.</summary>
     protected static void ActAt(float x, float z)
     {
