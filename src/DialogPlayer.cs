@@ -108,7 +108,6 @@ public class DialogPlayer : MonoBehaviour
 		UIManager ui = UIManager.Get();
 		Localization localization = MasterManager.Get().globalLocalization;
 		string character = dialog.GetCharacter();
-		SavedGame.Get().dialogs[dialog.GetCurrentKey()] = "Said";
 
 		ui.characterName.text = localization.GetLine(character);
 		ui.dialogLine.text = localization.GetLine(dialog.GetLineKey());
@@ -125,11 +124,13 @@ public class DialogPlayer : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Takes answer n of the current line: its actions, the callback, then the next line or the end.
+	/// Takes answer n of the current line: records the line as said (it has been shown and left),
+	/// then its actions, the callback, and the next line or the end.
 	/// </summary>
 	private void Step(int n)
 	{
 		string key = dialog.GetCurrentKey();
+		SavedGame.Get().dialogs[key] = "Said";
 		RunActions(dialog.GetAction(n));
 		if (callback != null)
 		{

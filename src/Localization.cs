@@ -4,7 +4,7 @@ using UnityEngine;
 
 /// <summary>
 /// The game's texts by key, read from a tab-separated table: a title line, then one row a key with
-/// its line in each language (English, then French). PlayerPrefs "Language" selects the column.
+/// its line in each language (French, then English). PlayerPrefs "Language" selects the column.
 /// </summary>
 public class Localization
 {

@@ -40,9 +40,6 @@ public class TutorialManager : MonoBehaviour
         if (player)
         {
             playerControl = player.GetComponent<MainCharacterControl>();
-            // Each step sets the limits it needs every frame; a new step starts without the last one's.
-            playerControl.enableMove = true;
-            playerControl.enableAct = true;
         }
         if (!SavedGame.Get().story.ContainsKey("tutorial1"))
         {
@@ -75,6 +72,16 @@ public class TutorialManager : MonoBehaviour
         }
 
         MasterManager.dialogPlayer.SetCallback(new DialogPlayer.Callback(Callback));
+    }
+    //#########
+    // Each step sets the limits it needs every frame, and the hero outlives the level: its end lifts them.
+    void OnDestroy()
+    {
+        if (playerControl)
+        {
+            playerControl.enableMove = true;
+            playerControl.enableAct = true;
+        }
     }
     //#########
     private void Callback(Dialog dialog)

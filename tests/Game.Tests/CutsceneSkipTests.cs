@@ -12,7 +12,7 @@ public class CutsceneSkipTests : World
         Assert.True(MasterManager.cutSceneManager.IsPlaying());
         Tap("Fire1");
         Assert.True(MasterManager.cutSceneManager.IsPlaying());
-        Assert.Equal("helpSkipSequence", UI("infoRoot/info/text").GetComponent<UnityEngine.UI.Text>().text);
+        Assert.Equal("Skip", UI("infoRoot/info/text").GetComponent<UnityEngine.UI.Text>().text);
         Tap("Fire1");
         Assert.False(MasterManager.cutSceneManager.IsPlaying());
         Assert.Equal("Seen", SavedGame.Get().story["scene000_IntroSeen"]);

@@ -32,7 +32,7 @@ public class DialogTests : World
         Assert.Equal("Done", SavedGame.Get().story["eagleIslandMap"]);
         Assert.Equal("Thank you, see you soon!", UIManager.Get().dialogLine.text);
         Assert.True(SavedGame.Get().dialogs.ContainsKey("shopMan1"));
-        Assert.True(SavedGame.Get().dialogs.ContainsKey("shopManThanks"));
+        Assert.False(SavedGame.Get().dialogs.ContainsKey("shopManThanks"));
 
         // twenty is more than is left: the map is shown, but cannot be taken
         Rewired.ReInput.Press("Fire1"); Run(0.05f); Rewired.ReInput.Release("Fire1");

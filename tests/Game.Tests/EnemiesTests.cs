@@ -39,7 +39,7 @@ public class EnemiesTests : World
         Assert.Equal(Ia.State.Sleep, Bob.GetState());
         Assert.True(SavedGame.Get().story.ContainsKey("thiefGuild/bob"));
         // the drop falls at the hero's feet and he picks it up: a first pickup speaks
-        Assert.Contains(new[] { "apple", "magnetite", "arrows", "bomb" }, k => SavedGame.Get().dialogs.ContainsKey(k));
+        Assert.Contains(new[] { "apple", "magnetite", "arrows", "bomb" }, k => SavedGame.Get().story.ContainsKey(k + "Found"));
     }
 
     [Fact]

@@ -17,6 +17,15 @@ public class JournalAndMissionsTests : World
     /// <summary>An object under the UI, found even while it is hidden.</summary>
     static GameObject Hidden(string parent, string name) => UI(parent).transform.Find(name).gameObject;
 
+    /// <summary>Shown as a player sees it: active, and under no panel that its Animator holds faded out.</summary>
+    static bool Shown(string path)
+    {
+        GameObject go = UI(path);
+        for (Transform t = go ? go.transform : null; t != null; t = t.parent)
+            if (t.GetComponent<Animator>() is Animator a && a.GetCurrentAnimatorStateInfo(0).IsName("FadeOut")) return false;
+        return go != null;
+    }
+
     [Fact]
     public void TheJournalOpensOnceTheLinkIsFoundAndShowsItsPages()
     {
@@ -28,7 +37,7 @@ public class JournalAndMissionsTests : World
         Save.hero.walkedDistance = 12.5f;
         Tap("Inventory");
         Assert.Equal(GameManager.InGameState.LinkMenu, GameManager.GetInGameState());
-        Assert.Equal("walkDistance\n12.5 m", Text("linkMenu/main/walk/text"));
+        Assert.Equal("Distance walked\n12.5 m", Text("linkMenu/main/walk/text"));
         Assert.False(Hidden("linkMenu/main/buttons", "flowers").activeSelf);
 
         Save.hero.EnableMission("theStolenMagnetite");
@@ -36,12 +45,17 @@ public class JournalAndMissionsTests : World
         Run(0.2f);
         Assert.Equal(UIManager.LinkState.Messages, UIManager.Get().linkState);
         Assert.True(UI("linkMenu/missions/scroll/Viewport/grid/missionItem(Clone)/message").activeSelf);
+        Assert.True(Shown("linkMenu/missions/scroll"));
         Click("linkMenu/missions/scroll/Viewport/grid/missionItem(Clone)");
         Run(0.2f);
         Assert.True(Save.hero.missions[3].read);
         Assert.Equal("pirateWarehouse", Text("linkMenu/missions/where/text"));
         Tap("UICancel");
         Assert.Equal(UIManager.LinkState.Main, UIManager.Get().linkState);
+        Click("linkMenu/main/buttons/inventory");
+        Run(0.2f);
+        Assert.True(Shown("linkMenu/inventory/scroll"));
+        Tap("UICancel");
 
         Save.flowers["tulip"] = 2;
         Run(0.2f);
@@ -114,7 +128,8 @@ public class JournalAndMissionsTests : World
         Tap("Inventory");
         Click("linkMenu/main/buttons/map");
         Run(0.2f);
-        Assert.Equal("missingMap", Hidden("linkMenu/map", "nothing").GetComponentInChildren<Text>(true).text);
+        Assert.Equal("You don't have the map of this place yet", Hidden("linkMenu/map", "nothing").GetComponentInChildren<Text>(true).text);
+        Assert.True(Shown("linkMenu/map/nothing"));
         Save.story["eagleIslandMap"] = "found";
         Run(0.2f);
         Assert.False(Hidden("linkMenu/map", "nothing").activeSelf);

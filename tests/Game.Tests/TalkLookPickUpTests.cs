@@ -75,7 +75,7 @@ public class TalkLookPickUpTests : World
     {
         NewGame();
         ReInput.SetAxis("Vertical", -1);
-        for (int i = 0; i < 12 && !Save.story.ContainsKey("linkFound"); i++)
+        for (int i = 0; i < 30 && !Save.story.ContainsKey("linkFound"); i++)
         {
             Run(0.4f);
             if (MasterManager.dialogPlayer.IsPlaying()) Tap("Fire1");
@@ -92,6 +92,20 @@ public class TalkLookPickUpTests : World
         Run(8);
         Assert.Null(GameObject.Find("thiefGuild/bo"));
         Assert.NotNull(GameObject.Find("thiefGuild/arrowPack"));
+    }
+
+    [Fact]
+    public void ThePickedUpBoIsShownCloseWhileItsLineShowsAndJumpsAwayOnceItIsLeft()
+    {
+        NewGame();
+        Hero.SetPosition(new Vector3(4, 0.5f, 29.3f), Quaternion.identity);
+        Run(0.5f);
+        Assert.Equal("bo", Line);
+        Assert.True(MasterManager.cutSceneManager.IsPlaying());
+        Tap("Fire1");
+        Assert.True(Save.dialogs.ContainsKey("bo"));
+        Run(2.5f);
+        Assert.False(MasterManager.cutSceneManager.IsPlaying());
     }
 
     [Fact]

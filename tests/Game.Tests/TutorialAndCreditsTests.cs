@@ -10,7 +10,8 @@ using Xunit;
 /// </summary>
 public class TutorialAndCreditsTests : World
 {
-    static bool Said(string key) => SavedGame.Get().dialogs.ContainsKey(key);
+    /// <summary>The dialog line shown now (a line is said, in SavedGame.dialogs, once it is left).</summary>
+    static bool Shows(string key) => MasterManager.dialogPlayer.IsPlaying() && UIManager.Get().dialogLine.text == key;
 
     static bool Loaded(string scene) => Enumerable.Range(0, SceneManager.sceneCount).Any(i => SceneManager.GetSceneAt(i).name == scene);
 
@@ -29,14 +30,14 @@ public class TutorialAndCreditsTests : World
         ReInput.SetAxis("Horizontal", 1);
         Run(0.2f);
         ReInput.SetAxis("Horizontal", 0);
-        Assert.True(Said("tuto01Fail1"));
+        Assert.True(Shows("tuto01Fail1"));
         Assert.Equal(new Vector3(4, 0.5f, 10), Hero.transform.position);
         Tap("Fire1");
         ReInput.SetAxis("Mouse X", -1);
         Run(1);
         ReInput.SetAxis("Mouse X", 0);
         Run(3);
-        Assert.True(Said("tuto01WellDone"));
+        Assert.True(Shows("tuto01WellDone"));
         Tap("Fire1");
         Run(4);
         Assert.True(SavedGame.Get().story.ContainsKey("tutorial1"));
@@ -46,13 +47,33 @@ public class TutorialAndCreditsTests : World
         Run(0.5f);
         foreach (string key in new[] { "tuto02WellDone", "tuto03WellDone", "tuto04WellDone" })
         {
-            Assert.True(Said(key), key);
+            Assert.True(Shows(key), key);
             Tap("Fire1");
             Run(4.5f);
         }
         Assert.True(SavedGame.Get().story.ContainsKey("tutorialFinished"));
         Assert.False(Loaded("thiefGuildTutorial000"));
         Assert.Equal(GameManager.InGameState.Play, GameManager.GetInGameState());
+    }
+
+    [Fact]
+    public void TheHeroWalksAgainOnceTheTutorialIsLeftAtItsFirstStep()
+    {
+        Boot();
+        Click("mainMenu/buttons/play");
+        Run(5.5f);
+        Tap("Fire1");
+        Tap("Fire1");
+        Run(3);
+        Assert.False(Hero.enableMove);
+
+        Tap(KeyCode.End);
+        Run(10);
+        Vector3 start = Hero.transform.position;
+        ReInput.SetAxis("Vertical", 1);
+        Run(0.5f);
+        ReInput.SetAxis("Vertical", 0);
+        Assert.True(Vector3.Distance(start, Hero.transform.position) > 1);
     }
 
     [Fact]
@@ -67,11 +88,13 @@ public class TutorialAndCreditsTests : World
         Assert.True(bob.keepCalm);
 
         ActAt(0, 23);
-        Assert.True(Said("tutoBoTakeBo"));
+        Assert.True(Shows("tutoBoTakeBo"));
         Tap("Fire1");
         Tap("Fire1");
         Assert.False(bob.keepCalm);
         Assert.True(SavedGame.Get().hero.items[(int)ItemName.Bo].enabled);
+        // the bo's first pickup spoke; its close-up jumps away before the hero acts again
+        Run(2);
 
         Hero.SetPosition(new Vector3(-4, 0.5f, 33), Quaternion.identity);
         Run(0.2f);
@@ -81,7 +104,7 @@ public class TutorialAndCreditsTests : World
         if (MasterManager.dialogPlayer.IsPlaying()) Tap("Fire1");
         Run(2.5f);
         Assert.Equal(Ia.State.Sleep, bob.GetState());
-        Assert.True(Said("tutoBoWellDone"));
+        Assert.True(Shows("tutoBoWellDone"));
         Tap("Fire1");
         Assert.True(SavedGame.Get().story.ContainsKey("tutorialBoDone"));
     }
