@@ -166,6 +166,7 @@ public static class Player
             if (!string.IsNullOrEmpty(t.text) && Shown(t.transform)) o.AppendLine("  " + PathOf(t.transform) + ": " + KeyIcon(t) + t.text.Replace("\n", " / "));
         foreach (Image i in UnityEngine.Object.FindObjectsOfType<Image>())
             if (i.fillAmount < 1 && Shown(i.transform)) o.AppendLine("  " + PathOf(i.transform) + ": gauge " + i.fillAmount.ToString("F2", Inv));
+            else if (i.name == "avatar" && i.sprite != null && i.GetComponentInParent<ScrollRect>() != null && Shown(i.transform)) o.AppendLine("  " + PathOf(i.transform) + ": [" + i.sprite.name + "]");
         foreach (string text in GUI.DrawnLabels.Select(l => l.text).Distinct()) o.AppendLine("  [gui] " + text.Replace("\n", " / "));
         GameObject musics = GameObject.FindGameObjectWithTag("MusicManager");
         AudioSource loudest = musics ? musics.GetComponentsInChildren<AudioSource>().OrderByDescending(a => a.volume).FirstOrDefault(a => a.volume > 0.01f) : null;
@@ -183,6 +184,8 @@ public static class Player
             o.AppendLine("enemy: " + m.name + " at " + m.transform.position.ToString("F2"));
         foreach (PausableMonoBehaviour b in UnityEngine.Object.FindObjectsOfType<PausableMonoBehaviour>().Where(b => b is LavaGuardian || b is CoralBoss || b is Griffin || b is FinalBoss || b is BossSparePart))
             o.AppendLine("boss: " + b.name + " at " + b.transform.position.ToString("F2") + ", " + b.GetType().GetField("state", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(b));
+        foreach (Projectile p in UnityEngine.Object.FindObjectsOfType<Projectile>().Where(p => p.GetComponentInChildren<MeshRenderer>()?.enabled == true))
+            o.AppendLine("shot: " + p.name + " at " + p.transform.position.ToString("F2"));
         OilPaint.OilPaint oil = Camera.main != null ? Camera.main.GetComponent<OilPaint.OilPaint>() : null;
         string[] debug = { Time.timeScale != 1 && Time.timeScale != 0 ? "time scale " + Time.timeScale.ToString("F1", Inv) : null,
             PlayerPrefs.GetFloat("MasterMusicVolume") == -80 ? "music off" : null, PlayerPrefs.GetFloat("MasterSoundVolume") == -80 ? "sound off" : null,
@@ -196,6 +199,7 @@ public static class Player
             o.AppendLine("hero: at " + hero.transform.position.ToString("F2") + ", state " + state
                 + (state?.ToString() == "Run" && hero.GetComponentInChildren<Animator>().GetBool("IsCrouching") ? " (crouching)" : "")
                 + (state?.ToString() == "Run" && hero.GetComponentInChildren<Animator>().GetBool("IsFightIdle") ? " (guarding)" : "")
+                + (state?.ToString() == "Slash" ? " (swing " + hero.GetComponentInChildren<Animator>().GetInteger("AttackNumber") + ")" : "")
                 + ", swim force " + h.swimForce.ToString("F1", Inv) + ", climb force " + h.climbForce.ToString("F0", Inv) + "/" + h.climbForceMax.ToString("F0", Inv) + ", life " + SavedGame.Get().hero.life + "/" + SavedGame.Get().hero.lifeMax + ", money " + SavedGame.Get().hero.money);
         }
         else o.AppendLine("hero: none");

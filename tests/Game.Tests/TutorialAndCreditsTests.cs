@@ -15,8 +15,8 @@ public class TutorialAndCreditsTests : World
 
     static bool Loaded(string scene) => Enumerable.Range(0, SceneManager.sceneCount).Any(i => SceneManager.GetSceneAt(i).name == scene);
 
-    [Fact]
-    public void ANewGameWalksTheTutorialFromLookingAtTheMasterToItsEnd()
+    /// <summary>A new game from the title, its intro skipped, at the tutorial's first step (See).</summary>
+    static void NewGameIntoTheTutorial()
     {
         Boot();
         Click("mainMenu/buttons/play");
@@ -24,6 +24,12 @@ public class TutorialAndCreditsTests : World
         Tap("Fire1");
         Tap("Fire1");
         Run(3);
+    }
+
+    [Fact]
+    public void ANewGameWalksTheTutorialFromLookingAtTheMasterToItsEnd()
+    {
+        NewGameIntoTheTutorial();
         Assert.True(Loaded("thiefGuildTutorial000"));
 
         // See: moving instead of looking is a fault; looking at him two seconds passes
@@ -59,12 +65,7 @@ public class TutorialAndCreditsTests : World
     [Fact]
     public void TheHeroWalksAgainOnceTheTutorialIsLeftAtItsFirstStep()
     {
-        Boot();
-        Click("mainMenu/buttons/play");
-        Run(5.5f);
-        Tap("Fire1");
-        Tap("Fire1");
-        Run(3);
+        NewGameIntoTheTutorial();
         Assert.False(Hero.enableMove);
 
         Tap(KeyCode.End);
