@@ -22,7 +22,7 @@ public class AlarmSwitch : Mechanics
     {
         Color old;
         Color newColor = new Color(0.75f, 0.25f, 0.25f, 0.2f);
-        if (state == 1) newColor = new Color(0.25f, 75f, 0.25f, 0.2f);
+        if (state == 1) newColor = new Color(0.25f, 0.75f, 0.25f, 0.2f);
 
         if (meshRenderer != null)
         {

@@ -362,6 +362,11 @@ public class BorisControl : PausableMonoBehaviour
 			{
 				ReleasePlayer();
 			}
+			// While he fetches or carries the hero, Boris keeps that path.
+			if (grab || MasterManager.player.transform.parent == grabParent)
+			{
+				return;
+			}
 			// Story flags are checked from the latest stage to the earliest, so the highest stage
 			// reached wins. The name check keeps the same path from being reset every step while
 			// Boris has arrived.
@@ -425,10 +430,10 @@ public class BorisControl : PausableMonoBehaviour
 
     private void OnDestroy()
     {
-        // Destroys the target object even when it was assigned in the inspector.
-        if (targetTransform != null)
+        // Destroys only the helper target made in Start, not one assigned in the inspector.
+        if (target != null)
         {
-            Destroy(targetTransform.gameObject);
+            Destroy(target);
         }
     }
 }

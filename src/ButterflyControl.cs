@@ -7,6 +7,7 @@ using UnityEngine;
 public class ButterflyControl : MonoBehaviour
 {
     public Transform targetTransform;
+    private GameObject target;
     private Animation anim;
     private float lastAnimStart;
     private float animLength;
@@ -41,7 +42,7 @@ public class ButterflyControl : MonoBehaviour
 
         if (targetTransform == null)
         {
-            GameObject target = new GameObject(name + "Target");
+            target = new GameObject(name + "Target");
             target.transform.position = transform.position;
             target.transform.parent = Utils.GetDynamicTransform(Utils.GetLevelOf(gameObject));
             targetTransform = target.transform;
@@ -193,9 +194,9 @@ public class ButterflyControl : MonoBehaviour
 
     private void OnDestroy()
     {
-        if (targetTransform)
+        if (target != null)
         {
-            Destroy(targetTransform.gameObject);
+            Destroy(target);
         }
     }
 }

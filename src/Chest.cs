@@ -50,7 +50,7 @@ public class Chest : MonoBehaviour
 		// A chest with no loot only replays its clip and is never marked opened or saved.
 		if (loot == null || loot == string.Empty || isOpened)
 		{
-			if (!canOpenMultipleTimes || a[anim].normalizedTime < 1f)
+			if (!IsOpenable())
 			{
 				return;
 			}
@@ -78,7 +78,7 @@ public class Chest : MonoBehaviour
 		// The part before the first '_' or '.' names the prefab under Prefabs/Items, so "key_2"
 		// loads "key".
 		string[] words = loot.Split(delimiterChars);
-		Debug.Log("Open " + words);
+		Debug.Log("Open " + string.Join(" ", words));
 
 		GameObject go = null;
 		
@@ -131,8 +131,8 @@ public class Chest : MonoBehaviour
 		{
 			if (!isOpened)			
 			{
-				// A restored chest plays its default clip so that it shows as open.
-				a.Play();
+				// A restored chest plays its opening clip so that it shows as open.
+				a.Play(anim);
 			}
 			isOpened = true;
 		}

@@ -297,6 +297,7 @@ public class CloudManager : MonoBehaviour {
         }
 
         mesh.vertices = vertices;
+        mesh.uv = uvs;
         mesh.colors = colors;
         mesh.normals = normals;
 

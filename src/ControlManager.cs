@@ -168,6 +168,17 @@ public class ControlManager : MonoBehaviour
         {
             action3 = action3Down = action3Up = false;
         }
+
+        if (flags.enableMenu)
+        {
+            menu = MasterManager.input.GetButton("UIMenu");
+            menuDown = MasterManager.input.GetButtonDown("UIMenu");
+            menuUp = MasterManager.input.GetButtonUp("UIMenu");
+        }
+        else
+        {
+            menu = menuDown = menuUp = false;
+        }
     }
 
     public float GetHorizontal()

@@ -627,7 +627,7 @@ public class CoralBoss : BossDamageable
 
 	private void Rise ()
 	{
-		if (Utils.HasReachedValue(myTime, myLastTime, 5f))
+		if (Utils.HasReachedValue(myTime, myLastTime, timeStateStart + 5f))
 		{
 			MasterManager.mainCameraControl.SetBuzz(transform.position, 60f, 0.3f, 0.5f, 0.5f);
 			audio.Play();
@@ -647,7 +647,7 @@ public class CoralBoss : BossDamageable
 
 		// Targets are not updated during LookForParts, so new parts keep the spawn point the Bone
 		// constructor gave them behind the boss.
-		if (state != State.LookForParts)
+		if (state != State.LookForParts && MasterManager.player != null)
 		{
 			UpdateTargets();
 		}

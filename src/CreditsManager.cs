@@ -33,11 +33,11 @@ public class CreditsManager : MonoBehaviour {
         {
             string[] split = txtLine.Split(new char[] { '\t' });
             Line newLine;
-            newLine.format = split[0];
+            newLine.format = split.Length > 1 ? split[0] : string.Empty;
             newLine.line = new List<string>(split);
-            // Removing the tag leaves the text at index 0. OnGUI reads line[0], so every line
-            // needs at least one tab.
-            newLine.line.RemoveAt(0);
+            // Removing the tag leaves the text at index 0, which OnGUI reads. A line with no tab
+            // is plain text.
+            if (split.Length > 1) newLine.line.RemoveAt(0);
             lines.Add(newLine);
         }
 	}

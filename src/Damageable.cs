@@ -60,7 +60,7 @@ public class Damageable : PausableMonoBehaviour
 
     public virtual void SetDamage(float d, Vector3 speed, int hit, string origin, Projectile.ProjectileType t)
     {
-        SetDamage(d, speed, -1, string.Empty, t, null);
+        SetDamage(d, speed, hit, origin, t, null);
     }
 
     public virtual void SetDamage(float d, Vector3 speed, int hit, string origin, Projectile.ProjectileType t, Collider c)

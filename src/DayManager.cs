@@ -286,6 +286,7 @@ public class DayManager : MonoBehaviour
         foreach(Material m in globalLightMaterial)
         {
             if(m) {
+                m.color = Color.Lerp(Color.black, Color.white, globalLightPower);
                 m.SetFloat("_WavePower", windPower);
                 m.SetFloat("_timeScaleX", windSpeed.x);
                 m.SetFloat("_timeScaleZ", windSpeed.y);

@@ -40,11 +40,11 @@ public class DemoCreditManager : MonoBehaviour {
         {
             string[] split = txtLine.Split(new char[] { '\t' });
             Line newLine;
-            newLine.format = split[0];
+            newLine.format = split.Length > 1 ? split[0] : string.Empty;
             newLine.line = new List<string>(split);
-            // Same format as CreditsManager: a tag, a tab, then the text. A line with no tab
-            // leaves line empty.
-            newLine.line.RemoveAt(0);
+            // Same format as CreditsManager: a tag, a tab, then the text. A line with no tab is
+            // plain text.
+            if (split.Length > 1) newLine.line.RemoveAt(0);
             lines.Add(newLine);
         }
         UpdateTextUI();
@@ -55,7 +55,7 @@ public class DemoCreditManager : MonoBehaviour {
         creditsText = GetComponentInChildren<Text>();
         credits = creditsText.transform.parent;
         // Start position, restored whenever a new page is shown.
-        creditsZeroPos = creditsText.transform.position;
+        creditsZeroPos = credits.position;
         creditsTextTransform = creditsText.GetComponent<RectTransform>();
 
         // "oceanTheme" is removed on both paths back to the menu.

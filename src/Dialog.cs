@@ -256,7 +256,6 @@ public class Dialog
                     if (getNexts.Length == 1)
                     {  // if only one next, doesn't add key so that it becomes an auto-next
                         answerNexts.Add(ss[0]);
-                        answerKeys.Add(string.Empty);
                     }
                     else
                     {	// if multiples next, doesn't add anything so that answers are just nice (one line each)

@@ -7,6 +7,7 @@ using UnityEngine;
 public class EagleControl : MonoBehaviour
 {
     public Transform targetTransform;
+    private GameObject target;
     private Animation anim;
     private float lastAnimStart;
     private float animLength;
@@ -33,7 +34,7 @@ public class EagleControl : MonoBehaviour
 
         if (targetTransform == null)
         {
-            GameObject target = new GameObject(name + "Target");
+            target = new GameObject(name + "Target");
             target.transform.position = transform.position;
             target.transform.parent = Utils.GetDynamicTransform(Utils.GetLevelOf(gameObject));
             targetTransform = target.transform;
@@ -179,10 +180,10 @@ public class EagleControl : MonoBehaviour
     
     private void OnDestroy()
     {
-        // Also destroys a target assigned in the inspector.
-        if (targetTransform != null)
+        // Destroys only the helper target made in Start, not one assigned in the inspector.
+        if (target != null)
         {
-            Destroy(targetTransform.gameObject);
+            Destroy(target);
         }
     }
 }

@@ -118,7 +118,7 @@ public class Eye : Mechanics
             eyeIllum.SetColor("_EmissiveColor", Color.green);
             eyeState = 0;
 
-            if (speaker.GetSentencesCount() == 0)
+            if (speaker != null && speaker.GetSentencesCount() == 0)
             {
                 // A per-frame chance of deltaTime/40 averages about one quiet line every 40
                 // seconds, whatever the frame rate.
@@ -149,7 +149,7 @@ public class Eye : Mechanics
                 eyeState = 1;
             }
 
-            if (eyeState == 1 && speaker.GetSentencesCount() == 0)
+            if (eyeState == 1 && speaker != null && speaker.GetSentencesCount() == 0)
             {
                 if (Random.Range(0.0f, 1.0f) < Time.deltaTime / 2.0f)
                     speaker.ReplaceSentence(MasterManager.Get().globalLocalization.GetLine("eyeNotHidden" + Random.Range(0, 4)), Color.red);
@@ -171,7 +171,7 @@ public class Eye : Mechanics
             Color tmp = new Color(0, 0, 0, 0);
             lineRenderer.SetColors(tmp, tmp);
 
-            if (eyeState == 1 && speaker.GetSentencesCount() == 0)
+            if (eyeState == 1 && speaker != null && speaker.GetSentencesCount() == 0)
             {
                 if (Random.Range(0.0f, 1.0f) < Time.deltaTime / 2.0f)
                     speaker.ReplaceSentence(MasterManager.Get().globalLocalization.GetLine("eyeHidden" + Random.Range(0, 8)), Color.red);

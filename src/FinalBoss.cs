@@ -58,9 +58,9 @@ public class FinalBoss : Damageable {
         // The knockback is applied before any of the checks below, so hits that are ignored
         // (during attacks, on the shield, or repeated) still push the boss. It uses half the
         // horizontal hit speed and a fixed upward speed of 1.
-        rigidbody.velocity = new Vector3(speed.x / 2, 1, speed.z / 2);
+        if (rigidbody) rigidbody.velocity = new Vector3(speed.x / 2, 1, speed.z / 2);
 
-        if(state == State.MegaAttack || state == State.Griffin || state == State.DirectionalAttack || (c != null && c.name.Contains("Shield")))
+        if(state == State.MegaAttack || state == State.Griffin || state == State.Fall || state == State.DirectionalAttack || (c != null && c.name.Contains("Shield")))
             return;
         // A given hit number counts only once, except -1, which is never treated as a repeat. Any
         // hit within 1 second of the last accepted one is also dropped.

@@ -20,11 +20,15 @@ public class FloatingObject : MonoBehaviour
         if (randomOffset)
             offset = Random.Range(-Mathf.PI, Mathf.PI);
 
-        // With zeroAltitude, origin stays at zero, so the object bobs around its parent's origin
-        // and loses its placed height.
+        // With zeroAltitude, the object bobs around height zero at its placed x and z, losing its
+        // placed height.
         if (!zeroAltitude)
         {
             origin = transform.localPosition;
+        }
+        else
+        {
+            origin = new Vector3(transform.localPosition.x, 0, transform.localPosition.z);
         }
 
         direction = transform.InverseTransformVector(Vector3.up);

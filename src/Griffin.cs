@@ -128,6 +128,10 @@ public class Griffin : Damageable {
 				// 0 post 4. Hits below 0 clamp to post 4.
 				statePos = griffinPositions[Mathf.Clamp(4 - life, 0, griffinPositions.Length - 1)];
 
+				// A later hit during the mega attack ends it, and its charge with it.
+				if (life != 2 && state == State.MegaAttack) {
+					Destroy(megaAttack);
+				}
 				if (life == 2) {
 					// SetMegaAttack returns at once if already in MegaAttack, so this cannot
 					// restart a charge.
@@ -480,9 +484,9 @@ public class Griffin : Damageable {
 		toTargetMagnitude = w.magnitude;
 		toTargetH = new Vector3(w.x, 0f, w.z);
 
-		// Projectiles are scanned only once the boss has reached its goal and the player is over
-		// 30 units away.
-		if ((transform.position - moveGoal).magnitude < 0.1f) {
+		// Projectiles are scanned only while the boss moves, once it has reached its goal and the
+		// player is over 30 units away.
+		if (state == State.Move && (transform.position - moveGoal).magnitude < 0.1f) {
 			if ((damage.transform.position - MasterManager.player.transform.position).magnitude > 30f) {
 				ScanProjectile();
 			}

@@ -35,6 +35,10 @@ public class IKCorrect : MonoBehaviour {
 		// offset * -1f/2f drops each foot goal half a unit, e.g. a goal at y 0.2 becomes y -0.3.
 		anim.SetIKPosition(AvatarIKGoal.LeftFoot, leftIkGoalPos + offset * -1f/2f);
 		anim.SetIKPosition(AvatarIKGoal.RightFoot, rightIkGoalPos + offset * -1f/2f);
+
+		// Weights are taken only within the IK pass.
+		anim.SetIKPositionWeight(AvatarIKGoal.LeftFoot, 1);
+		anim.SetIKPositionWeight(AvatarIKGoal.RightFoot, 1);
 	}
 
 	void LateUpdate() {

@@ -737,7 +737,7 @@ public class Ia : Damageable {
 		if (!path) {
 			GameObject[] obj = GameObject.FindGameObjectsWithTag("Path");
 			GameObject p = null;
-			float curDistance = normalPathMaxDistance;
+			float curDistance = normalPathMaxDistance * normalPathMaxDistance;
 			Vector3 iaPosition = transform.position;
 			foreach (GameObject go in obj) {
 				Vector3 diff = go.transform.position - iaPosition;
@@ -1349,7 +1349,7 @@ public class Ia : Damageable {
 
 			        MasterManager.mainCameraControl.SetBuzz(transform.position, 12.0f, 0.1f, 0.5f, 0.5f);
 
-					GameObject obj = Utils.Instantiate(Resources.Load("Prefabs/Utils/SoundEcho"), transform.position + 3 * Vector3.forward, Quaternion.identity);
+					GameObject obj = Utils.Instantiate(Resources.Load("Prefabs/Utils/SoundEcho"), transform.position + 3 * transform.forward, Quaternion.identity);
 					obj.GetComponent<SoundEcho>().radius = 5;
 		            obj.GetComponent<SoundEcho>().unscaledTime = true;
 				}
@@ -1386,7 +1386,7 @@ public class Ia : Damageable {
 		// Re-save the body position about once per 60 frames, staggered per instance, so drifting
 		// bodies keep an up-to-date save.
 		int f = Time.frameCount % 60;
-		if (f == GetInstanceID() % 60) {
+		if (f == (GetInstanceID() % 60 + 60) % 60) {
 			Dictionary<string, string> story = SavedGame.Get().story;
 			story[Utils.GetFullName(gameObject)] = "" + transform.position.x.ToString("f5") + " " + transform.position.y.ToString("f5") + " " + transform.position.z.ToString("f5");
 		}
@@ -1481,10 +1481,9 @@ public class Ia : Damageable {
 			lastSeen = seen;
 		}
 
-		// keepCalm forces Normal every step. A timeNotSeen of 100 keeps later searches from
-		// lingering.
+		// keepCalm forces Normal. A timeNotSeen of 100 keeps later searches from lingering.
 		if(keepCalm){
-			SetNormalState ();
+			if (state != State.Normal) SetNormalState ();
 			seen = false;
 			lastSeen = false;
 			timeSeen = 0;

@@ -4,6 +4,7 @@ using System.Collections;
 public class KoiControl : MonoBehaviour 
 {
 	public Transform targetTransform;
+	private GameObject target;
     public float radius = 10;
 
 	// Movement variables
@@ -85,7 +86,7 @@ public class KoiControl : MonoBehaviour
 
         if (targetTransform == null)
         {
-            GameObject target = new GameObject(name + "Target");
+            target = new GameObject(name + "Target");
             target.transform.position = transform.position;
             targetTransform = target.transform;
             target.transform.parent = Utils.GetDynamicTransform(Utils.GetLevelOf(gameObject));
@@ -256,9 +257,9 @@ public class KoiControl : MonoBehaviour
 	/// </summary>
 	void OnDestroy()
 	{
-		if (targetTransform != null)
+		if (target != null)
 		{
-			Destroy(targetTransform.gameObject);
+			Destroy(target);
 		}
 	}
 }

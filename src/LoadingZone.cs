@@ -31,6 +31,7 @@ public class LoadingZone : MonoBehaviour
     /// clears it when it ends.
     /// </summary>
     private static bool isGlobalLoading = false;
+    private bool isLoading;
 
     private GameObject levelGenerated = null;
     private GameObject levelColliders = null;
@@ -188,6 +189,21 @@ public class LoadingZone : MonoBehaviour
 
         // Must be reached on every path, or no zone could start a load again.
         isGlobalLoading = false;
+        isLoading = false;
+    }
+
+    /// <summary>
+    /// A zone disabled or destroyed while its level loads gives the load up, so other zones can
+    /// load, and starts it again once enabled.
+    /// </summary>
+    private void OnDisable()
+    {
+        if (isLoading)
+        {
+            isGlobalLoading = false;
+            isLoading = false;
+            isLoaded = false;
+        }
     }
 
     private void LoadSubLevelAdditive(string levelToLoad)
@@ -274,6 +290,7 @@ public class LoadingZone : MonoBehaviour
             // The flag is set before the coroutine starts. isLoaded stops this zone from retrying
             // while level is still null during the async load.
             isGlobalLoading = true;
+            isLoading = true;
             Debug.Log("Load " + this.levelName);
             if (Debug.isDebugBuild)
                 NotificationManager.Get().AddNotif("Load " + this.levelName);
@@ -288,6 +305,7 @@ public class LoadingZone : MonoBehaviour
                 NotificationManager.Get().AddNotif("Unload " + this.levelName);
             UnloadLevel(this.levelName);
             isLoaded = false;
+            startProgressiveActivation = false;
         }
         else if (distance < (activationFactor * radius) && !startProgressiveActivation && level != null)
         {

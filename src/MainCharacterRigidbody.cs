@@ -40,7 +40,7 @@ public class MainCharacterRigidbody : MonoBehaviour
 
 	/// <summary>
 	/// A contact with an upward normal less than 0.3 above the pivot counts as ground and cancels
-	/// vertical speed.
+	/// downward speed, so a jump leaves it.
 	/// </summary>
 	void OnCollisionStay( Collision c )
 	{
@@ -50,7 +50,7 @@ public class MainCharacterRigidbody : MonoBehaviour
 			{
 				if( c.contacts[i].point.y < transform.position.y + 0.3f )
 				{
-					moveDirection -= moveDirection.y * Vector3.up ;
+					moveDirection -= Mathf.Min(moveDirection.y, 0f) * Vector3.up ;
 					Debug.Log(""+Time.time + " Clear Gravity") ;
 				}
 			}

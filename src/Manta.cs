@@ -3,6 +3,7 @@ using UnityEngine;
 public class Manta : MonoBehaviour 
 {
 	public Transform targetTransform;
+	private GameObject target;
 	public float radius = 10.0f;
 
 	// Movement variables
@@ -80,7 +81,7 @@ public class Manta : MonoBehaviour
 
 		if (targetTransform == null)
 		{
-			GameObject target = new GameObject(name + "Target");
+			target = new GameObject(name + "Target");
 			target.transform.position = transform.position;
 			targetTransform = target.transform;
 			target.transform.parent = Utils.GetDynamicTransform(Utils.GetLevelOf(gameObject));
@@ -233,9 +234,9 @@ public class Manta : MonoBehaviour
 
 	void OnDestroy()
 	{
-		if (targetTransform != null)
+		if (target != null)
 		{
-			Destroy(targetTransform.gameObject);
+			Destroy(target);
 		}
 	}
 }

@@ -169,6 +169,8 @@ public class MapCamera : MonoBehaviour
 			// Past 1000 the map switches to the world view, capped at 10000.
 			if (this.mapCameraCamera.orthographicSize > 1000f)
 			{
+				// The world view opens centred on the player's wrapped position; then it pans freely.
+				bool enteringWorldView = this.localView;
 				this.localView = false;
 				this.mapCameraCamera.orthographicSize = Mathf.Clamp(this.mapCameraCamera.orthographicSize, 1000f, 10000f);
 				Vector3 position = MasterManager.player.transform.position;
@@ -187,6 +189,10 @@ public class MapCamera : MonoBehaviour
 				if (position.z > TeleportUtils.size)
 				{
 					position.z -= 2f * TeleportUtils.size;
+				}
+				if (enteringWorldView)
+				{
+					this.mapCamera.transform.position = new Vector3(position.x, 1000f, position.z);
 				}
 			}
 			else if (this.mapCameraCamera.orthographicSize <= 1000f)
@@ -234,12 +240,17 @@ public class MapCamera : MonoBehaviour
 		}
 		else if (!this.localView)
 		{
-			// World view drops floor clipping and draws only the map-only layers.
+			// World view drops floor clipping and draws only the map-only layers, then restores
+			// the floor clip planes.
+			float nearClipPlane = this.mapCameraCamera.nearClipPlane;
+			float farClipPlane = this.mapCameraCamera.farClipPlane;
 			this.mapCameraCamera.nearClipPlane = 1f;
 			this.mapCameraCamera.farClipPlane = 1000f;
 			this.mapCameraCamera.cullingMask = Utils.mapOnlyCullMask;
 			this.mapCameraCamera.RenderWithShader(this.mapShader, "RenderType");
 			this.mapCameraCamera.cullingMask = Utils.mapCullMask;
+			this.mapCameraCamera.nearClipPlane = nearClipPlane;
+			this.mapCameraCamera.farClipPlane = farClipPlane;
 		}
 		else
 		{
@@ -252,6 +263,7 @@ public class MapCamera : MonoBehaviour
 
 	private void OnLevelWasLoaded()
 	{
+		this.mapFloor = 0;
 		this.UpdateClipPlanes();
 	}
 }

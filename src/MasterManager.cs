@@ -449,12 +449,17 @@ public class MasterManager : MonoBehaviour
 
 			//fullpath
 			string text2 = path;
-			File.WriteAllBytes(text2, bytes);
+			try
+			{
+				File.WriteAllBytes(text2, bytes);
+			}
+			finally
+			{
+				SetTimeScale(1);
+			}
 
 
 			Debug.Log(string.Format("Took screenshot to: {0}", text2));
-
-            SetTimeScale(1);
 
         }
 
@@ -810,7 +815,8 @@ public class MasterManager : MonoBehaviour
 		//b
 		if (Input.GetKeyDown(KeyCode.B))
 		{
-			GameObject.FindObjectOfType<BlackWater>().SetCured();
+			BlackWater blackWater = GameObject.FindObjectOfType<BlackWater>();
+			if (blackWater) blackWater.SetCured();
 		}
 
 		//n

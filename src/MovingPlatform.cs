@@ -240,7 +240,7 @@ public class MovingPlatform : Mechanics
 			if(direction.magnitude <= speed * Time.deltaTime)	{
 				if(type == PlatformType.Once)	{
 					if(state != nEnd)	{
-						state = Mathf.Clamp(state + 1, 0, transforms.Length - 1);		
+						state = (state + 1) % transforms.Length;		
 					}
 				}	else if(type == PlatformType.Loop)	{
 					state = (state + 1) % transforms.Length;

@@ -105,9 +105,8 @@ public class MusicManager : MonoBehaviour {
 
     public void RemoveAllMusics ()
     {
-        // highestMusic is not recomputed here, so its source keeps fading in until the next
-        // AddMusic or RemoveMusic.
         musics.Clear();
+		UpdateHighestMusic();
     }
 
     public void StopAllMusics ()

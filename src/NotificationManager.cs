@@ -248,7 +248,7 @@ public class NotificationManager : MonoBehaviour {
         // empty key always shows its entry; otherwise the detector item must be in the inventory.
         string[] texts = new string[] { "mapHeroIcon", "mapPOIIcon", "mapNPCIcon", "mapActionIcon", "mapMagnetiteIcon", "mapChestIcon", "mapGuardIcon", "mapRobotIcon", "mapAnimalIcon", "mapFlowerIcon", "mapPaintingIcon" };
         Texture2D[] textures = new Texture2D[] { mapHeroIcon, mapPOIIcon, mapNPCIcon, mapActionIcon, mapMagnetiteIcon, mapChestIcon, mapGuardIcon, mapRobotIcon, mapAnimalIcon, mapFlowerIcon, mapPaintingIcon };
-        string[] keys = new string[] { string.Empty, string.Empty, string.Empty, string.Empty, "magnetiteDetector", "chestDetector", "guardDetetor", "robotDetector", "animalDetector", "flowerDetector", "paintingDetector" };
+        string[] keys = new string[] { string.Empty, string.Empty, string.Empty, string.Empty, "magnetiteDetector", "chestDetector", "guardDetector", "robotDetector", "animalDetector", "flowerDetector", "paintingDetector" };
 
         // j counts only the rows drawn, so hidden entries leave no gap.
         int j = 0;

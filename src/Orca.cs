@@ -3,6 +3,7 @@ using UnityEngine;
 public class Orca : MonoBehaviour 
 {
 	public Transform targetTransform;
+	private GameObject target;
 	public float radius = 50.0f;
 
 	// Movement variables
@@ -75,7 +76,7 @@ public class Orca : MonoBehaviour
 
 		if (targetTransform == null)
 		{
-			GameObject target = new GameObject(name + "Target");
+			target = new GameObject(name + "Target");
 			target.transform.position = transform.position;
 			targetTransform = target.transform;
 			target.transform.parent = Utils.GetDynamicTransform(Utils.GetLevelOf(gameObject));
@@ -262,9 +263,9 @@ public class Orca : MonoBehaviour
 	
 	void OnDestroy()
 	{
-		if (targetTransform != null)
+		if (target != null)
 		{
-			Destroy(targetTransform.gameObject);
+			Destroy(target);
 		}
 	}
 }

@@ -23,8 +23,8 @@ public class PathFindingManager : MonoBehaviour
     {
         TextAsset t = Resources.Load("NavGraphs/graphList") as TextAsset;
         // graphList names one asset under Resources/NavGraphs per line; blank lines are skipped.
-        // Splitting on '\n' alone leaves any '\r' as part of the name.
-        List<string> l = new List<string>(t.text.Split('\n'));
+        // Splitting on '\r' too takes Windows line endings.
+        List<string> l = new List<string>(t.text.Split('\r', '\n'));
         for(int i = 0 ; i < l.Count ; i++)
         {
             if(l[i] == string.Empty)
@@ -52,7 +52,7 @@ public class PathFindingManager : MonoBehaviour
     {
         Debug.Log("Loading NavGraph " + name + "Graph");
         
-        float time = Time.time;
+        float time = Time.realtimeSinceStartup;
         if(graphs.ContainsKey(name + "Graph"))
         {
             AstarPath.active.astarData.DeserializeGraphs(graphs[name + "Graph"].bytes);
@@ -61,7 +61,7 @@ public class PathFindingManager : MonoBehaviour
         {
             Debug.Log("No GRAPH!!!");
         }
-        Debug.Log("Graphs loaded in " + (Time.time - time).ToString("f3") + " s ");
+        Debug.Log("Graphs loaded in " + (Time.realtimeSinceStartup - time).ToString("f3") + " s ");
     }
 
     void LoadLevelAdditive(string levelToLoad)

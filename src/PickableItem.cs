@@ -49,7 +49,7 @@ public class PickableItem : MonoBehaviour
 	{
 		// specific case, the player have to see the intro of aqulasm contest
 		// (because of music and such story reasons)
-		if(nameItem == "flute" && !SavedGame.Get().story.ContainsKey("scene020_globalAqualumsContestSeen"))		{
+		if(nameItem == "flute" && Utils.GetPlayer(other.gameObject) != null && !SavedGame.Get().story.ContainsKey("scene020_globalAqualumsContestSeen"))		{
 			MasterManager.dialogPlayer.Play("fluteNo");
 			return;
 		}

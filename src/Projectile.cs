@@ -191,7 +191,7 @@ public class Projectile : PausableMonoBehaviour
         if (s != null)
         {
             Debug.Log("!Switch!");
-            s = t.parent.GetComponentInParent<Switch>();
+            s = t.GetComponentInParent<Switch>();
             if (s.triggerType == Switch.TriggerType.Normal || s.triggerType == Switch.TriggerType.LeverArm)
             {
                 // Requires an empty key and a non-magnetic projectile. Only this trigger type

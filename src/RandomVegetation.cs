@@ -185,14 +185,14 @@ public class RandomVegetation : MonoBehaviour {
 		// With no vertex colours, random colours are generated. Otherwise the existing ones are
 		// tinted.
 		if( mesh.colors.Length == 0 ) {
-			colors = new Color[nbV];
-			for( int v=0; v<nbV; v++ ) {
+			colors = new Color[mesh.vertexCount];
+			for( int v=0; v<colors.Length; v++ ) {
 				colors[v] = new Color(Random.Range(colorMin.r, colorMax.r), Random.Range(colorMin.g, colorMax.g), Random.Range(colorMin.b, colorMax.b), 1);
 			}
 		}
 		else {
 			colors = mesh.colors;
-			for( int v=0; v<nbV; v++ ) {
+			for( int v=0; v<colors.Length; v++ ) {
 				colors[v] = colors[v] * new Color(Random.Range(colorMin.r, colorMax.r), Random.Range(colorMin.g, colorMax.g), Random.Range(colorMin.b, colorMax.b), 1);
 			}
 		}

@@ -100,7 +100,7 @@ public class SaveLoadManager : MonoBehaviour
     //#########
     public SavedGame GetSave(int i)
     {
-        if (i < (saves.Count - 1))
+        if (i < saves.Count)
             return saves[i];
         return null;
     }
@@ -118,20 +118,21 @@ public class SaveLoadManager : MonoBehaviour
         isSaving = true;
         Debug.Log("thread save " + saveIndex + " " + saves[saveIndex].story.Keys.Count + " " + saves[saveIndex].saveName);
         byte[] bytes = null;
-        Thread thread = new Thread(delegate () { TestSave(saves[saveIndex], bytes); });
+        SavedGame saveData = saves[saveIndex];
+        Thread thread = new Thread(delegate () { TestSave(saveData, bytes); });
         thread.IsBackground = true;
         thread.Start();
     }
     //#########
     void TestSave(SavedGame saveData, byte[] bytes)
     {
-        string path = saves[saveIndex].saveName;
+        string path = saveData.saveName;
         DateTime dateStartSave = System.DateTime.Now;
         Stream fileStream = File.Open(path, FileMode.Create);
 
         BinaryFormatter bf = new BinaryFormatter();
         bf.Binder = new VersionDeserializationBinder();
-        bf.Serialize(fileStream, saves[saveIndex]);
+        bf.Serialize(fileStream, saveData);
         DateTime dateEndSave = System.DateTime.Now;
         isSaving = false;
         fileStream.Close();
@@ -223,6 +224,7 @@ public class SaveLoadManager : MonoBehaviour
 }
 //#################################
 //# Class to enable version control for serialization/Deserialization
+//# Only the types a save is made of are bound: the game's own, and the generic collections of them
 //#################################
 public sealed class VersionDeserializationBinder : SerializationBinder
 {
@@ -231,12 +233,20 @@ public sealed class VersionDeserializationBinder : SerializationBinder
         if (!string.IsNullOrEmpty(assemblyName) && !string.IsNullOrEmpty(typeName))
         {
             Type typeToDeserialize = null;
-            assemblyName = Assembly.GetExecutingAssembly().FullName;
             // The following line of code returns the type.
             typeToDeserialize = Type.GetType(String.Format("{0}, {1}",
-                typeName, assemblyName));
-            return typeToDeserialize;
+                typeName, Assembly.GetExecutingAssembly().FullName)) ?? Type.GetType(String.Format("{0}, {1}", typeName, assemblyName));
+            if (IsSaveType(typeToDeserialize))
+                return typeToDeserialize;
         }
-        return null;
+        throw new SerializationException("Type " + typeName + " is not part of a save");
+    }
+
+    static bool IsSaveType(Type type)
+    {
+        if (type == null) return false;
+        if (type.IsArray) return IsSaveType(type.GetElementType());
+        if (type.Assembly == typeof(SavedGame).Assembly || type.IsPrimitive || type == typeof(string)) return true;
+        return type.IsGenericType && type.Namespace == "System.Collections.Generic" && type.GetGenericArguments().All(IsSaveType);
     }
 }

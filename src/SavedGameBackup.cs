@@ -427,7 +427,7 @@ public class HeroSaveData : System.ICloneable
 			musicName = MusicName.DayNight ;
 		}
 
-		if( !items[(int)musicName].enabled )
+		if( !SavedGame.Get().inventory.ContainsKey( musicString ) )
 		{
 			GameObject player = MasterManager.player ;
 			if( player )

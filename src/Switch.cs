@@ -147,7 +147,7 @@ public class Switch : Mechanics
         }
 
         yield return new WaitForSeconds(0.5f);
-        anim.Play("leverArmSwitch_004_switch");
+        anim.Play("desertIdolSwitch_004_switch");
         yield return new WaitForSeconds(2.0f);
         MasterManager.cutSceneManager.RemoveAnim(Utils.GetFullName(gameObject));
         MasterManager.cutSceneManager.RemoveCutsceneCamera(Utils.GetFullName(gameObject));

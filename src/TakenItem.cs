@@ -128,7 +128,7 @@ public class TakenItem : MonoBehaviour
             transform.localScale = Vector3.one;
             if (isEqualZero)
             {
-                float s = Mathf.Lerp(scalable.transform.localScale.x, 1f, Time.deltaTime * 4f);
+                float s = Mathf.Lerp(scalable.transform.localScale.x, 1f, deltaTime * 4f);
                 scalable.transform.localScale = new Vector3(s, s, 1);
 
                 MasterManager.cutSceneManager.RegisterAnim(string.Empty+gameObject.GetInstanceID());
@@ -144,7 +144,7 @@ public class TakenItem : MonoBehaviour
                     meshObject.transform.rotation =         Quaternion.Euler(Vector3.right * rotation.x)
                                                             * Quaternion.Euler(Vector3.up * (rotation.y ))
                                                             * Quaternion.Euler(Vector3.right * -90f);
-                    meshObject.transform.localScale = Vector3.one * Mathf.Lerp(meshObject.transform.localScale.x, scaleFirst, Time.deltaTime * 10f);
+                    meshObject.transform.localScale = Vector3.one * Mathf.Lerp(meshObject.transform.localScale.x, scaleFirst, deltaTime * 10f);
                 }
             }
             else

@@ -5,7 +5,7 @@ public class TutorialManager : MonoBehaviour
 {
 
     enum TutorialState { SimpleTalk, See, Run, RunAndSee, Jump, Climb, Bo, Slingshot };
-    TutorialState tutorialState = TutorialState.See;
+    TutorialState tutorialState = TutorialState.SimpleTalk;
 
     Transform target;
     GameObject mainCamera;

@@ -185,9 +185,10 @@ public class Utils {
 			return false;
 		}
 
-		// Setup contact as close as possible to center coordinates.
-		Physics.Raycast(contact.point + contact.normal * 0.1f, -contact.normal, out contact, 
-		                    0.2f, mask);
+		// Setup contact as close as possible to center coordinates, where the short ray hits.
+		RaycastHit refined;
+		if (Physics.Raycast(contact.point + contact.normal * 0.1f, -contact.normal, out refined, 
+		                    0.2f, mask)) contact = refined;
 
 		// Compute the center, knowing we have a new contact point:
 		Vector3 localContactVector = contact.point - origin;
@@ -197,7 +198,8 @@ public class Utils {
 		// the contact 5 along the axis, the center lands 5 - 0.8 - 0.01 = 4.19 along direction.
 		float localContactMagnitude = localContactVector.magnitude;
 		// Thanks pythagore.
-		float distOriginCenterY = Mathf.Sqrt(radius * radius - localContactMagnitude * localContactMagnitude);
+		// An off-axis distance larger than radius is clamped so the square root stays real.
+		float distOriginCenterY = Mathf.Sqrt(Mathf.Max(0f, radius * radius - localContactMagnitude * localContactMagnitude));
 		// Localize center:
 		// ~ 0.01f is a safeguard to avoid target expending.
 		Vector3 center = origin + direction * (Vector3.Dot (contact.point - origin, direction) - distOriginCenterY - 0.01f);
@@ -261,8 +263,8 @@ public class Utils {
 
 		//d1 = [d1.normalized,d2.normalized] * [[1,-angle],[-angle,1]]^(-1) * [[1,0],[0,d1.normalized.(p2-p1)]] * [d1.normalized,d2.normalized] * X
 		// with X is the column vector [p2-p1]
-		float p1AngularDist = (d1normalizedP2dist - d2normalizedP2dist * angle) / (1 - angle);
-		float p2AngularDist = (d2normalizedP2dist - d1normalizedP2dist * angle) / (1 - angle);
+		float p1AngularDist = (d1normalizedP2dist - d2normalizedP2dist * angle) / (1 - angle * angle);
+		float p2AngularDist = (d2normalizedP2dist - d1normalizedP2dist * angle) / (1 - angle * angle);
 		// meetingPoint averages a point on the line through p1 along d1 and a point on the line
 		// through p2 along d2. The path is then tested as two straight legs, p1 to meetingPoint
 		// and meetingPoint to p2. Either leg hitting returns false.

@@ -145,8 +145,13 @@ public class WaterBombRobot : Damageable
         }
     }
 
+    bool boomed;
+
     void Boom()
     {
+        // Once only: another contact or hit may come before the object is destroyed.
+        if (boomed) return;
+        boomed = true;
         Vector3 pos = transform.position;
         Projectile.Boom(pos + Vector3.up, pos + Vector3.up);
         Destroy(gameObject);

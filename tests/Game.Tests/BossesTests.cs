@@ -83,6 +83,32 @@ public class BossesTests : World
         griffin.SetDamage(1, Vector3.zero, -1, "bomb", Projectile.ProjectileType.Bomb, weakSpot);
         Run(6);
         Assert.Equal(GameObject.Find("griffinPos4").transform.position, griffin.transform.position);
+
+        // fallen, with the hero far off, it dodges no arrow
+        Hero.SetPosition(new Vector3(-30, 0.5f, 80), Quaternion.identity);
+        var arrow = (GameObject)Object.Instantiate(Resources.Load("Prefabs/Items/arrowRoot"), weakSpot.transform.position + 4 * Vector3.right, Quaternion.identity);
+        arrow.GetComponent<Projectile>().v0 = Vector3.left * 20;
+        arrow.GetComponent<Projectile>().origin = Hero.gameObject;
+        Run(0.5f);
+        Assert.Equal(GameObject.Find("griffinPos4").transform.position, griffin.transform.position);
+    }
+
+    [Fact]
+    public void AHitDuringTheGriffinsMegaAttackEndsItsCharge()
+    {
+        NewGame();
+        StoryManager.Get().LoadLevel("eagleIsland");
+        Run(4);
+        Hero.SetPosition(new Vector3(-60, 1, 72), Quaternion.identity);
+        Griffin griffin = GameObject.Find("eagleIsland/griffin").GetComponent<Griffin>();
+        Collider weakSpot = GameObject.Find("eagleIsland/griffin/damage").GetComponent<Collider>();
+        Run(30);
+        griffin.SetDamage(1, Vector3.zero, -1, "bomb", Projectile.ProjectileType.Bomb, weakSpot);
+        Run(1);
+        Assert.NotNull(GameObject.Find("griffinMegaShootCharge(Clone)"));
+        griffin.SetDamage(1, Vector3.zero, -1, "bomb", Projectile.ProjectileType.Bomb, weakSpot);
+        Run(0.1f);
+        Assert.Null(GameObject.Find("griffinMegaShootCharge(Clone)"));
     }
 
     [Fact]
@@ -110,7 +136,13 @@ public class BossesTests : World
             Projectile.Boom(boss.transform.position, boss.transform.position, Projectile.ProjectileType.Bomb);
             Run(1.1f);
         }
-        Run(10);
+        // hits while it falls do not keep it down
+        for (int i = 0; i < 9; i++)
+        {
+            Projectile.Boom(boss.transform.position, boss.transform.position, Projectile.ProjectileType.Bomb);
+            Run(1.1f);
+        }
+        Run(0.5f);
         Assert.Null(GameObject.Find("magneticDome_collider_noclimb"));
         Transform griffinHead = GameObject.Find("griffin(Clone)").transform.Find("griffin/Armature/root/masterHead/head/finalBossPos");
         Run(10);

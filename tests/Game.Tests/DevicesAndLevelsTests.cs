@@ -74,6 +74,18 @@ public class DevicesAndLevelsTests : World
         Run(0.5f);
         Assert.Equal(1, Device<Switch>("arrowSwitch").state);
 
+        // a switch that is itself the target, a root object
+        var own = new GameObject("ownTargetSwitch");
+        own.transform.position = new Vector3(-29, 1, 18);
+        own.AddComponent<BoxCollider>();
+        Switch plain = own.AddComponent<Switch>();
+        Run(0.1f);
+        arrow = (GameObject)Object.Instantiate(Resources.Load("Prefabs/Items/arrowRoot"), new Vector3(-29, 1, 22), Quaternion.identity);
+        arrow.GetComponent<Projectile>().v0 = Vector3.back * 20;
+        arrow.GetComponent<Projectile>().origin = Hero.gameObject;
+        Run(0.5f);
+        Assert.Equal(1, plain.state);
+
         Projectile.Boom(new Vector3(-36, 1, 30), new Vector3(-36, 1, 30));
         Assert.Equal(1, Device<BombSwitch>("bombSwitch").state);
     }
@@ -158,6 +170,75 @@ public class DevicesAndLevelsTests : World
         Hero.SetPosition(new Vector3(-60, 0.5f, 46), Quaternion.identity);
         Run(1);
         Assert.False(Loaded());
+
+        // the zone switched off while its level loads takes the load up again once back on
+        GameObject zone = GameObject.Find("eagleIslandZone");
+        Hero.SetPosition(new Vector3(-60, 0.5f, 52), Quaternion.identity);
+        Engine.Frame();
+        zone.SetActive(false);
+        Run(1);
+        zone.SetActive(true);
+        Run(1);
+        Hero.SetPosition(new Vector3(-60, 0.5f, 74), Quaternion.identity);
+        Run(2);
+        Assert.True(GameObject.Find("eagleIslandGenerated").transform.GetChild(0).gameObject.activeSelf);
+    }
+
+    /// <summary>A platform of that type on a path of three points 5 m apart going +x from (60, 0.25, -40), placed at the middle one.</summary>
+    static MovingPlatform Platform(MovingPlatform.PlatformType type)
+    {
+        var path = new GameObject("path" + type) { tag = "Path" };
+        path.transform.position = new Vector3(60, 0.25f, -50);
+        for (int i = 0; i < 3; i++)
+        {
+            var point = new GameObject("p" + i) { tag = "Path" };
+            point.transform.SetParent(path.transform);
+            point.transform.position = new Vector3(60 + 5 * i, 0.25f, -40);
+        }
+        var platform = new GameObject("platform" + type);
+        platform.transform.position = new Vector3(65, 0.25f, -40);
+        platform.AddComponent<BoxCollider>();
+        MovingPlatform mp = platform.AddComponent<MovingPlatform>();
+        mp.type = type;
+        return mp;
+    }
+
+    [Fact]
+    public void APoweredOncePlatformStartedMidPathRunsRoundToThePointBeforeItsStart()
+    {
+        NewGame();
+        MovingPlatform once = Platform(MovingPlatform.PlatformType.Once);
+        // as the level editor sets up the platforms it builds; with no inputs it is powered
+        once.InitTransforms();
+        Run(15);
+        Assert.True(Vector3.Distance(new Vector3(60, 0.25f, -40), once.transform.position) < 0.1f);
+    }
+
+    [Fact]
+    public void ADesertIdolSwitchShowsItsOwnSwitchClipThroughItsCutscene()
+    {
+        NewGame();
+        var idol = new GameObject("idol");
+        idol.transform.position = new Vector3(60, 1, -30);
+        idol.AddComponent<Animation>();
+        Switch s = idol.AddComponent<Switch>();
+        s.triggerType = Switch.TriggerType.DesertIdol;
+        Run(0.1f);
+        s.Switch();
+        Run(1);
+        Assert.True(idol.GetComponent<Animation>().IsPlaying("desertIdolSwitch_004_switch"));
+    }
+
+    [Fact]
+    public void AFloatingObjectAtZeroAltitudeKeepsItsPlace()
+    {
+        var crate = new GameObject("floating");
+        crate.transform.position = new Vector3(5, 3, 7);
+        crate.AddComponent<FloatingObject>().randomOffset = false;
+        Run(0.5f);
+        Assert.Equal(5, crate.transform.position.x, 3);
+        Assert.Equal(7, crate.transform.position.z, 3);
+        Assert.InRange(crate.transform.position.y, -0.5f, 0.5f);
     }
 
     [Fact]

@@ -43,6 +43,16 @@ public class DialogTests : World
         Assert.True(MasterManager.dialogPlayer.IsProposingAnswers());
     }
 
+    [Fact]
+    public void ALineWhoseOnlyNextHasNoAnswerKeyOffersNoAnswer()
+    {
+        var dialog = new Dialog();
+        dialog.LoadFromString("key\tcharacter\tline\tnexts\tquits\tactions\tconditions\tcamera\nintro\tterry\tintro\tpost\t\t\t\t\npost\tterry\tpost\t\tX\t\t\t\n");
+        dialog.SetCurrentKey("intro");
+        Assert.Equal(0, dialog.GetAnswersCount());
+        Assert.Equal("post", dialog.GetAnswerNext(0));
+    }
+
     static int CountShown()
     {
         Run(0.05f);

@@ -43,6 +43,29 @@ public class EnemiesTests : World
     }
 
     [Fact]
+    public void TheMegaAttacksHitBreaksABlockingGuardsGuard()
+    {
+        NewGame();
+        Run(1);
+        Bob.ij.SetBool("IsBlocking", true);
+        // the hero's mega attack, as MainCharacterControl deals it
+        Bob.SetDamage(15.0f, Vector3.forward * 10, 1, "super", Projectile.ProjectileType.Unknown);
+        Assert.Equal(Ia.State.Sleep, Bob.GetState());
+        Run(0.5f);   // the hit's time freeze ends
+    }
+
+    [Fact]
+    public void AGuardPlacedAFewMetresFromARouteTakesIt()
+    {
+        NewGame();
+        GameObject pirate = Utils.Instantiate("Prefabs/Characters/Pirate/pirate", new Vector3(43.5f, 0.5f, 6), Quaternion.identity);
+        // as the level editor sets up the guards it builds
+        pirate.GetComponent<Ia>().LevelEditorInit();
+        Run(0.5f);
+        Assert.Equal("path_guard", pirate.GetComponent<Ia>().path.name);
+    }
+
+    [Fact]
     public void ANoiseMakesAGuardOnHisRoundsWonder()
     {
         NewGame();

@@ -11,6 +11,7 @@ using State = MainCharacterControl.State;
 public class HeroMovesTests : World
 {
 
+
     static void Walk(float vertical, float seconds)
     {
         ReInput.SetAxis("Vertical", vertical);

@@ -111,6 +111,22 @@ public class JournalAndMissionsTests : World
     }
 
     [Fact]
+    public void TheMapLegendShowsTheGuardsOnceTheirDetectorIsOwnedAndTheFloorIsResetByANewLevel()
+    {
+        NewGame();
+        Save.inventory["guardDetector"] = 1;
+        Object.FindObjectOfType<NotificationManager>().DisplayMapHelp();
+        Assert.Contains(GUI.DrawnLabels, l => l.text == MasterManager.Get().globalLocalization.GetLine("mapGuardIcon"));
+
+        MapCamera map = UIManager.Get().GetComponent<MapCamera>();
+        Assert.Equal(2, map.GetFloorsTotal());
+        map.ChangeMapFloor();
+        StoryManager.Get().LoadLevel("zephyrIsland");
+        Run(4);
+        Assert.Equal(0, map.GetFloor());
+    }
+
+    [Fact]
     public void TheMapShowsMissingWithoutTheLevelsMapWhereTheZoneNeedsOne()
     {
         NewGame();

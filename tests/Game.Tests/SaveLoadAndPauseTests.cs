@@ -79,7 +79,9 @@ public class SaveLoadAndPauseTests : World
     {
         NewGame();
         Run(4);
-        Rewired.ReInput.Press("UIMenu"); Run(0.05f); Rewired.ReInput.Release("UIMenu");
+        Rewired.ReInput.Press("UIMenu"); Engine.Frame();
+        Assert.True(ControlManager.Get().GetMenuDown());
+        Run(0.05f); Rewired.ReInput.Release("UIMenu");
         Assert.Equal(GameManager.GameState.Menu, GameManager.GetGameState());
         Assert.Equal(UIManager.MenuState.InGameMenu, UIManager.Get().GetMenuState());
 

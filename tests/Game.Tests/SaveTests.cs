@@ -37,6 +37,35 @@ public class SaveTests : World
     }
 
     [Fact]
+    public void TwoSlotsSavedAtOnceEachWriteTheirOwnFileAndBothAreListed()
+    {
+        SaveLoadManager manager = Manager<SaveLoadManager>("SaveLoadManager");
+        SavedGame save = SavedGame.Get();
+        string first = save.saveName;
+        save.level = "thiefGuild";
+        manager.CreateAndSaveNewSlot(false);
+        save.saveName = "second.sav";
+        save.level = "eagleIsland";
+        manager.CreateAndSaveNewSlot(false);
+        WaitForSave(manager, first);
+        WaitForSave(manager, "second.sav");
+
+        Object.DestroyImmediate(manager.gameObject);
+        SaveLoadManager reader = Manager<SaveLoadManager>("SaveLoadManager");
+        Assert.Equal(new[] { "eagleIsland", "thiefGuild" }, reader.GetSaves().Select(s => s.level).OrderBy(l => l));
+        Assert.NotNull(reader.GetSave(1));
+    }
+
+    [Fact]
+    public void TheBinderRefusesATypeThatNoSaveIsMadeOf()
+    {
+        var binder = new VersionDeserializationBinder();
+        Assert.Equal(typeof(SavedGame), binder.BindToType("Game", "SavedGame"));
+        Assert.Throws<System.Runtime.Serialization.SerializationException>(() =>
+            binder.BindToType(typeof(System.Collections.Hashtable).Assembly.FullName, typeof(System.Collections.Hashtable).FullName));
+    }
+
+    [Fact]
     public void EachNewSaveGetsItsOwnFileAndCloneSharesNothing()
     {
         var save = new SavedGame();

@@ -109,6 +109,17 @@ public class TalkLookPickUpTests : World
     }
 
     [Fact]
+    public void ThePickedUpItemGrowsCloseEvenWhenTheGameTimeStandsStill()
+    {
+        NewGame();
+        Hero.SetPosition(new Vector3(4, 0.5f, 29.3f), Quaternion.identity);
+        while (!MasterManager.dialogPlayer.IsPlaying()) Engine.Frame();
+        MasterManager.SetTimeScale(0);
+        Run(0.5f);
+        Assert.True(Object.FindObjectOfType<TakenItem>().transform.Find("scalable").localScale.x > 0.5f);
+    }
+
+    [Fact]
     public void AFlowerIsCountedAndSoldToTheShopAtItsPrice()
     {
         NewGame();
@@ -155,5 +166,11 @@ public class TalkLookPickUpTests : World
         StoryManager.Get().LoadLevel("thiefGuild");
         Run(8);
         Assert.True(GameObject.Find("thiefGuild/chest").GetComponent<Chest>().IsOpened());
+
+        // an empty chest, never opened, still opens
+        Chest empty = GameObject.Find("thiefGuild/lockedChest").GetComponent<Chest>();
+        empty.loot = string.Empty;
+        empty.Open();
+        Assert.True(empty.GetComponentInChildren<Animation>().IsPlaying("open"));
     }
 }

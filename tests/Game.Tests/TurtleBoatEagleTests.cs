@@ -100,6 +100,21 @@ public class TurtleBoatEagleTests : World
     }
 
     [Fact]
+    public void ACreatureDestroyedLeavesTheTargetItWasGiven()
+    {
+        Transform shared = new GameObject("sharedTarget").transform;
+        foreach (System.Type type in new[] { typeof(Orca), typeof(ButterflyControl), typeof(Manta), typeof(EagleControl), typeof(KoiControl), typeof(BorisControl) })
+        {
+            var creature = new GameObject(type.Name);
+            Component c = creature.AddComponent(type);
+            type.GetField("targetTransform").SetValue(c, shared);
+            Object.DestroyImmediate(creature);
+            Run(0.1f);
+            Assert.True(shared, type.Name);
+        }
+    }
+
+    [Fact]
     public void TheEagleCatchesAFallInTheTutorialAndSetsTheHeroDown()
     {
         NewGame();

@@ -111,12 +111,39 @@ public class TutorialAndCreditsTests : World
     }
 
     [Fact]
+    public void WithTheTutorialDoneAndNoLessonBoughtTheDungeonHoldsTheHeroBackInNothing()
+    {
+        NewGame();
+        foreach (string key in new[] { "tutorial1", "tutorial2", "tutorial3", "tutorial4" })
+            SavedGame.Get().story[key] = "Done";
+        StoryManager.Get().LoadLevel("boDungeon");
+        Run(4);
+        ReInput.SetAxis("Horizontal", 1);
+        Run(0.5f);
+        ReInput.SetAxis("Horizontal", 0);
+        Assert.True(Hero.enableMove);
+        Assert.False(MasterManager.dialogPlayer.IsPlaying());
+    }
+
+    [Fact]
     public void TheCreditsScrollAndFire1ReturnsToTheTitle()
     {
         NewGame();
         StoryManager.Get().LoadLevel("credits");
         Run(4);
         Assert.Contains(GUI.DrawnLabels, l => l.text == "Program");
+
+        // a line with no tab is plain text, in both credits' readers
+        GUISkin skin = Object.FindObjectOfType<CreditsManager>().skin;
+        CreditsManager plain = new GameObject("plainCredits").AddComponent<CreditsManager>();
+        plain.skin = skin;
+        plain.text = new TextAsset("a plain line");
+        var demo = new GameObject("demoCredits");
+        new GameObject("text").AddComponent<UnityEngine.UI.Text>().transform.SetParent(demo.transform);
+        demo.AddComponent<DemoCreditManager>().text = new[] { new TextAsset("title\taGameBy\na plain line") };
+        Run(0.1f);
+        Assert.Contains(GUI.DrawnLabels, l => l.text == "a plain line");
+        Assert.EndsWith("a plain line\n", demo.GetComponentInChildren<UnityEngine.UI.Text>().text);
         Tap("Fire1");
         Run(4);
         Assert.Equal(GameManager.GameState.Menu, GameManager.GetGameState());
