@@ -11,7 +11,6 @@ using State = MainCharacterControl.State;
 public class HeroMovesTests : World
 {
 
-
     static void Walk(float vertical, float seconds)
     {
         ReInput.SetAxis("Vertical", vertical);
