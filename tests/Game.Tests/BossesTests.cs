@@ -61,16 +61,23 @@ public class BossesTests : World
         Assert.Equal(1, GameObject.Find("desertFactoryGenerated/switch").GetComponent<Switch>().state);
     }
 
-    [Fact]
-    public void TheGriffinArrivesBlastsTheIslandUnderItsMegaAttackAndFallsAfterThreeBombs()
+    /// <summary>A new game on eagleIsland, the hero on the island, the griffin arrived at its first post.</summary>
+    static Griffin GriffinArrived(out Collider weakSpot)
     {
         NewGame();
         StoryManager.Get().LoadLevel("eagleIsland");
         Run(4);
         Hero.SetPosition(new Vector3(-60, 1, 72), Quaternion.identity);
         Griffin griffin = GameObject.Find("eagleIsland/griffin").GetComponent<Griffin>();
-        Collider weakSpot = GameObject.Find("eagleIsland/griffin/damage").GetComponent<Collider>();
+        weakSpot = GameObject.Find("eagleIsland/griffin/damage").GetComponent<Collider>();
         Run(30);
+        return griffin;
+    }
+
+    [Fact]
+    public void TheGriffinArrivesBlastsTheIslandUnderItsMegaAttackAndFallsAfterThreeBombs()
+    {
+        Griffin griffin = GriffinArrived(out Collider weakSpot);
         Assert.Equal(GameObject.Find("griffinPos1").transform.position, griffin.transform.position);
 
         griffin.SetDamage(1, Vector3.zero, -1, "arrow", Projectile.ProjectileType.Arrow, weakSpot);
@@ -96,13 +103,7 @@ public class BossesTests : World
     [Fact]
     public void AHitDuringTheGriffinsMegaAttackEndsItsCharge()
     {
-        NewGame();
-        StoryManager.Get().LoadLevel("eagleIsland");
-        Run(4);
-        Hero.SetPosition(new Vector3(-60, 1, 72), Quaternion.identity);
-        Griffin griffin = GameObject.Find("eagleIsland/griffin").GetComponent<Griffin>();
-        Collider weakSpot = GameObject.Find("eagleIsland/griffin/damage").GetComponent<Collider>();
-        Run(30);
+        Griffin griffin = GriffinArrived(out Collider weakSpot);
         griffin.SetDamage(1, Vector3.zero, -1, "bomb", Projectile.ProjectileType.Bomb, weakSpot);
         Run(1);
         Assert.NotNull(GameObject.Find("griffinMegaShootCharge(Clone)"));
