@@ -184,10 +184,12 @@ public class DevicesAndLevelsTests : World
         Assert.True(GameObject.Find("eagleIslandGenerated").transform.GetChild(0).gameObject.activeSelf);
     }
 
-    /// <summary>A platform of that type on a path of three points 5 m apart going +x from (60, 0.25, -40), placed at the middle one.</summary>
-    static MovingPlatform Platform(MovingPlatform.PlatformType type)
+    [Fact]
+    public void APoweredOncePlatformStartedMidPathRunsRoundToThePointBeforeItsStart()
     {
-        var path = new GameObject("path" + type) { tag = "Path" };
+        NewGame();
+        // a path of three points 5 m apart going +x from (60, 0.25, -40), the platform at the middle one
+        var path = new GameObject("oncePath") { tag = "Path" };
         path.transform.position = new Vector3(60, 0.25f, -50);
         for (int i = 0; i < 3; i++)
         {
@@ -195,19 +197,11 @@ public class DevicesAndLevelsTests : World
             point.transform.SetParent(path.transform);
             point.transform.position = new Vector3(60 + 5 * i, 0.25f, -40);
         }
-        var platform = new GameObject("platform" + type);
+        var platform = new GameObject("oncePlatform");
         platform.transform.position = new Vector3(65, 0.25f, -40);
         platform.AddComponent<BoxCollider>();
-        MovingPlatform mp = platform.AddComponent<MovingPlatform>();
-        mp.type = type;
-        return mp;
-    }
-
-    [Fact]
-    public void APoweredOncePlatformStartedMidPathRunsRoundToThePointBeforeItsStart()
-    {
-        NewGame();
-        MovingPlatform once = Platform(MovingPlatform.PlatformType.Once);
+        MovingPlatform once = platform.AddComponent<MovingPlatform>();
+        once.type = MovingPlatform.PlatformType.Once;
         // as the level editor sets up the platforms it builds; with no inputs it is powered
         once.InitTransforms();
         Run(15);
