@@ -30,12 +30,12 @@ public class BorisControl : PausableMonoBehaviour
     public override void Start()
     {
 		base.Start();
-        animLength = ik.clip.length;
+        animLength = legacyAnimation.clip.length;
         lastAnimStart = Time.time;
-        ik["eagle_001_fly_1_60"].speed = Random.Range(1.0f, 2.5f);
-        ik["eagle_002_glide_1_150"].speed = Random.Range(1.0f, 3.0f);
+        legacyAnimation["eagle_001_fly_1_60"].speed = Random.Range(1.0f, 2.5f);
+        legacyAnimation["eagle_002_glide_1_150"].speed = Random.Range(1.0f, 3.0f);
 
-		ik["eagle_005_overFly"].speed = 1.33f;
+		legacyAnimation["eagle_005_overFly"].speed = 1.33f;
 
         speed = Random.Range(6.0f, 7.0f);
 
@@ -54,8 +54,8 @@ public class BorisControl : PausableMonoBehaviour
             targetTransform = target.transform;
         }
 
-        ik.CrossFade("eagle_005_overFly");
-        ik.Sample();
+        legacyAnimation.CrossFade("eagle_005_overFly");
+        legacyAnimation.Sample();
 
         smr = GetComponentInChildren<SkinnedMeshRenderer>();
         // Needs a SkinnedMeshRenderer in the children, or this throws. Sets blend shape 0 to full
@@ -78,13 +78,13 @@ public class BorisControl : PausableMonoBehaviour
         {
             if (rand < 0.4f)
             {
-                ik.CrossFade("eagle_002_glide_1_150", animBlendSpeed);
-                animLength = ik["eagle_002_glide_1_150"].length;
+                legacyAnimation.CrossFade("eagle_002_glide_1_150", animBlendSpeed);
+                animLength = legacyAnimation["eagle_002_glide_1_150"].length;
             }
             else
             {
-                ik.CrossFade("eagle_001_fly_1_60", animBlendSpeed);
-                animLength = ik["eagle_001_fly_1_60"].length;
+                legacyAnimation.CrossFade("eagle_001_fly_1_60", animBlendSpeed);
+                animLength = legacyAnimation["eagle_001_fly_1_60"].length;
             }
             lastAnimStart = Time.time;
         }
@@ -92,13 +92,13 @@ public class BorisControl : PausableMonoBehaviour
         // Blend additional animations
         if (rand < Time.deltaTime / frequencyLookAround)
         {
-            ik.Blend("eagle_004_lookAround_1_95");
+            legacyAnimation.Blend("eagle_004_lookAround_1_95");
         }
         if (rand < Time.deltaTime / frequencySqueak &&
-			ik.IsPlaying("eagle_003_squeak_1_31") == false &&
+			legacyAnimation.IsPlaying("eagle_003_squeak_1_31") == false &&
 			GetComponent<AudioSource>().isPlaying == false)
         {
-            ik.Blend("eagle_003_squeak_1_31");
+            legacyAnimation.Blend("eagle_003_squeak_1_31");
 			GetComponent<SoundVariation>().ReInitVolumeAndPitch();
 			GetComponent<AudioSource>().Play();
         }
@@ -341,7 +341,7 @@ public class BorisControl : PausableMonoBehaviour
 		}
 		
 		lastAnimTime = animTime;
-		animTime = ik["eagle_005_overFly"].normalizedTime;
+		animTime = legacyAnimation["eagle_005_overFly"].normalizedTime;
 		if (HasArrived())
 		{
 			// Fires only when the looping overFly clip crosses a whole cycle between two steps.
@@ -403,10 +403,10 @@ public class BorisControl : PausableMonoBehaviour
 
 	public void GrabPlayer()
 	{
-		Debug.Log("GRAB GO" + Time.time +  " " + ik["eagle_005_overFly"].normalizedTime);
+		Debug.Log("GRAB GO" + Time.time +  " " + legacyAnimation["eagle_005_overFly"].normalizedTime);
 		// Rewinds the clip and samples it, so the pose matches the moment of the grab.
-		ik["eagle_005_overFly"].normalizedTime = 0;
-		ik.Sample();
+		legacyAnimation["eagle_005_overFly"].normalizedTime = 0;
+		legacyAnimation.Sample();
 		MasterManager.playerControl.SetCutsceneFullControlState();
 		MasterManager.player.transform.rotation = transform.rotation;
 		MasterManager.player.transform.position = transform.TransformPoint(-borisPlayerOffset);

@@ -145,11 +145,11 @@ public class CoralBoss : BossDamageable
 
 	private void SetFall()
 	{
-		ik.CrossFade("coralBoss_007_turnBack");
+		legacyAnimation.CrossFade("coralBoss_007_turnBack");
 		// Negative speed plays the turn-back clip in reverse.
-		ik["coralBoss_007_turnBack"].speed = -0.3f;
-		ik.CrossFade("coralBoss_006_fall");
-		ik["coralBoss_006_fall"].speed = 0.35f;
+		legacyAnimation["coralBoss_007_turnBack"].speed = -0.3f;
+		legacyAnimation.CrossFade("coralBoss_006_fall");
+		legacyAnimation["coralBoss_006_fall"].speed = 0.35f;
 
 		SetArmAndHeadAnimGoals(0f);
 
@@ -165,8 +165,8 @@ public class CoralBoss : BossDamageable
 	public void SetRise ()
 	{
 		Debug.Log("I RIIIIIISE ! " + lastPause);
-		ik.Play("coralBoss_005_getUp");
-		ik.CrossFadeQueued("coralBoss_001_idle");
+		legacyAnimation.Play("coralBoss_005_getUp");
+		legacyAnimation.CrossFadeQueued("coralBoss_001_idle");
 
 		SetArmAndHeadAnimGoals(0f);
 		// Holds the head halfway between its armature pose and looking at the player.
@@ -178,7 +178,7 @@ public class CoralBoss : BossDamageable
 
 	public void SetSleep()
 	{
-		ik.Play("coralBoss_008_sleep");
+		legacyAnimation.Play("coralBoss_008_sleep");
 		SetArmAndHeadAnimGoals(0f);
 		state = State.Sleep;
 		timeStateStart = myTime;
@@ -186,8 +186,8 @@ public class CoralBoss : BossDamageable
 
 	private void SetLookForParts()
 	{
-		ik.CrossFade("coralBoss_007_turnBack");
-		ik.CrossFadeQueued("coralBoss_004_lookForParts");
+		legacyAnimation.CrossFade("coralBoss_007_turnBack");
+		legacyAnimation.CrossFadeQueued("coralBoss_004_lookForParts");
 		// Integer Range excludes the upper bound, giving 0, 1 or 2.
 		int rand = UnityEngine.Random.Range(0, 3);
 		if (rand == 0)
@@ -206,7 +206,7 @@ public class CoralBoss : BossDamageable
 
 	public void SetAttackBlockStomp()
 	{
-		ik.CrossFade("coralBoss_003_stomp");
+		legacyAnimation.CrossFade("coralBoss_003_stomp");
 		state = State.AttackBlockStomp;
 		SetArmAndHeadAnimGoals(0f);
 		bones["head"].animCoeffGoal = 0.5f;
@@ -218,8 +218,8 @@ public class CoralBoss : BossDamageable
 		state = State.AttackWingFlap;
 		SetArmAndHeadAnimGoals(0f);
 		bones["head"].animCoeffGoal = 1f;
-		ik.CrossFade("coralBoss_002_wingFlap_1_140");
-		ik.CrossFadeQueued("coralBoss_001_idle");
+		legacyAnimation.CrossFade("coralBoss_002_wingFlap_1_140");
+		legacyAnimation.CrossFadeQueued("coralBoss_001_idle");
 		timeStateStart = myTime;
 	}
 
@@ -227,7 +227,7 @@ public class CoralBoss : BossDamageable
 	{
 		state = State.AttackShoot;
 		SetArmAndHeadAnimGoals(1f);
-		ik.CrossFade("coralBoss_001_idle");
+		legacyAnimation.CrossFade("coralBoss_001_idle");
 		timeStateStart = myTime;
 	}
 
@@ -259,9 +259,9 @@ public class CoralBoss : BossDamageable
 		bones.Add("wing_r_001", new Bone(subWingRight, armature.Find("wing_r_001"), 0f));
 		bones.Add("wing_l_001", new Bone(subWingLeft, armature.Find("wing_l_001"), 0f));
 
-		// ik must be set before SetSleep plays an animation on it. SetSleep also needs the bone
-		// slots added above.
-		ik = GetComponentInChildren<Animation>();
+		// legacyAnimation must be set before SetSleep plays an animation on it. SetSleep also needs
+		// the bone slots added above.
+		legacyAnimation = GetComponentInChildren<Animation>();
 		audio = GetComponent<AudioSource>();
 		speaker = GetComponent<Speaker>();
 
@@ -564,7 +564,7 @@ public class CoralBoss : BossDamageable
 	{
 		// normalizedTime grows past 1 as the clip repeats, so 0.625, 1.625 and 2.625 are the same
 		// point in the first three cycles. Idle follows at 2.8.
-		float normTime = ik["coralBoss_003_stomp"].normalizedTime;
+		float normTime = legacyAnimation["coralBoss_003_stomp"].normalizedTime;
 
 		if (Utils.HasReachedValue(normTime, lastTimeAnim, 0.625f))
 		{
@@ -580,7 +580,7 @@ public class CoralBoss : BossDamageable
 		}
 		if (Utils.HasReachedValue(normTime, lastTimeAnim, 2.8f))
 		{
-			ik.CrossFade("coralBoss_001_idle");
+			legacyAnimation.CrossFade("coralBoss_001_idle");
 		}
 
 		if (myTime > timeStateStart + 10f)

@@ -323,7 +323,7 @@ public class Dialog
                 answerActions.Add("Money -2 LoadLevel aqualums");
                 answerConditions.Add(string.Empty);
             }
-            if (s != "aqualumsVilla" && SavedGame.Get().hero.items[13].enabled && SavedGame.Get().dialogs.ContainsKey("rodrigRegister8"))
+            if (s != "aqualumsVilla" && SavedGame.Get().hero.items[(int)ItemName.Fins].enabled && SavedGame.Get().dialogs.ContainsKey("rodrigRegister8"))
             {
                 answerKeys.Add("aqualumsVilla");
                 answerNexts.Add(string.Empty);
@@ -331,7 +331,7 @@ public class Dialog
                 answerActions.Add("Money -2 LoadLevel aqualumsVilla");
                 answerConditions.Add(string.Empty);
             }
-            if (s != "pirateIsland" && SavedGame.Get().hero.items[3].enabled && SavedGame.Get().dialogs.ContainsKey("rodrigRegister8"))
+            if (s != "pirateIsland" && SavedGame.Get().hero.items[(int)ItemName.Slingshot].enabled && SavedGame.Get().dialogs.ContainsKey("rodrigRegister8"))
             {
                 answerKeys.Add("pirateIsland");
                 answerNexts.Add(string.Empty);
@@ -346,11 +346,11 @@ public class Dialog
             answerActions.Add(string.Empty);
             answerConditions.Add(string.Empty);
         }
-        // Offers only the first tutorial whose item is not yet enabled, in the order 1, 13, 3, 2,
-        // 5, 4. Once all are enabled, only "nothing" remains.
+        // Offers only the first tutorial whose item is not yet enabled, in the order bo, fins,
+        // slingshot, bow, bomb, grapple. Once all are enabled, only "nothing" remains.
         if (GetCurrentKey( ) == "masterJoshTutorialSelect")
 		{
-			if( !SavedGame.Get().hero.items[1].enabled )
+			if( !SavedGame.Get().hero.items[(int)ItemName.Bo].enabled )
 			{
 				answerKeys.Add("tutorialBo");
                 answerNexts.Add( "tutorialBoGo" );
@@ -358,7 +358,7 @@ public class Dialog
 				answerActions.Add( "Money -30 Story tutorialBoToDo" );
                 answerConditions.Add( string.Empty );
 			}
-			else if( !SavedGame.Get().hero.items[13].enabled )
+			else if( !SavedGame.Get().hero.items[(int)ItemName.Fins].enabled )
 			{
                 answerKeys.Add("tutorialFins");
                 answerNexts.Add( "tutorialFinsGo" );
@@ -366,7 +366,7 @@ public class Dialog
                 answerActions.Add("Money -60 Story tutorialFinsToDo");
                 answerConditions.Add( string.Empty );
 			}
-			else if( !SavedGame.Get().hero.items[3].enabled )
+			else if( !SavedGame.Get().hero.items[(int)ItemName.Slingshot].enabled )
 			{
 				answerKeys.Add( "tutorialSlingshot" );
 				answerNexts.Add( "tutorialSlingshotGo" );
@@ -374,7 +374,7 @@ public class Dialog
 				answerActions.Add( "Money -90 Story tutorialSlingshotToDo" );
 				answerConditions.Add( string.Empty );
 			}
-			else if( !SavedGame.Get().hero.items[2].enabled )
+			else if( !SavedGame.Get().hero.items[(int)ItemName.Arrow].enabled )
 			{
                 answerKeys.Add("tutorialBow");
                 answerNexts.Add( "tutorialBowGo" );
@@ -382,7 +382,7 @@ public class Dialog
                 answerActions.Add( "Money -120 Story tutorialBowToDo" );
                 answerConditions.Add( string.Empty );
 			}
-			else if( !SavedGame.Get().hero.items[5].enabled )
+			else if( !SavedGame.Get().hero.items[(int)ItemName.Bomb].enabled )
 			{
 				answerKeys.Add("tutorialBomb");
 				answerNexts.Add( "tutorialBombGo" );
@@ -390,7 +390,7 @@ public class Dialog
 				answerActions.Add( "Money -150 Story tutorialBombToDo" );
 				answerConditions.Add( string.Empty );
 			}
-			else if( !SavedGame.Get().hero.items[4].enabled )
+			else if( !SavedGame.Get().hero.items[(int)ItemName.Grapple].enabled )
 			{
                 answerKeys.Add("tutorialGrapple");
                 answerNexts.Add( "tutorialGrappleGo" );

@@ -74,7 +74,7 @@ public class FinalBoss : Damageable {
         life -= (int)d;
         StartCoroutine(MaterialRim(m, 2, 1, 0.2f));
         Utils.Instantiate(Resources.Load("Prefabs/Utils/megaHitSound"), transform.position + Vector3.up, Quaternion.identity);
-        ik.CrossFade("finalBoss_005_damage");
+        legacyAnimation.CrossFade("finalBoss_005_damage");
         for(int i = 0; i < d; ++i)
         {
             GameObject go = Utils.Instantiate(Resources.Load("Prefabs/Effects/Particles/starParticle"), transform.position + 2 * Vector3.up, Quaternion.identity);
@@ -105,9 +105,9 @@ public class FinalBoss : Damageable {
         initPos = transform.position;
         shield = transform.Find("finalBossShield").gameObject;
         rigidbody = GetComponent<Rigidbody>();
-        ik["finalBoss_002_arrowShoot"].speed = 1.5f;
-        ik["finalBoss_003_zoneAttack"].speed = 1;
-        ik["finalBoss_004_fall"].speed = 0.5f;
+        legacyAnimation["finalBoss_002_arrowShoot"].speed = 1.5f;
+        legacyAnimation["finalBoss_003_zoneAttack"].speed = 1;
+        legacyAnimation["finalBoss_004_fall"].speed = 0.5f;
 
         SetShoot();
     }
@@ -128,7 +128,7 @@ public class FinalBoss : Damageable {
         // Places the griffin so its finalBossPos sits 42 units below the boss. Griffin() keeps the
         // boss at initPos height until that point rises above it.
         griffin.transform.position = transform.position + (griffin.transform.position - griffinFinalBossHeadPos.position) - 42f * Vector3.up;
-        ik.CrossFade("finalBoss_001_idle");
+        legacyAnimation.CrossFade("finalBoss_001_idle");
         shield.transform.localScale = Vector3.one;
         // With the rigidbody gone, only Griffin() positions the boss.
         Destroy(rigidbody);
@@ -141,14 +141,14 @@ public class FinalBoss : Damageable {
     {
         state = State.Idle;
         timeStart = myTime;
-        ik.CrossFade("finalBoss_001_idle");
+        legacyAnimation.CrossFade("finalBoss_001_idle");
     }
 
     private void SetFall()
     {
         state = State.Fall;
         timeStart = myTime;
-        ik.CrossFade("finalBoss_004_fall");
+        legacyAnimation.CrossFade("finalBoss_004_fall");
     }
 
     private void SetShoot()
@@ -156,7 +156,7 @@ public class FinalBoss : Damageable {
         state = State.Shoot;
         timeStart = myTime;
         speaker.ReplaceSentence("Shoot !", Color.grey);
-        ik.CrossFade("finalBoss_002_arrowShoot");
+        legacyAnimation.CrossFade("finalBoss_002_arrowShoot");
         shield.transform.localScale = Vector3.zero;
     }
 
@@ -165,7 +165,7 @@ public class FinalBoss : Damageable {
         state = State.Stunned;
         timeStart = myTime;
         speaker.ReplaceSentence("Stunned !", Color.grey);
-        ik.CrossFade("finalBoss_001_idle");
+        legacyAnimation.CrossFade("finalBoss_001_idle");
         shield.transform.localScale = Vector3.zero;
     }
 
@@ -194,7 +194,7 @@ public class FinalBoss : Damageable {
         timeStart = myTime;
         moveGoal = goal;
         moveDirection = moveGoal != transform.position ? (moveGoal - transform.position).normalized : transform.forward;
-        ik.CrossFade("finalBoss_001_idle");
+        legacyAnimation.CrossFade("finalBoss_001_idle");
         speaker.ReplaceSentence("Move !", Color.grey);
         Utils.Instantiate("Prefabs/Effects/Particles/snowMoveExplosion", transform.position, Quaternion.identity);
     }
@@ -204,7 +204,7 @@ public class FinalBoss : Damageable {
         state = State.MegaAttack;
         timeStart = myTime;
         speaker.ReplaceSentence("Mega Attack !", Color.grey);
-        ik.CrossFade("finalBoss_003_zoneAttack");
+        legacyAnimation.CrossFade("finalBoss_003_zoneAttack");
         shield.transform.localScale = Vector3.one;
     }
 
@@ -219,7 +219,7 @@ public class FinalBoss : Damageable {
         directionalAttackPosition = transform.position;
         directionalAttackDirection = toPlayerH;
         
-        ik.CrossFade("finalBoss_003_zoneAttack");
+        legacyAnimation.CrossFade("finalBoss_003_zoneAttack");
         shield.transform.localScale = Vector3.one;
     }
 

@@ -90,7 +90,7 @@ public class Griffin : Damageable {
 	/// the source rather than holding a fixed mix.
 	/// </summary>
 	public void CopySkeletonTransforms () {
-		ik.Sample();
+		legacyAnimation.Sample();
 		foreach (SkeletonMap skeleton in skeletonMap.Values) {
 			skeleton.to.localPosition = Vector3.Lerp(skeleton.to.localPosition, skeleton.from.localPosition, skeleton.weight);
 			skeleton.to.localRotation = Quaternion.Slerp(skeleton.to.localRotation, skeleton.from.localRotation, skeleton.weight);
@@ -227,10 +227,10 @@ public class Griffin : Damageable {
 		
 		damage = Utils.FindTransform(transform, "damage");
 
-		ik["griffin_002_fly"].speed = 1.5f;
-		ik["griffin_003_openMouth"].AddMixingTransform(transform.Find("griffinSkeleton/Armature/root/masterHead/head"));
-		ik["griffin_003_openMouth"].blendMode = AnimationBlendMode.Blend;
-		ik["griffin_003_openMouth"].layer = 1;
+		legacyAnimation["griffin_002_fly"].speed = 1.5f;
+		legacyAnimation["griffin_003_openMouth"].AddMixingTransform(transform.Find("griffinSkeleton/Armature/root/masterHead/head"));
+		legacyAnimation["griffin_003_openMouth"].blendMode = AnimationBlendMode.Blend;
+		legacyAnimation["griffin_003_openMouth"].layer = 1;
 
 		CreateSkeletonMap(transform.Find("griffin/Armature"), transform.Find("griffinSkeleton/Armature"));
 		// The head bone is kept off the copy so LookAtGoal can aim it.
@@ -286,7 +286,7 @@ public class Griffin : Damageable {
 		state = State.Fall;
 		moveGoal = statePos;
 		timeStart = myTime;
-		ik.CrossFade("griffin_004_fall");
+		legacyAnimation.CrossFade("griffin_004_fall");
 	}
 
 	private GameObject megaAttack;
@@ -306,9 +306,9 @@ public class Griffin : Damageable {
 		// The charge sits 8 units along the head bone's negative local x axis.
 		megaAttack.transform.localPosition = -8f * Vector3.right;
 
-		ik["griffin_003_openMouth"].speed = 1.5f;
-		ik["griffin_003_openMouth"].normalizedTime = 0f;
-		ik.Play("griffin_003_openMouth");
+		legacyAnimation["griffin_003_openMouth"].speed = 1.5f;
+		legacyAnimation["griffin_003_openMouth"].normalizedTime = 0f;
+		legacyAnimation.Play("griffin_003_openMouth");
 	}
 
 	private void Move () {
@@ -545,14 +545,14 @@ public class Griffin : Damageable {
 		// Outside MegaAttack, the mouth animation plays forward when a ray begins and backward
 		// once it is fully open after the ray ends.
 		if (state != State.MegaAttack) {
-			if (state == State.Ray && ik["griffin_003_openMouth"].normalizedTime <= 0f) {
-				ik["griffin_003_openMouth"].speed = 1.5f;
-				ik["griffin_003_openMouth"].normalizedTime = 0f;
-				ik.Play("griffin_003_openMouth");
-			} else if (state != State.Ray && ik["griffin_003_openMouth"].normalizedTime >= 1f) {
-				ik["griffin_003_openMouth"].speed = -1.5f;
-				ik["griffin_003_openMouth"].normalizedTime = 1f;
-				ik.Play("griffin_003_openMouth");
+			if (state == State.Ray && legacyAnimation["griffin_003_openMouth"].normalizedTime <= 0f) {
+				legacyAnimation["griffin_003_openMouth"].speed = 1.5f;
+				legacyAnimation["griffin_003_openMouth"].normalizedTime = 0f;
+				legacyAnimation.Play("griffin_003_openMouth");
+			} else if (state != State.Ray && legacyAnimation["griffin_003_openMouth"].normalizedTime >= 1f) {
+				legacyAnimation["griffin_003_openMouth"].speed = -1.5f;
+				legacyAnimation["griffin_003_openMouth"].normalizedTime = 1f;
+				legacyAnimation.Play("griffin_003_openMouth");
 			}
 		}
 

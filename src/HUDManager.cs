@@ -84,7 +84,7 @@ public class HUDManager : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Keeps the money of every Seed-type flower prefab, keyed by item name; a repeated name keeps
+	/// Keeps the money of every Flower-type prefab, keyed by item name; a repeated name keeps
 	/// the last one loaded. Each asset in that folder must be a GameObject, since the direct cast
 	/// throws otherwise.
 	/// </summary>
@@ -147,8 +147,7 @@ public class HUDManager : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Ammo is read from fixed hero.items slots 2, 5, 6 and 8; each slot must hold the matching
-	/// type, or the as-cast gives null and reading ammo throws.
+	/// The arrows, bombs, regen fruits and magnetic arrows show their ammo beside the icon.
 	/// </summary>
 	void DrawItem(ItemName item, Vector3 icon, Rect text){
 		if(item == ItemName.Bo){
@@ -156,7 +155,7 @@ public class HUDManager : MonoBehaviour {
 		}
 		if(item == ItemName.Arrow){
 			DrawTextureCenter(icon.x, icon.y, icon.z, arrowIcon);
-			GUI.Label(text, "" + SavedGame.Get().hero.items[2].ammo);
+			GUI.Label(text, "" + SavedGame.Get().hero.items[(int)ItemName.Arrow].ammo);
 		}
 		if(item == ItemName.Stones){
 			DrawTextureCenter(icon.x, icon.y, icon.z, stoneIcon);
@@ -166,18 +165,18 @@ public class HUDManager : MonoBehaviour {
 		}
 		if(item == ItemName.Bomb){
 			DrawTextureCenter(icon.x, icon.y, icon.z, bombIcon);
-			GUI.Label(text, "" + SavedGame.Get().hero.items[5].ammo);
+			GUI.Label(text, "" + SavedGame.Get().hero.items[(int)ItemName.Bomb].ammo);
 		}
 		if(item == ItemName.RegenFruit){
 			DrawTextureCenter(icon.x, icon.y, icon.z, regenFruitIcon);
-			GUI.Label(text, "" + SavedGame.Get().hero.items[6].ammo);
+			GUI.Label(text, "" + SavedGame.Get().hero.items[(int)ItemName.RegenFruit].ammo);
 		}
 		if(item == ItemName.Flute){
 			DrawTextureCenter(icon.x, icon.y, icon.z, fluteIcon);
 		}
 		if(item == ItemName.MagneticArrow){
 			DrawTextureCenter(icon.x, icon.y, icon.z, magneticIcon);
-			GUI.Label(text, "" + SavedGame.Get().hero.items[8].ammo);
+			GUI.Label(text, "" + SavedGame.Get().hero.items[(int)ItemName.MagneticArrow].ammo);
 		}
 	}
 

@@ -155,7 +155,7 @@ public class Ia : Damageable {
 
 		    // Blocking guards parry everything but "super" and "bomb". GuildWarriors parry
 		    // everything except "bomb", whatever the animator says.
-		    if ((ij.GetBool("IsBlocking") && origin != "super" && origin != "bomb") ||
+		    if ((animator.GetBool("IsBlocking") && origin != "super" && origin != "bomb") ||
                 (iaType == IAType.GuildWarrior && origin != "bomb")
             ) {
                 if (iaType == IAType.GuildWarrior){
@@ -243,14 +243,14 @@ public class Ia : Damageable {
 	}
 
 	void InitState () {
-		ij.SetBool ("IsWalking", false);
-		ij.SetBool ("IsRunning", false);
-		ij.SetBool ("IsStunned", false);
-		ij.SetInteger ("IsShooting", 0);
-		ij.SetBool ("IsFalling", false);
+		animator.SetBool ("IsWalking", false);
+		animator.SetBool ("IsRunning", false);
+		animator.SetBool ("IsStunned", false);
+		animator.SetInteger ("IsShooting", 0);
+		animator.SetBool ("IsFalling", false);
 		// Resetting AttackNumber here means a combo only grows inside one Attack entry.
-		ij.SetInteger ("AttackNumber", 0);
-		ij.SetBool ("IsBlocking", false);
+		animator.SetInteger ("AttackNumber", 0);
+		animator.SetBool ("IsBlocking", false);
 
 		currentPath = null;
 		rigidbody.drag = 0;
@@ -264,7 +264,7 @@ public class Ia : Damageable {
 	void SetNormalState () {
 		state = State.Normal;
 		InitState ();
-		ij.Play ("idle", 0, Random.Range (0.0f, 1.0f));
+		animator.Play ("idle", 0, Random.Range (0.0f, 1.0f));
 
 		RaycastHit hit;
 		// Start the path from the ground below, searched up to 10 units down, so the seeker gets a
@@ -324,8 +324,8 @@ public class Ia : Damageable {
 
 		InitState ();
 		// Clears any pending weapon swap from the previous state.
-		ij.SetInteger ("GetWeaponNb", 0);
-		ij.SetInteger ("GetBackWeaponNb", 0);
+		animator.SetInteger ("GetWeaponNb", 0);
+		animator.SetInteger ("GetBackWeaponNb", 0);
 
 		trackedTimes = 0;
 		timeNotSeen = 0;
@@ -353,7 +353,7 @@ public class Ia : Damageable {
 	public void SetBlockState () {
 		state = State.Block;
 		InitState ();
-		ij.SetBool ("IsBlocking", true);
+		animator.SetBool ("IsBlocking", true);
 		Move (Vector3.zero, 0);
 		lineRenderer.enabled = false;
 	}
@@ -365,10 +365,10 @@ public class Ia : Damageable {
 		// Half the time this continues the combo count; otherwise it plays the mega attack
 		// (AttackNumber 100).
 		if (Random.Range(0.0f, 1.0f) < 0.5f) {
-			ij.SetInteger ("AttackNumber", ij.GetInteger ("AttackNumber") + 1);
+			animator.SetInteger ("AttackNumber", animator.GetInteger ("AttackNumber") + 1);
 		} else {
 			state = State.MegaAttack;
-			ij.SetInteger ("AttackNumber", 100);
+			animator.SetInteger ("AttackNumber", 100);
 		}
 
 		lineRenderer.enabled = false;
@@ -391,8 +391,8 @@ public class Ia : Damageable {
 	public void SetStunnedState (Vector3 impactSpeed, bool block) {
 		state = State.Stunned;
 		InitState ();
-		ij.SetBool ("IsStunned", !block);
-		ij.SetBool ("IsBlocking", block);
+		animator.SetBool ("IsStunned", !block);
+		animator.SetBool ("IsBlocking", block);
 		lineRenderer.enabled = false;
 
 		lastImpact = impactSpeed;
@@ -410,7 +410,7 @@ public class Ia : Damageable {
 		InitState ();
 		// Only pirates fall. Other types explode and are destroyed 2 s later.
 		if(iaType == IAType.Pirate)
-			ij.SetBool ("IsFalling", true);
+			animator.SetBool ("IsFalling", true);
         else{
             GameObject explosion = Utils.Instantiate("Prefabs/Effects/Particles/Explosion/robotExplosion",transform.position, Quaternion.identity);
             explosion.GetComponent<TrackTransform>().target = transform;
@@ -461,7 +461,7 @@ public class Ia : Damageable {
 		state = State.Float;
 		InitState ();
 		if(iaType == IAType.Pirate){
-			ij.SetBool ("IsFloating", true);
+			animator.SetBool ("IsFloating", true);
 			GetComponent<Speaker>().localOffset = new Vector3(0, 1, -1.2f);
 		}
         else{
@@ -536,27 +536,27 @@ public class Ia : Damageable {
 			// When held and hung are the same object, there is no draw animation, so the selection
 			// changes at once. This covers crossbow, laser and arrows, or slots never created.
 			if(heldWeapon[(int)selectedWeapon] != hungWeapon[(int)selectedWeapon])
-				ij.SetInteger ("GetBackWeaponNb", (int)selectedWeapon);
+				animator.SetInteger ("GetBackWeaponNb", (int)selectedWeapon);
 			else{
 				selectedWeapon = WeaponType.None;
-				ij.SetInteger ("GetBackWeaponNb", 0);
+				animator.SetInteger ("GetBackWeaponNb", 0);
 			}
 		}else if(selectedWeapon != w){
 			if(heldWeapon[(int)w] != hungWeapon[(int)w])
-				ij.SetInteger ("GetWeaponNb", (int)w);
+				animator.SetInteger ("GetWeaponNb", (int)w);
 			else{
 				selectedWeapon = w;
-				ij.SetInteger ("GetWeaponNb", 0);
+				animator.SetInteger ("GetWeaponNb", 0);
 			}
 		}
 
-		if(ij.GetFloat ("GetWeapon") > 0 && ij.GetInteger ("GetWeaponNb") != 0) {
-			selectedWeapon = (WeaponType)ij.GetInteger ("GetWeaponNb");
+		if(animator.GetFloat ("GetWeapon") > 0 && animator.GetInteger ("GetWeaponNb") != 0) {
+			selectedWeapon = (WeaponType)animator.GetInteger ("GetWeaponNb");
 			ShowHeldWeapon (selectedWeapon);
-			ij.SetInteger ("GetWeaponNb", 0);
-		} else if(ij.GetFloat ("GetWeapon") < 0 && ij.GetInteger ("GetBackWeaponNb") != 0) {
+			animator.SetInteger ("GetWeaponNb", 0);
+		} else if(animator.GetFloat ("GetWeapon") < 0 && animator.GetInteger ("GetBackWeaponNb") != 0) {
 			HideHeldWeapon (selectedWeapon);
-			ij.SetInteger ("GetBackWeaponNb", 0);
+			animator.SetInteger ("GetBackWeaponNb", 0);
 			selectedWeapon = WeaponType.None;
 		}
 		
@@ -849,7 +849,7 @@ public class Ia : Damageable {
 
 		rigidbody = GetComponent<Rigidbody> ();
 		rigidbody.freezeRotation = true;
-		ij = GetComponentInChildren<Animator> ();
+		animator = GetComponentInChildren<Animator> ();
 	    head = Utils.FindTransform (transform, "head");
         // -1 for rigs whose head bone faces backwards, so the view tests use the true facing.
         headForwardCorrectionFactor = Mathf.Sign(Vector3.Dot(head.forward, transform.forward));
@@ -1099,12 +1099,12 @@ public class Ia : Damageable {
 		// in place while the fists are drawn back.
 		if(size == 1 && IsNear(transforms[index].position) || selectedWeapon != WeaponType.None){
 			SmoothOrient(transforms[index].forward);
-			ij.SetBool("IsWalking", false);	
+			animator.SetBool("IsWalking", false);	
 		}else{
 			if(currentPath == null){
-				ij.SetBool("IsWalking", false);
+				animator.SetBool("IsWalking", false);
 			}else if (currentPathPoint < currentPath.vectorPath.Count) {
-				ij.SetBool("IsWalking", Move(currentPath.vectorPath[currentPathPoint] - transform.position, normalSpeed));
+				animator.SetBool("IsWalking", Move(currentPath.vectorPath[currentPathPoint] - transform.position, normalSpeed));
 
 				if(IsNearXZ(currentPath.vectorPath[currentPathPoint])){
 					currentPathPoint++;
@@ -1170,9 +1170,9 @@ public class Ia : Damageable {
 		if (GetWeapon (meleePref)) {
 			// A path shorter than 0.1 counts as no path.
 			if (currentPath == null || currentPath.GetTotalLength() < 0.1f){
-				ij.SetBool("IsRunning", false);	
+				animator.SetBool("IsRunning", false);	
 			}else if (currentPathPoint < currentPath.vectorPath.Count) {
-				ij.SetBool("IsRunning", Move(currentPath.vectorPath[currentPathPoint] - transform.position, trackSpeed));
+				animator.SetBool("IsRunning", Move(currentPath.vectorPath[currentPathPoint] - transform.position, trackSpeed));
 
 
 				if(IsNearXZ(currentPath.vectorPath[currentPathPoint])){
@@ -1186,15 +1186,15 @@ public class Ia : Damageable {
 				ComputePath(transform.position, player.transform.position);
 			}
 
-			if(!ij.GetBool("IsRunning")){
+			if(!animator.GetBool("IsRunning")){
 				SmoothOrient(player.transform.position - transform.position);
 			}
 
 			// A guard standing still within 10 units raises its guard.
-			if(!ij.GetBool("IsRunning") && Vector3.Distance(player.transform.position, transform.position) < 10){
-				ij.SetBool("IsBlocking", true);
+			if(!animator.GetBool("IsRunning") && Vector3.Distance(player.transform.position, transform.position) < 10){
+				animator.SetBool("IsBlocking", true);
 			}else{
-				ij.SetBool("IsBlocking", false);
+				animator.SetBool("IsBlocking", false);
 			}
 
 			if (seen) {
@@ -1220,7 +1220,7 @@ public class Ia : Damageable {
 	
 	void Shoot () {
 		if (GetWeapon (rangePref)) {
-			ij.SetInteger ("IsShooting", (int)rangePref);
+			animator.SetInteger ("IsShooting", (int)rangePref);
 
 			if (seen) {
 				transform.LookAt (new Vector3 (player.transform.position.x, transform.position.y, player.transform.position.z));
@@ -1249,7 +1249,7 @@ public class Ia : Damageable {
 	
 	void Wonder () {
 		if(currentPath == null){
-			ij.SetBool("IsRunning", false);
+			animator.SetBool("IsRunning", false);
 
 		}else if (currentPathPoint < currentPath.vectorPath.Count) {
 			// While walking to the search point, timeNotSeen is pinned at 10 - 4 = 6. After
@@ -1257,7 +1257,7 @@ public class Ia : Damageable {
 			// giving up.
 			timeNotSeen = wonderMaxDelay - wonderWaitDelay;
 
-			ij.SetBool("IsRunning", Move(currentPath.vectorPath[currentPathPoint] - transform.position, trackSpeed));
+			animator.SetBool("IsRunning", Move(currentPath.vectorPath[currentPathPoint] - transform.position, trackSpeed));
 
 			if(IsNearXZ(currentPath.vectorPath[currentPathPoint])){
 				currentPathPoint++;
@@ -1268,7 +1268,7 @@ public class Ia : Damageable {
 			}
 			
 		} else if(timeNotSeen <= wonderMaxDelay){
-			ij.SetBool("IsRunning", false);
+			animator.SetBool("IsRunning", false);
 
 		} else {
 			
@@ -1355,7 +1355,7 @@ public class Ia : Damageable {
 				}
 			}
 
-			if (selectedWeapon != meleePref || ij.GetFloat ("AttackEnd") > 0) {
+			if (selectedWeapon != meleePref || animator.GetFloat ("AttackEnd") > 0) {
 				SetFightState ();
 			}
 
@@ -1409,7 +1409,7 @@ public class Ia : Damageable {
 	}
 
 	protected override void Pause(){
-		ij.speed = 0;
+		animator.speed = 0;
 		// Velocity is saved before the body goes kinematic and restored afterwards, so motion
 		// resumes after the pause.
 		beforePauseVelocity = rigidbody.velocity;
@@ -1417,7 +1417,7 @@ public class Ia : Damageable {
 	}
 
 	protected override void Unpause(){
-		ij.speed = 1;
+		animator.speed = 1;
 		rigidbody.isKinematic = false;
 		rigidbody.velocity = beforePauseVelocity;
 	}
@@ -1426,10 +1426,10 @@ public class Ia : Damageable {
 		if(MasterManager.timeFreeze > 0){
 			if(buzzOn){
 				// Shakes only the animated model, never the physics body, during the hit freeze.
-				ij.transform.localPosition = new Vector3(Random.Range(-buzzScale, buzzScale), Random.Range(-buzzScale, buzzScale), Random.Range(-buzzScale, buzzScale));
+				animator.transform.localPosition = new Vector3(Random.Range(-buzzScale, buzzScale), Random.Range(-buzzScale, buzzScale), Random.Range(-buzzScale, buzzScale));
 			}
 		}else{
-			ij.transform.localPosition = Vector3.zero;
+			animator.transform.localPosition = Vector3.zero;
 			buzzOn = false;
 		}
 	}

@@ -35,8 +35,8 @@ public class LevelEditorManager : MonoBehaviour {
 	int nb = 0;
 	GameObject loadSimplePrefab(Transform t, Transform parent) {
 		// "ppTree_01.002" gives "ppTree", then "tree" below, falling back to "treeroot".
-		string [] array = t.gameObject.name.Split(new char[] { '_', '.' } );
-		string name = array[0];
+		string [] nameParts = t.gameObject.name.Split(new char[] { '_', '.' } );
+		string name = nameParts[0];
 		
 		//On enleve les ll_ (layer level)
 		name = name.Substring(2).ToLower();

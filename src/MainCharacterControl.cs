@@ -289,10 +289,10 @@ public class MainCharacterControl : PausableMonoBehaviour
 	void Start () {
 		
 		controller = GetComponent<CharacterController>();
-        ij = GetComponentInChildren<Animator>();
+        animator = GetComponentInChildren<Animator>();
         speaker = GetComponentInChildren<Speaker>();
 		
-		ij.SetLayerWeight (1, 1f);
+		animator.SetLayerWeight (1, 1f);
 		
 		mainCamera = GameObject.FindGameObjectWithTag ("MainCamera");
 
@@ -466,31 +466,31 @@ public class MainCharacterControl : PausableMonoBehaviour
         Debug.Log("Get Back Bo Event!!!");
         HideAllHeldItems();
         selectedItem = ItemName.None;
-        ij.SetBool("GetItem", false);
+        animator.SetBool("GetItem", false);
     }
 
     private void CleanState()
     {
-        ij.SetBool("IsClimbing", false);
-        ij.SetBool("IsClimbMoving", false);
-        ij.SetBool("IsClimbMovingRight", false);
-        ij.SetBool("IsClimbMovingLeft", false);
-        ij.SetBool("IsClimbMovingDown", false);
-        ij.SetBool("IsClimbMovingUp", false);
-        ij.SetBool("IsJumping", false);
-        ij.SetBool("IsStunned", false);
-        ij.SetBool("IsRunning", false);
-        ij.SetInteger("IsAimingNb", 0);
-        ij.SetBool("IsGrapling", false);
-        ij.SetBool("IsSwimming", false);
-        ij.SetBool("IsFloating", false);
-        ij.SetBool("IsBlocking", false);
-        ij.SetBool("IsCrouching", false);
-        ij.SetBool("IsLanding", false);
-        ij.SetBool("IsSliding", false);
-        ij.SetInteger("CutsceneAnim", 0);
-        ij.SetBool("IsClimbClawing", false);
-        ij.SetInteger("ClawMove", 0);
+        animator.SetBool("IsClimbing", false);
+        animator.SetBool("IsClimbMoving", false);
+        animator.SetBool("IsClimbMovingRight", false);
+        animator.SetBool("IsClimbMovingLeft", false);
+        animator.SetBool("IsClimbMovingDown", false);
+        animator.SetBool("IsClimbMovingUp", false);
+        animator.SetBool("IsJumping", false);
+        animator.SetBool("IsStunned", false);
+        animator.SetBool("IsRunning", false);
+        animator.SetInteger("IsAimingNb", 0);
+        animator.SetBool("IsGrapling", false);
+        animator.SetBool("IsSwimming", false);
+        animator.SetBool("IsFloating", false);
+        animator.SetBool("IsBlocking", false);
+        animator.SetBool("IsCrouching", false);
+        animator.SetBool("IsLanding", false);
+        animator.SetBool("IsSliding", false);
+        animator.SetInteger("CutsceneAnim", 0);
+        animator.SetBool("IsClimbClawing", false);
+        animator.SetInteger("ClawMove", 0);
 
         ActionNo(ItemName.Bo);
         ActionNo(SavedGame.Get().controls.secondary);
@@ -546,7 +546,7 @@ public class MainCharacterControl : PausableMonoBehaviour
         var lastState = state;
         state = State.Run;
         CleanState();
-        ij.SetInteger("AttackNumber", 0);
+        animator.SetInteger("AttackNumber", 0);
 
         if (lastState == State.Jump)
         {
@@ -598,7 +598,7 @@ public class MainCharacterControl : PausableMonoBehaviour
 
         state = State.Run;
         CleanState();
-        ij.SetInteger("AttackNumber", 0);
+        animator.SetInteger("AttackNumber", 0);
 
         timeInAir = 0;
         moveDirection = Vector3.zero;
@@ -615,7 +615,7 @@ public class MainCharacterControl : PausableMonoBehaviour
 
     public Animator GetAnimator()
     {
-        return ij;
+        return animator;
     }
 
     void SetClimbingState(Vector3 point, Vector3 normal, Vector3 contact)
@@ -631,10 +631,10 @@ public class MainCharacterControl : PausableMonoBehaviour
         }
 
         state = State.Climb;
-        ij.SetInteger("AttackNumber", 0);
-        ij.SetBool("IsCrouching", true);
-        ij.SetBool("IsClimbMoving", true);
-        ij.SetBool("IsFightIdle", false);
+        animator.SetInteger("AttackNumber", 0);
+        animator.SetBool("IsCrouching", true);
+        animator.SetBool("IsClimbMoving", true);
+        animator.SetBool("IsFightIdle", false);
 
         // The climbing capsule is 0.8 tall and centred 0.8 up, at the same hand height the climb
         // probes use.
@@ -687,9 +687,9 @@ public class MainCharacterControl : PausableMonoBehaviour
         CleanState();
 
         state = State.Climb;
-        ij.SetInteger("AttackNumber", 0);
-        ij.SetBool("IsCrouching", true);
-        ij.SetBool("IsClimbMoving", true);
+        animator.SetInteger("AttackNumber", 0);
+        animator.SetBool("IsCrouching", true);
+        animator.SetBool("IsClimbMoving", true);
 
         controller.height = 0.8f;
         controller.center = 0.8f * Vector3.up;
@@ -1124,11 +1124,11 @@ public class MainCharacterControl : PausableMonoBehaviour
         jumpInMove = false;
         crouchInMove = false;
 
-        ij.SetBool("IsClimbMoving", false);
-        ij.SetBool("IsClimbMovingDown", false);
-        ij.SetBool("IsClimbMovingUp", false);
-        ij.SetBool("IsCrouching", true);
-        ij.SetBool("IsClimbClawing", true);
+        animator.SetBool("IsClimbMoving", false);
+        animator.SetBool("IsClimbMovingDown", false);
+        animator.SetBool("IsClimbMovingUp", false);
+        animator.SetBool("IsCrouching", true);
+        animator.SetBool("IsClimbClawing", true);
 
         // The start values are refreshed every waiting step, so the next move interpolates from
         // where the hero hangs now.
@@ -1146,7 +1146,7 @@ public class MainCharacterControl : PausableMonoBehaviour
         // over from Run does not drop the hero.
         if ((Mathf.Abs(horizontal)<0.5f && Mathf.Abs(vertical)<0.5f && !jump && !crouch) || (MasterManager.input.GetButton("Crouch") && !crouchDownDuringClimb))
         {
-            ij.SetInteger("ClawMove", 0);
+            animator.SetInteger("ClawMove", 0);
             climbSpeed = 0;
             return;        
         }
@@ -1186,7 +1186,7 @@ public class MainCharacterControl : PausableMonoBehaviour
                 SetJumpState(Vector3.zero);
             }
 
-            ij.SetInteger("ClawMove", 0);
+            animator.SetInteger("ClawMove", 0);
             climbSpeed = 0;
         }
         else if (vertical < 0 && (bestI = GetBestIndexFromDirection(2))!=-1 && climbPointInfo[bestI].testType == ClimbState.GetDown)
@@ -1194,7 +1194,7 @@ public class MainCharacterControl : PausableMonoBehaviour
             climbObjectiveNormal = -transform.forward;
             climbObjectivePoint = climbPointInfo[bestI].point;
 
-            ij.SetInteger("ClawMove", 0);
+            animator.SetInteger("ClawMove", 0);
             climbState = ClimbState.GetDown;
             controller.enabled = false;
 
@@ -1206,7 +1206,7 @@ public class MainCharacterControl : PausableMonoBehaviour
             // Resetting the probe index here makes the next probes run relative to the new target,
             // because climbReferenceTransform is moved to it just below.
             ReinitClimbPoints();
-            ij.SetInteger("ClawMove", 2);
+            animator.SetInteger("ClawMove", 2);
             controller.enabled = false;
             
             climbObjectivePoint = climbPointInfo[bestI].point;
@@ -1223,7 +1223,7 @@ public class MainCharacterControl : PausableMonoBehaviour
         {
             climbState = ClimbState.Move;
             ReinitClimbPoints();
-            ij.SetInteger("ClawMove", 4);
+            animator.SetInteger("ClawMove", 4);
             controller.enabled = false;
             
             climbObjectivePoint = climbPointInfo[bestI].point;
@@ -1245,7 +1245,7 @@ public class MainCharacterControl : PausableMonoBehaviour
             climbReferenceTransform.position = climbObjectivePoint;
             climbReferenceTransform.rotation = Quaternion.LookRotation(-climbObjectiveNormal + climbObjectiveNormal.y * Vector3.up);
 
-            ij.SetInteger("ClawMove", 3);
+            animator.SetInteger("ClawMove", 3);
             controller.enabled = false;
         }
         else if(SavedGame.Get().hero.climbForce>0 && vertical > 0 && (bestI = GetBestIndexFromDirection(0))!=-1 && climbPointInfo[bestI].testType == ClimbState.Move)
@@ -1260,14 +1260,14 @@ public class MainCharacterControl : PausableMonoBehaviour
             climbReferenceTransform.position = climbObjectivePoint;
             climbReferenceTransform.rotation = Quaternion.LookRotation(-climbObjectiveNormal + climbObjectiveNormal.y * Vector3.up);
 
-            ij.SetInteger("ClawMove", 1);
+            animator.SetInteger("ClawMove", 1);
             controller.enabled = false;
         }
         else if (SavedGame.Get().hero.climbForce>0 && horizontal > 0 && (bestI = GetBestIndexFromDirection(GetDirIndexFromCam(1))) != -1 && climbPointInfo[bestI].testType == ClimbState.Move)
         {
             climbState = ClimbState.Move;
             ReinitClimbPoints();
-            ij.SetInteger("ClawMove", 2);
+            animator.SetInteger("ClawMove", 2);
             
             climbObjectivePoint = climbPointInfo[bestI].point;
             climbObjectiveNormal = climbPointInfo[bestI].normal;
@@ -1282,7 +1282,7 @@ public class MainCharacterControl : PausableMonoBehaviour
         {
             climbState = ClimbState.Move;
             ReinitClimbPoints();
-            ij.SetInteger("ClawMove", 4);
+            animator.SetInteger("ClawMove", 4);
             
             climbObjectivePoint = climbPointInfo[bestI].point;
             climbObjectiveNormal = climbPointInfo[bestI].normal;
@@ -1301,24 +1301,24 @@ public class MainCharacterControl : PausableMonoBehaviour
             ReinitClimbPoints();
             
             controller.enabled = false;
-            ij.SetBool("IsCrouching", true);
-            ij.SetBool("IsClimbClawing", false);
-            ij.SetInteger("ClawMove", 0);
+            animator.SetBool("IsCrouching", true);
+            animator.SetBool("IsClimbClawing", false);
+            animator.SetInteger("ClawMove", 0);
             climbSpeed = 0;
 
             Debug.Log("Remonte! :D");
         }
         else
         {
-            ij.SetBool("IsClimbMoving", false);
-            ij.SetInteger("ClawMove", 0);
+            animator.SetBool("IsClimbMoving", false);
+            animator.SetInteger("ClawMove", 0);
             climbSpeed = 0;
         }
     }
 
     private void ClimbMove(float vertical, float horizontal, bool jump, bool crouch)
     {
-        if (ij.GetInteger("ClawMove") != 0)
+        if (animator.GetInteger("ClawMove") != 0)
         {
             SetRunSmokeRate(1f);
         }
@@ -1744,8 +1744,8 @@ public class MainCharacterControl : PausableMonoBehaviour
 
         CleanState();
         state = State.Graple;
-        ij.SetInteger("AttackNumber", 0);
-        ij.SetBool("IsGrapling", true);
+        animator.SetInteger("AttackNumber", 0);
+        animator.SetBool("IsGrapling", true);
 
         climbState = ClimbState.Move;
         climbStartPoint = transform.position;
@@ -1770,7 +1770,7 @@ public class MainCharacterControl : PausableMonoBehaviour
 
         CleanState();
         state = State.GrapleBack;
-        ij.SetInteger("AttackNumber", 0);
+        animator.SetInteger("AttackNumber", 0);
 
         timeInAir = 0;
         moveDirection = Vector3.zero;
@@ -1791,8 +1791,8 @@ public class MainCharacterControl : PausableMonoBehaviour
 
         state = State.Slide;
         CleanState();
-        ij.SetInteger("AttackNumber", 0);
-        ij.SetBool("IsSliding", true);
+        animator.SetInteger("AttackNumber", 0);
+        animator.SetBool("IsSliding", true);
 
         timeInAir = 0;
         // The slide runs along gravity projected onto the wall plane, at the full slidePower of 20
@@ -1880,8 +1880,8 @@ public class MainCharacterControl : PausableMonoBehaviour
         // check in Jump counts from here.
         state = State.Jump;
         CleanState();
-        ij.SetInteger("AttackNumber", 0);
-        ij.SetBool("IsJumping", true);
+        animator.SetInteger("AttackNumber", 0);
+        animator.SetBool("IsJumping", true);
         meshTransform.localPosition = initMeshLocalPosition;
 
         timeInAir = 0;
@@ -1919,8 +1919,8 @@ public class MainCharacterControl : PausableMonoBehaviour
             transform.position = safePos;
         }
 
-        ij.SetInteger("AttackNumber", 0);
-        ij.SetBool("IsJumping", true);
+        animator.SetInteger("AttackNumber", 0);
+        animator.SetBool("IsJumping", true);
 
         timeInAir = 0;
         // In Eject, stunnedTime is a duration added to timeAtStateStart. SetStunnedState stores a
@@ -1979,8 +1979,8 @@ public class MainCharacterControl : PausableMonoBehaviour
         MasterManager.mainCameraControl.SetBuzz(transform.position, 5, 0.1f, 0.25f, 0.25f);
 
         CleanState();
-        ij.SetInteger("AttackNumber", 0);
-        ij.SetBool("IsLanding", true);
+        animator.SetInteger("AttackNumber", 0);
+        animator.SetBool("IsLanding", true);
         CreateJumpSmoke(10);
 
         for (int i = 0; i < contactFrames.Count; i++)
@@ -2015,9 +2015,9 @@ public class MainCharacterControl : PausableMonoBehaviour
         // When a follow-up is queued the combo counter goes up by one; otherwise the chain
         // restarts at attack 1.
         if (nextSlash)
-            ij.SetInteger("AttackNumber", ij.GetInteger("AttackNumber") + 1);
+            animator.SetInteger("AttackNumber", animator.GetInteger("AttackNumber") + 1);
         else
-            ij.SetInteger("AttackNumber", 1);
+            animator.SetInteger("AttackNumber", 1);
 
         autoAimTarget = FindAutoTarget(MasterManager.input.GetAxis("Vertical"), MasterManager.input.GetAxis("Horizontal"));
         Vector3 direction = GetDirectionFromCamera(MasterManager.input.GetAxis("Vertical"), MasterManager.input.GetAxis("Horizontal"));
@@ -2054,7 +2054,7 @@ public class MainCharacterControl : PausableMonoBehaviour
         CleanState();
         // Attack number 100 marks the charged attack. Slash checks for it to enlarge the collider
         // and raise damage.
-        ij.SetInteger("AttackNumber", 100);
+        animator.SetInteger("AttackNumber", 100);
         Debug.Log("Mega Attack !");
 
         autoAimDirection = transform.forward;
@@ -2092,7 +2092,7 @@ public class MainCharacterControl : PausableMonoBehaviour
         State previousState = state;
         state = State.Stunned;
         CleanState();
-        ij.SetInteger("AttackNumber", 0);
+        animator.SetInteger("AttackNumber", 0);
 
         if (previousState == State.Climb)
         {
@@ -2101,7 +2101,7 @@ public class MainCharacterControl : PausableMonoBehaviour
             if (!ok)
                 Debug.LogError("Stunned from climb can't find safe pos! This shouldn't happen!");
             transform.position = safePos;
-            ij.SetBool("IsStunned", true);
+            animator.SetBool("IsStunned", true);
         }
         else
         {
@@ -2112,9 +2112,9 @@ public class MainCharacterControl : PausableMonoBehaviour
             }
             else
             {
-                ij.SetBool("IsStunned", !block);
-                ij.SetBool("IsFightIdle", block);
-                ij.SetBool("IsBlocking", true);
+                animator.SetBool("IsStunned", !block);
+                animator.SetBool("IsFightIdle", block);
+                animator.SetBool("IsBlocking", true);
             }
         }
 
@@ -2179,8 +2179,8 @@ public class MainCharacterControl : PausableMonoBehaviour
 
         state = State.Swim;
         CleanState();
-        ij.SetBool("IsFloating", true);
-        ij.SetInteger("AttackNumber", 0);
+        animator.SetBool("IsFloating", true);
+        animator.SetInteger("AttackNumber", 0);
 
         HideAllHeldItems();
         selectedItem = ItemName.None;
@@ -2204,7 +2204,7 @@ public class MainCharacterControl : PausableMonoBehaviour
 
         state = State.Turtle;
         CleanState();
-        ij.SetInteger("AttackNumber", 0);
+        animator.SetInteger("AttackNumber", 0);
 
         HideAllHeldItems();
         selectedItem = ItemName.None;
@@ -2232,8 +2232,8 @@ public class MainCharacterControl : PausableMonoBehaviour
 
         state = State.Drown;
         CleanState();
-        ij.SetBool("IsFloating", true);
-        ij.SetInteger("AttackNumber", 0);
+        animator.SetBool("IsFloating", true);
+        animator.SetInteger("AttackNumber", 0);
 
         HideAllHeldItems();
         selectedItem = ItemName.None;
@@ -2623,7 +2623,7 @@ public class MainCharacterControl : PausableMonoBehaviour
 
 	public bool IsCrouching()
 	{
-	    return ij.GetBool("IsCrouching");
+	    return animator.GetBool("IsCrouching");
 	}
 
     private bool Crouch()
@@ -2636,7 +2636,7 @@ public class MainCharacterControl : PausableMonoBehaviour
             controller.center = Vector3.up*controller.height*0.5f;
             transform.Find("heroCollider").GetComponent<CapsuleCollider>().height = controller.height;
             transform.Find("heroCollider").GetComponent<CapsuleCollider>().center = controller.center;
-            ij.SetBool("IsCrouching", true);
+            animator.SetBool("IsCrouching", true);
             transform.position += 0.005f * Vector3.up;
             
             Debug.Log("Crouch !");
@@ -2654,7 +2654,7 @@ public class MainCharacterControl : PausableMonoBehaviour
             controller.center = Vector3.up * controller.height * 0.5f;
             transform.Find("heroCollider").GetComponent<CapsuleCollider>().height = controller.height;
             transform.Find("heroCollider").GetComponent<CapsuleCollider>().center = controller.center;
-            ij.SetBool("IsCrouching", false);
+            animator.SetBool("IsCrouching", false);
 
             Debug.Log("Stand Up !");
             return true;
@@ -2705,7 +2705,7 @@ public class MainCharacterControl : PausableMonoBehaviour
         bool haveToSmoothOrient = false;
 
         // Crouching while aiming or holding Fire2 is refused, unless the space forces it.
-        if ((crouchDown && ij.GetInteger("IsAimingNb") == 0 && !MasterManager.input.GetButton("Fire2")) || crouchMandatory)
+        if ((crouchDown && animator.GetInteger("IsAimingNb") == 0 && !MasterManager.input.GetButton("Fire2")) || crouchMandatory)
         {
             haveToSmoothOrient = Crouch();
             speed = crouchSpeed;
@@ -2723,31 +2723,31 @@ public class MainCharacterControl : PausableMonoBehaviour
         else
             ClearFlute();
 
-        ij.SetBool("IsFightIdle", block && !crouchMandatory && SavedGame.Get().hero.items[12].enabled);
+        animator.SetBool("IsFightIdle", block && !crouchMandatory && SavedGame.Get().hero.items[12].enabled);
 
-        if (!ij.GetBool("IsCrouching") 
+        if (!animator.GetBool("IsCrouching") 
             && selectedItem == ItemName.Bo
             && timeSinceLastSlash > 3
-            && !ij.GetBool("IsRunning")
+            && !animator.GetBool("IsRunning")
             )
         {
-            ij.SetBool("GetItem", true);
+            animator.SetBool("GetItem", true);
         }
 
         if (verticalRaw != 0 || horizontalRaw != 0 || inputDirection.magnitude > 0.35f)
         {
-            ij.SetBool("IsBlocking", false);
-            ij.SetBool("IsRunning", true);
+            animator.SetBool("IsBlocking", false);
+            animator.SetBool("IsRunning", true);
         }
         else if (block && !crouchMandatory && SavedGame.Get().hero.items[12].enabled)
         {
-            ij.SetBool("IsBlocking", true);
-            ij.SetBool("IsRunning", false);
+            animator.SetBool("IsBlocking", true);
+            animator.SetBool("IsRunning", false);
         }
         else
         {
-            ij.SetBool("IsBlocking", false);
-            ij.SetBool("IsRunning", false);
+            animator.SetBool("IsBlocking", false);
+            animator.SetBool("IsRunning", false);
         }
 
         if (!IsCrouching())
@@ -2778,7 +2778,7 @@ public class MainCharacterControl : PausableMonoBehaviour
             moveDirection = Vector3.zero;
 
         Vector3 D = inputDirection;
-        if (ij.GetInteger("IsAimingNb") != 0 && ij.GetInteger("IsAimingNb") != 7)
+        if (animator.GetInteger("IsAimingNb") != 0 && animator.GetInteger("IsAimingNb") != 7)
         {
             D = GetCurrentTargetPosition() - transform.position;
             D -= D.y * Vector3.up;
@@ -3107,7 +3107,7 @@ public class MainCharacterControl : PausableMonoBehaviour
 
         moveDirection = Vector3.zero;
         // The landing lasts 0.8 s with no movement. Crouch is taken straight from the button.
-        ij.SetBool("IsCrouching", MasterManager.input.GetButton("Crouch"));
+        animator.SetBool("IsCrouching", MasterManager.input.GetButton("Crouch"));
         SetRunSmokeRate(localForce.magnitude * 0.2f);
 
         CharacterSmoothOrient(moveDirection);
@@ -3170,7 +3170,7 @@ public class MainCharacterControl : PausableMonoBehaviour
         // The hero drifts toward the aim point at a speed proportional to the horizontal distance
         // left. At 2 m away with AttackMoveSpeed 1, that is 1 unit per second.
         if (V.magnitude > 0.05f)
-            moveDirection = V.magnitude * ij.GetFloat("AttackMoveSpeed") * speedComeback * correctedDirection + moveDirection.y * Vector3.up;
+            moveDirection = V.magnitude * animator.GetFloat("AttackMoveSpeed") * speedComeback * correctedDirection + moveDirection.y * Vector3.up;
         else
             moveDirection = new Vector3(0, moveDirection.y, 0);
 
@@ -3178,7 +3178,7 @@ public class MainCharacterControl : PausableMonoBehaviour
         CharacterSmoothOrient(forward);
         CharacterMove(moveDirection * Time.deltaTime);
         
-        if (ij.GetInteger("AttackNumber") == 100)
+        if (animator.GetInteger("AttackNumber") == 100)
         {
             heldItem[(int)ItemName.Bo].GetComponent<BoxCollider>().size = new Vector3(1.3f, 2.5f, 1.3f);
 
@@ -3190,7 +3190,7 @@ public class MainCharacterControl : PausableMonoBehaviour
             MeleeWeaponTrail[] trails = heldItem[1].GetComponentsInChildren<MeleeWeaponTrail>();
             foreach (MeleeWeaponTrail t in trails)
             {
-                t.Emit = ij.GetFloat("AttackHitR") > 0;
+                t.Emit = animator.GetFloat("AttackHitR") > 0;
             }
         }
         else
@@ -3199,10 +3199,10 @@ public class MainCharacterControl : PausableMonoBehaviour
 
             Weapon w = heldItem[(int)ItemName.Bo].GetComponent<Weapon>();
             w.impactPower = 2;
-            w.damage = ij.GetInteger("AttackNumber");
+            w.damage = animator.GetInteger("AttackNumber");
             w.attackName = "defaut";
 
-            heldItem[(int)ItemName.Bo].GetComponent<MeleeWeaponTrail>().Emit = ij.GetFloat("AttackHitR") > 0;
+            heldItem[(int)ItemName.Bo].GetComponent<MeleeWeaponTrail>().Emit = animator.GetFloat("AttackHitR") > 0;
 
         }
     }
@@ -3254,7 +3254,7 @@ public class MainCharacterControl : PausableMonoBehaviour
         }
         else if (SavedGame.Get().hero.life == 0)
         {
-            ij.SetBool("IsSleeping", true);
+            animator.SetBool("IsSleeping", true);
         }
 
     }
@@ -3347,7 +3347,7 @@ public class MainCharacterControl : PausableMonoBehaviour
 		RefillClimbForce();
         
         bool b = verticalRaw != 0 || horizontalRaw != 0 || inputDirection.magnitude > 0.35f;
-        ij.SetBool("IsSwimming", b);
+        animator.SetBool("IsSwimming", b);
 
         timeSinceLastSwimSound += Time.deltaTime;
         if (b && timeSinceLastSwimSound > 0.8f)
@@ -3423,12 +3423,12 @@ public class MainCharacterControl : PausableMonoBehaviour
             ClearFlute();
 
         RefillSwimForce();
-        ij.SetBool("IsCrouching", MasterManager.input.GetButton("Crouch"));
+        animator.SetBool("IsCrouching", MasterManager.input.GetButton("Crouch"));
 
         TurtleControl t = Utils.GetTopParent(gameObject).GetComponent<TurtleControl>();
 
         Vector3 D = inputDirection;
-        if (ij.GetInteger("IsAimingNb") != 0 || ij.GetBool("IsFightIdle"))
+        if (animator.GetInteger("IsAimingNb") != 0 || animator.GetBool("IsFightIdle"))
         {
             D = GetCurrentTargetPosition() - transform.position;
             D -= D.y * Vector3.up;
@@ -3697,7 +3697,7 @@ public class MainCharacterControl : PausableMonoBehaviour
     /// </summary>
     private bool IsAimingEnabled()
     {
-        return ((state == State.Run && !ij.GetBool("IsRunning")) || state == State.Turtle || (state == State.Jump && Time.time - timeAtStateStart > 0.7f));
+        return ((state == State.Run && !animator.GetBool("IsRunning")) || state == State.Turtle || (state == State.Jump && Time.time - timeAtStateStart > 0.7f));
     }
 
     public bool IsAiming()
@@ -3712,7 +3712,7 @@ public class MainCharacterControl : PausableMonoBehaviour
             aim = true;
         }
 
-        return (ij.GetInteger("IsAimingNb") != 0 || aim);
+        return (animator.GetInteger("IsAimingNb") != 0 || aim);
     }
 
     private void PlayFlute()
@@ -3788,7 +3788,7 @@ public class MainCharacterControl : PausableMonoBehaviour
 
     private bool IsPlayingFlute()
     {
-        return (ij.GetInteger("IsAimingNb") == 7);
+        return (animator.GetInteger("IsAimingNb") == 7);
     }
 
 	private void ActionYes (ItemName i)
@@ -3815,26 +3815,26 @@ public class MainCharacterControl : PausableMonoBehaviour
             // While charging the staff, the charge animation on layer 5 is set to the charge
             // fraction. At 0.85 or more it switches to the charged idle. Attack number 99 marks
             // the hero as charging.
-            if (timeSinceDown[(int) i] > 0.15f && state == State.Run && !ij.GetBool("IsRunning") && ij.GetInteger("AttackNumber") != 99)
+            if (timeSinceDown[(int) i] > 0.15f && state == State.Run && !animator.GetBool("IsRunning") && animator.GetInteger("AttackNumber") != 99)
             {
                 float far = timeSinceDown[(int)i]/SavedGame.Get().hero.items[(int)i].charge;
 
                 if (far < 0.85)
                 {
-                    ij.CrossFade("attackCharge", 0.1f, 5, far);
+                    animator.CrossFade("attackCharge", 0.1f, 5, far);
                     Debug.Log(Time.time + " set charge " + far);
                 }
                 else
                 {
-                    ij.CrossFade("attackChargeIdle", 0.1f, 5, 0.0f);
+                    animator.CrossFade("attackChargeIdle", 0.1f, 5, 0.0f);
                     Debug.Log(Time.time + " set idle " + far);
                 }
                 
-                ij.SetInteger("AttackNumber", 99);
+                animator.SetInteger("AttackNumber", 99);
             }
-            else if(ij.GetBool("IsRunning"))
+            else if(animator.GetBool("IsRunning"))
             {
-                ij.SetInteger("AttackNumber", 0);	 
+                animator.SetInteger("AttackNumber", 0);	 
             }
 
             if (timeSinceDown[(int) i] > SavedGame.Get().hero.items[(int)i].charge)
@@ -3900,11 +3900,11 @@ public class MainCharacterControl : PausableMonoBehaviour
 	        {
 	            if (i != ItemName.Bo && state != State.Jump)
 	            {
-	                ij.SetInteger("IsAimingNb", (int) i);
+	                animator.SetInteger("IsAimingNb", (int) i);
 	            }
 	            else
 	            {
-	                ij.SetInteger("IsAimingNb", 0);
+	                animator.SetInteger("IsAimingNb", 0);
 	            }
 	            selectedItem = i;
 
@@ -3922,14 +3922,14 @@ public class MainCharacterControl : PausableMonoBehaviour
 	        }
 	        else
 	        {
-	            ij.SetInteger("IsAimingNb", 0);
+	            animator.SetInteger("IsAimingNb", 0);
 	            showTarget = false;
                 if(i != ItemName.Bo)
                 {
 	                HideHeldItem(i);
 	                selectedItem = ItemName.None;
 
-	                if (ij.GetBool("IsRunning") && SavedGame.Get().hero.items[(int)i].ammo != 0)
+	                if (animator.GetBool("IsRunning") && SavedGame.Get().hero.items[(int)i].ammo != 0)
 	                {
 	                    showTarget = true;
 	                    selectedItem = i;
@@ -3953,7 +3953,7 @@ public class MainCharacterControl : PausableMonoBehaviour
 	    // and clears the shot direction.
 	    if (i == selectedItem && i != ItemName.None && i != ItemName.Bo)
 	    {
-	        ij.SetInteger("IsAimingNb", 0);
+	        animator.SetInteger("IsAimingNb", 0);
 	        HideHeldItem(i);
 	        selectedItem = ItemName.None;
 	        showTarget = false;
@@ -3976,7 +3976,7 @@ public class MainCharacterControl : PausableMonoBehaviour
 	        {
 	            if (!IsPlayingFlute())
 	            {
-	                ij.SetInteger("IsAimingNb", (int) i);
+	                animator.SetInteger("IsAimingNb", (int) i);
 	                selectedItem = i;
 
 	                HideAllHeldItemsExcept((int) i);
@@ -3987,7 +3987,7 @@ public class MainCharacterControl : PausableMonoBehaviour
 	            }
 	            else if (i == selectedItem && i != ItemName.None && i != ItemName.Bo)
 	            {
-	                ij.SetInteger("IsAimingNb", 0);
+	                animator.SetInteger("IsAimingNb", 0);
 	                HideHeldItem(i);
 	                selectedItem = ItemName.None;
 	                showTarget = false;
@@ -4019,7 +4019,7 @@ public class MainCharacterControl : PausableMonoBehaviour
             {
                 SetSlashState();
             }
-            else if (state == State.Slash && ij.GetFloat("AttackNext") > 0)
+            else if (state == State.Slash && animator.GetFloat("AttackNext") > 0)
             {
                 SetNextSlash();
             }

@@ -149,18 +149,18 @@ public class MapCamera : MonoBehaviour
 		}
 		if (GameManager.GetInGameState() == GameManager.InGameState.LinkMenu && UIManager.Get().linkState == UIManager.LinkState.Map)
 		{
-			float num = -MasterManager.input.GetAxis("Mouse ScrollWheel");
+			float zoom = -MasterManager.input.GetAxis("Mouse ScrollWheel");
 			if (MasterManager.input.GetButtonDown("UIZoomIn"))
 			{
-				num = -1f;
+				zoom = -1f;
 			}
 			if (MasterManager.input.GetButtonDown("UIZoomOut"))
 			{
-				num = 1f;
+				zoom = 1f;
 			}
-			// Factor is 1 + num/2: zoom in (-1) halves the size, zoom out (+1) multiplies it by
+			// Factor is 1 + zoom/2: zoom in (-1) halves the size, zoom out (+1) multiplies it by
 			// 1.5.
-			this.mapCameraCamera.orthographicSize *= (num + 3f) / 2f - 0.5f;
+			this.mapCameraCamera.orthographicSize *= (zoom + 3f) / 2f - 0.5f;
 			if (!DayManager.Get().outside)
 			{
 				// Indoors the size stays at most 1000, so the world view is never reached.
@@ -195,7 +195,7 @@ public class MapCamera : MonoBehaviour
 					this.mapCamera.transform.position = new Vector3(position.x, 1000f, position.z);
 				}
 			}
-			else if (this.mapCameraCamera.orthographicSize <= 1000f)
+			else
 			{
 				this.localView = true;
 				this.mapCameraCamera.orthographicSize = Mathf.Clamp(this.mapCameraCamera.orthographicSize, 20f, 1000f);
@@ -215,11 +215,11 @@ public class MapCamera : MonoBehaviour
 		this.mapCameraCamera.cullingMask = Utils.mapCullMask;
 		this.mapCameraCamera.backgroundColor = new Color(0f, 0f, 0f, 0.5f);
 		Shader.SetGlobalColor(Shader.PropertyToID("_MapColor"), this.shaderColor);
-		bool flag = SavedGame.Get().story.ContainsKey(Utils.GetCurrentLevel() + "Map");
-		bool flag2 = Utils.CurrentLevelNeedsMap();
+		bool hasMap = SavedGame.Get().story.ContainsKey(Utils.GetCurrentLevel() + "Map");
+		bool needsMap = Utils.CurrentLevelNeedsMap();
 		// Local view has content only when the level needs no map or its "<level>Map" story key is
 		// saved.
-		if (this.localView && (!flag2 || flag))
+		if (this.localView && (!needsMap || hasMap))
 		{
 			if (this.mapFloors.Length > 1)
 			{

@@ -447,11 +447,9 @@ public class MasterManager : MonoBehaviour
 
 			byte[] bytes = mainCameraControl.screenShot.EncodeToPNG();
 
-			//fullpath
-			string text2 = path;
 			try
 			{
-				File.WriteAllBytes(text2, bytes);
+				File.WriteAllBytes(path, bytes);
 			}
 			finally
 			{
@@ -459,7 +457,7 @@ public class MasterManager : MonoBehaviour
 			}
 
 
-			Debug.Log(string.Format("Took screenshot to: {0}", text2));
+			Debug.Log(string.Format("Took screenshot to: {0}", path));
 
         }
 
@@ -640,15 +638,15 @@ public class MasterManager : MonoBehaviour
 			SavedGame.Get().hero.EnableItem(ItemName.MagneticGauntlet);
 			SavedGame.Get().hero.EnableItem(ItemName.Fins);
 
-			SavedGame.Get().hero.items[2].ammo += 10;
-			SavedGame.Get().hero.items[8].ammo += 100;
-			SavedGame.Get().hero.items[5].ammo += 50;
-			SavedGame.Get().hero.items[4].range *= 2;
-			Debug.Log("Graple Range " + SavedGame.Get().hero.items[4].range);
+			SavedGame.Get().hero.items[(int)ItemName.Arrow].ammo += 10;
+			SavedGame.Get().hero.items[(int)ItemName.MagneticArrow].ammo += 100;
+			SavedGame.Get().hero.items[(int)ItemName.Bomb].ammo += 50;
+			SavedGame.Get().hero.items[(int)ItemName.Grapple].range *= 2;
+			Debug.Log("Graple Range " + SavedGame.Get().hero.items[(int)ItemName.Grapple].range);
 
 
-			SavedGame.Get().hero.items[6].ammo += 30;
-			SavedGame.Get().hero.items[10].ammo += 10;
+			SavedGame.Get().hero.items[(int)ItemName.RegenFruit].ammo += 30;
+			SavedGame.Get().hero.items[(int)ItemName.Apple].ammo += 10;
             SavedGame.Get().story["tutorialFinished"] = string.Empty;
             SavedGame.Get().controls.primary = ItemName.Bo;
 			SavedGame.Get().story["animals"] = string.Empty;
@@ -793,7 +791,7 @@ public class MasterManager : MonoBehaviour
 			SavedGame.Get().inventory["musicGrow"] = 1;
 			SavedGame.Get().inventory["musicDayNight"] = 1;
 			SavedGame.Get().inventory["musicSleep"] = 1;
-			SavedGame.Get().hero.items[8].ammo += 100;
+			SavedGame.Get().hero.items[(int)ItemName.MagneticArrow].ammo += 100;
 		}
 
 		//o
@@ -856,7 +854,7 @@ public class MasterManager : MonoBehaviour
 		{
 			SavedGame.Get().story["tutorialFinished"] = string.Empty;
 			// The first press enables the gauntlet. Later presses double the climb force.
-			if (!SavedGame.Get().hero.items[12].enabled)
+			if (!SavedGame.Get().hero.items[(int)ItemName.MagneticGauntlet].enabled)
 			{
 				SavedGame.Get().hero.EnableItem(ItemName.MagneticGauntlet);
 			}
@@ -880,7 +878,7 @@ public class MasterManager : MonoBehaviour
 		{
 			NotificationManager.Get().AddNotif("RegenFruit enabled");
             SavedGame.Get().hero.EnableItem(ItemName.RegenFruit);
-			SavedGame.Get().hero.items[6].ammo += 30;
+			SavedGame.Get().hero.items[(int)ItemName.RegenFruit].ammo += 30;
 		}
 
 		//keypad 3 stones
@@ -910,7 +908,7 @@ public class MasterManager : MonoBehaviour
 		{
 			NotificationManager.Get().AddNotif("Arrow enabled");
             SavedGame.Get().hero.EnableItem(ItemName.Arrow);
-			SavedGame.Get().hero.items[2].ammo += 10;
+			SavedGame.Get().hero.items[(int)ItemName.Arrow].ammo += 10;
 		}
 
 		//keypad 7 magnetic arrow
@@ -918,7 +916,7 @@ public class MasterManager : MonoBehaviour
 		{
 			NotificationManager.Get().AddNotif("MagneticArrow enabled");
             SavedGame.Get().hero.EnableItem(ItemName.MagneticArrow);
-			SavedGame.Get().hero.items[8].ammo += 100;
+			SavedGame.Get().hero.items[(int)ItemName.MagneticArrow].ammo += 100;
 		}
 
 		//keypad 8 bomb
@@ -926,22 +924,22 @@ public class MasterManager : MonoBehaviour
 		{
 			NotificationManager.Get().AddNotif("Bomb enabled");
 			SavedGame.Get().hero.EnableItem(ItemName.Bomb);
-			SavedGame.Get().hero.items[5].ammo += 10;
+			SavedGame.Get().hero.items[(int)ItemName.Bomb].ammo += 10;
 		}
 
 		//keypad 9 x2 grapple range
 		if (Input.GetKeyDown(KeyCode.Keypad9))
 		{
-			// The first press enables the grapple. Later presses double items[4].range.
-			if (!SavedGame.Get().hero.items[4].enabled)
+			// The first press enables the grapple. Later presses double its range.
+			if (!SavedGame.Get().hero.items[(int)ItemName.Grapple].enabled)
 			{
 				SavedGame.Get().hero.EnableItem(ItemName.Grapple);
 			}
 			else
 			{
-				SavedGame.Get().hero.items[4].range *= 2;
+				SavedGame.Get().hero.items[(int)ItemName.Grapple].range *= 2;
 			}
-			NotificationManager.Get().AddNotif("Graple Range " + SavedGame.Get().hero.items[4].range);
+			NotificationManager.Get().AddNotif("Graple Range " + SavedGame.Get().hero.items[(int)ItemName.Grapple].range);
 		}
 
 		//keypad plus apple
@@ -949,7 +947,7 @@ public class MasterManager : MonoBehaviour
 		{
             NotificationManager.Get().AddNotif("Apple enabled");
 			SavedGame.Get().hero.EnableItem(ItemName.Apple);
-			SavedGame.Get().hero.items[10].ammo += 10;
+			SavedGame.Get().hero.items[(int)ItemName.Apple].ammo += 10;
 		}
 
 		//keypad enter conch turtle

@@ -10,9 +10,9 @@ public class PausableDelayedKill : PausableMonoBehaviour
 	/// </summary>
 	public override void FixedUpdate()
 	{
-		bool flag = GameManager.GetGameState() == GameManager.GameState.Menu || GameManager.GetInGameState() != GameManager.InGameState.Play || MasterManager.playerInGamePause();
-		this.CheckPause(flag);
-		if (flag)
+		bool paused = GameManager.GetGameState() == GameManager.GameState.Menu || GameManager.GetInGameState() != GameManager.InGameState.Play || MasterManager.playerInGamePause();
+		this.CheckPause(paused);
+		if (paused)
 		{
 			return;
 		}

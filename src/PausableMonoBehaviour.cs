@@ -18,17 +18,17 @@ public class PausableMonoBehaviour : MonoBehaviour
 
 	// the Animator and the legacy Animation found on the object
 	[HideInInspector]
-	public Animator ij;
+	public Animator animator;
 	[HideInInspector]
-	public Animation ik;
+	public Animation legacyAnimation;
 
 	private bool paused;
 	private float animatorSpeed = 1.0f;
 
 	public virtual void Start()
 	{
-		ij = GetComponentInChildren<Animator>();
-		ik = GetComponentInChildren<Animation>();
+		animator = GetComponentInChildren<Animator>();
+		legacyAnimation = GetComponentInChildren<Animation>();
 	}
 
 	/// <summary>
@@ -71,18 +71,18 @@ public class PausableMonoBehaviour : MonoBehaviour
 	/// </summary>
 	protected virtual void Pause()
 	{
-		if (ij)
+		if (animator)
 		{
-			animatorSpeed = ij.speed;
-			ij.speed = 0;
+			animatorSpeed = animator.speed;
+			animator.speed = 0;
 		}
 	}
 
 	protected virtual void Unpause()
 	{
-		if (ij)
+		if (animator)
 		{
-			ij.speed = animatorSpeed;
+			animator.speed = animatorSpeed;
 		}
 	}
 }

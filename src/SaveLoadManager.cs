@@ -43,8 +43,7 @@ public class SaveLoadManager : MonoBehaviour
         GameObject sl = GameObject.FindGameObjectWithTag("SaveLoadManager");
         if (sl == null)
         {
-            object o = Resources.Load("Prefabs/Utils/Managers/saveLoadManager");
-            sl = (GameObject)GameObject.Instantiate((UnityEngine.Object)o);
+            sl = (GameObject)GameObject.Instantiate(Resources.Load("Prefabs/Utils/Managers/saveLoadManager"));
         }
         SaveLoadManager script = sl.GetComponent<SaveLoadManager>();
         return script;
@@ -119,12 +118,12 @@ public class SaveLoadManager : MonoBehaviour
         Debug.Log("thread save " + saveIndex + " " + saves[saveIndex].story.Keys.Count + " " + saves[saveIndex].saveName);
         byte[] bytes = null;
         SavedGame saveData = saves[saveIndex];
-        Thread thread = new Thread(delegate () { TestSave(saveData, bytes); });
+        Thread thread = new Thread(delegate () { WriteSave(saveData, bytes); });
         thread.IsBackground = true;
         thread.Start();
     }
     //#########
-    void TestSave(SavedGame saveData, byte[] bytes)
+    void WriteSave(SavedGame saveData, byte[] bytes)
     {
         string path = saveData.saveName;
         DateTime dateStartSave = System.DateTime.Now;

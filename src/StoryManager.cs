@@ -53,8 +53,7 @@ public class StoryManager : MonoBehaviour
         GameObject res;
         if (!GameObject.FindGameObjectWithTag("MainCamera"))
         {
-            object o = Resources.Load("Prefabs/Utils/mainCamera");
-            res = (GameObject)GameObject.Instantiate((UnityEngine.Object)o);
+            res = (GameObject)GameObject.Instantiate(Resources.Load("Prefabs/Utils/mainCamera"));
             SceneManager.MoveGameObjectToScene(res, MasterManager.GetMasterScene());
         }
         if (!GameObject.FindGameObjectWithTag("Player"))
@@ -70,8 +69,7 @@ public class StoryManager : MonoBehaviour
                 if (!hit) resultPosition = spawnTransform.position + Vector3.up * 0.3f;
                 Debug.Log("At "+spawnTransform.position+" = "+(resultPosition- Vector3.up * 0.3f)+" "+Utils.GetFullName(spawnTransform.gameObject));
                
-                object o = Resources.Load("Prefabs/Characters/Hero/heroRoot");
-                res = (GameObject)GameObject.Instantiate((UnityEngine.Object)o, resultPosition - Vector3.up * 0.3f, spawnTransform.rotation);
+                res = (GameObject)GameObject.Instantiate(Resources.Load("Prefabs/Characters/Hero/heroRoot"), resultPosition - Vector3.up * 0.3f, spawnTransform.rotation);
                 SceneManager.MoveGameObjectToScene(res, MasterManager.GetMasterScene());
 
                 Camera.main.GetComponent<MouseCameraControl>().InitPosition();
@@ -89,8 +87,7 @@ public class StoryManager : MonoBehaviour
         if ((!GameObject.FindGameObjectWithTag("Sea")) && (!GameObject.Find(levelName+"/noWaterPlan")))
         {
             Debug.Log("Instantiate Sea");
-            object o = Resources.Load("Prefabs/Effects/waterPlan");
-            res = (GameObject)GameObject.Instantiate((UnityEngine.Object)o);
+            res = (GameObject)GameObject.Instantiate(Resources.Load("Prefabs/Effects/waterPlan"));
             SceneManager.MoveGameObjectToScene(res, MasterManager.GetMasterScene());
 
         }
@@ -101,8 +98,7 @@ public class StoryManager : MonoBehaviour
         GameObject sl = GameObject.FindGameObjectWithTag("StoryManager");
         if (sl == null)
         {
-            object o = Resources.Load("Prefabs/Utils/Managers/storyManager");
-            sl = (GameObject)GameObject.Instantiate((UnityEngine.Object)o);
+            sl = (GameObject)GameObject.Instantiate(Resources.Load("Prefabs/Utils/Managers/storyManager"));
         }
         StoryManager script = sl.GetComponent<StoryManager>();
         return script;
@@ -171,7 +167,7 @@ public class StoryManager : MonoBehaviour
         }else
         if (level == "greenIsland")
         {
-            if (SavedGame.Get().hero.items[8].enabled)
+            if (SavedGame.Get().hero.items[(int)ItemName.MagneticArrow].enabled)
             {
                 LaunchCutscene("scene100_pirateFactoryRobbery");
             }
@@ -244,16 +240,14 @@ public class StoryManager : MonoBehaviour
     //#########
     private void PreLoadHeavyObjects()
     {
-        object o;
-
         // Load prefabs out of the scene that take time at the first scene load
-        o = Resources.Load("Prefabs/Effects/Particles/Smoke/zenSmoke");
-        o = Resources.Load("Prefabs/Utils/punchSound");
-        o = Resources.Load("Prefabs/Utils/SoundEcho");
-        o = Resources.Load("Prefabs/Effects/Particles/Smoke/bombSmoke");
-        o = Resources.Load("Prefabs/Effects/Particles/Explosion/explosionBurst");
-        o = Resources.Load("Prefabs/Sounds/bombSound");
-        o = Resources.Load("Prefabs/Animals/turtle");
+        Resources.Load("Prefabs/Effects/Particles/Smoke/zenSmoke");
+        Resources.Load("Prefabs/Utils/punchSound");
+        Resources.Load("Prefabs/Utils/SoundEcho");
+        Resources.Load("Prefabs/Effects/Particles/Smoke/bombSmoke");
+        Resources.Load("Prefabs/Effects/Particles/Explosion/explosionBurst");
+        Resources.Load("Prefabs/Sounds/bombSound");
+        Resources.Load("Prefabs/Animals/turtle");
     }
     //#########
     public void LoadLevel(string levelName, CallbackFinish callback,bool setGameState,bool initSequences, Color fadeColor, float fadeSpeed = 1f)

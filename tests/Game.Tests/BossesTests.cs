@@ -132,7 +132,7 @@ public class BossesTests : World
 
         // bombs hit it until it falls and calls the griffin; the hero stands its arrows meanwhile
         SavedGame.Get().hero.lifeMax = SavedGame.Get().hero.life = 99;
-        for (int i = 0; i < 30 && !boss.ik.IsPlaying("finalBoss_004_fall"); i++)
+        for (int i = 0; i < 30 && !boss.legacyAnimation.IsPlaying("finalBoss_004_fall"); i++)
         {
             Projectile.Boom(boss.transform.position, boss.transform.position, Projectile.ProjectileType.Bomb);
             Run(1.1f);

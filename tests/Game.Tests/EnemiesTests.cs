@@ -47,7 +47,7 @@ public class EnemiesTests : World
     {
         NewGame();
         Run(1);
-        Bob.ij.SetBool("IsBlocking", true);
+        Bob.animator.SetBool("IsBlocking", true);
         // the hero's mega attack, as MainCharacterControl deals it
         Bob.SetDamage(15.0f, Vector3.forward * 10, 1, "super", Projectile.ProjectileType.Unknown);
         Assert.Equal(Ia.State.Sleep, Bob.GetState());
