@@ -522,7 +522,7 @@ public class MainCharacterControl : PausableMonoBehaviour
         SetRunSmokeRate(0.0f);
         DisableNotes();
 
-        MeleeWeaponTrail[] trails = heldItem[1].GetComponentsInChildren<MeleeWeaponTrail>();
+        MeleeWeaponTrail[] trails = heldItem[(int)ItemName.Bo].GetComponentsInChildren<MeleeWeaponTrail>();
         foreach (MeleeWeaponTrail t in trails)
         {
             t.Emit = false;
@@ -827,9 +827,8 @@ public class MainCharacterControl : PausableMonoBehaviour
         contactPoint = Vector3.zero;
         contactObject = null;
 
-        // Climbing of any kind, grapple targets included, requires hero item slot 12 to be
-        // enabled.
-        if (!SavedGame.Get().hero.items[12].enabled)
+        // Climbing of any kind, grapple targets included, requires the magnetic gauntlet.
+        if (!SavedGame.Get().hero.items[(int)ItemName.MagneticGauntlet].enabled)
         {
             return false;
         }
@@ -2166,9 +2165,9 @@ public class MainCharacterControl : PausableMonoBehaviour
             CheckJumpRecordData();
         }
 
-        // Without hero item 13 the hero drowns instead of swimming. The same check diverts
+        // Without the fins the hero drowns instead of swimming. The same check diverts
         // SetTurtleState.
-        if (!SavedGame.Get().hero.items[13].enabled)
+        if (!SavedGame.Get().hero.items[(int)ItemName.Swim].enabled)
         {
             SetDrownState(reference);
             return;
@@ -2193,7 +2192,7 @@ public class MainCharacterControl : PausableMonoBehaviour
 
     public void SetTurtleState(Transform reference)
     {
-        if (!SavedGame.Get().hero.items[13].enabled)
+        if (!SavedGame.Get().hero.items[(int)ItemName.Swim].enabled)
         {
             SetDrownState(reference);
             return;
@@ -2723,7 +2722,7 @@ public class MainCharacterControl : PausableMonoBehaviour
         else
             ClearFlute();
 
-        animator.SetBool("IsFightIdle", block && !crouchMandatory && SavedGame.Get().hero.items[12].enabled);
+        animator.SetBool("IsFightIdle", block && !crouchMandatory && SavedGame.Get().hero.items[(int)ItemName.Shield].enabled);
 
         if (!animator.GetBool("IsCrouching") 
             && selectedItem == ItemName.Bo
@@ -2739,7 +2738,7 @@ public class MainCharacterControl : PausableMonoBehaviour
             animator.SetBool("IsBlocking", false);
             animator.SetBool("IsRunning", true);
         }
-        else if (block && !crouchMandatory && SavedGame.Get().hero.items[12].enabled)
+        else if (block && !crouchMandatory && SavedGame.Get().hero.items[(int)ItemName.Shield].enabled)
         {
             animator.SetBool("IsBlocking", true);
             animator.SetBool("IsRunning", false);
@@ -2778,7 +2777,7 @@ public class MainCharacterControl : PausableMonoBehaviour
             moveDirection = Vector3.zero;
 
         Vector3 D = inputDirection;
-        if (animator.GetInteger("IsAimingNb") != 0 && animator.GetInteger("IsAimingNb") != 7)
+        if (animator.GetInteger("IsAimingNb") != 0 && animator.GetInteger("IsAimingNb") != (int)ItemName.Flute)
         {
             D = GetCurrentTargetPosition() - transform.position;
             D -= D.y * Vector3.up;
@@ -3187,7 +3186,7 @@ public class MainCharacterControl : PausableMonoBehaviour
             w.damage = 5;
             w.attackName = "super";
 
-            MeleeWeaponTrail[] trails = heldItem[1].GetComponentsInChildren<MeleeWeaponTrail>();
+            MeleeWeaponTrail[] trails = heldItem[(int)ItemName.Bo].GetComponentsInChildren<MeleeWeaponTrail>();
             foreach (MeleeWeaponTrail t in trails)
             {
                 t.Emit = animator.GetFloat("AttackHitR") > 0;
@@ -3211,7 +3210,7 @@ public class MainCharacterControl : PausableMonoBehaviour
     {
         if (state == State.Slash)
         {
-            MeleeWeaponTrail[] trails = heldItem[1].GetComponentsInChildren<MeleeWeaponTrail>();
+            MeleeWeaponTrail[] trails = heldItem[(int)ItemName.Bo].GetComponentsInChildren<MeleeWeaponTrail>();
             foreach (MeleeWeaponTrail t in trails)
             {
                 t.Emit = false;
@@ -3318,7 +3317,7 @@ public class MainCharacterControl : PausableMonoBehaviour
             SavedGame.Get().hero.swimForce = Mathf.Clamp( SavedGame.Get().hero.swimForce - Time.deltaTime,0,SavedGame.Get().hero.swimForceMax);
         }
 
-        if (!SavedGame.Get().hero.items[13].enabled)
+        if (!SavedGame.Get().hero.items[(int)ItemName.Swim].enabled)
         {
             if (!hasDrown)
             {
@@ -3528,7 +3527,7 @@ public class MainCharacterControl : PausableMonoBehaviour
         }
 
         if (block &&  
-            SavedGame.Get().hero.items[12].enabled &&
+            SavedGame.Get().hero.items[(int)ItemName.Shield].enabled &&
             SavedGame.Get().hero.climbForce > 0 &&
             StateEnablesBlocking(state))
         {
@@ -3788,7 +3787,7 @@ public class MainCharacterControl : PausableMonoBehaviour
 
     private bool IsPlayingFlute()
     {
-        return (animator.GetInteger("IsAimingNb") == 7);
+        return (animator.GetInteger("IsAimingNb") == (int)ItemName.Flute);
     }
 
 	private void ActionYes (ItemName i)
@@ -4080,7 +4079,7 @@ public class MainCharacterControl : PausableMonoBehaviour
 
 	private bool HeroHasItem()
 	{
-	    return (SavedGame.Get().hero.items[10].enabled || SavedGame.Get().hero.items[(int) ItemName.Stones].enabled ||
+	    return (SavedGame.Get().hero.items[(int)ItemName.Apple].enabled || SavedGame.Get().hero.items[(int) ItemName.Stones].enabled ||
 	            SavedGame.Get().hero.items[(int) ItemName.Arrow].enabled || SavedGame.Get().hero.items[(int) ItemName.RegenFruit].enabled ||
 	            SavedGame.Get().hero.items[(int) ItemName.Bomb].enabled || SavedGame.Get().hero.items[(int) ItemName.MagneticArrow].enabled ||
 	            SavedGame.Get().hero.items[(int)ItemName.Flute].enabled || SavedGame.Get().hero.items[(int)ItemName.Grapple].enabled);

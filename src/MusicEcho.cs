@@ -33,11 +33,11 @@ public class MusicEcho : MonoBehaviour
 		GameObject guard;
 		if ((guard = Utils.GetGuard(c.gameObject)))
 		{
-			Ia component = guard.GetComponent<Ia>();
+			Ia ia = guard.GetComponent<Ia>();
 			// Only a "sleep" echo affects a guard, and only while that guard sleeps.
-			if (component.GetState() == Ia.State.Sleep && this.type == "sleep")
+			if (ia.GetState() == Ia.State.Sleep && this.type == "sleep")
 			{
-				component.SetSleepState(Vector3.zero);
+				ia.SetSleepState(Vector3.zero);
 			}
 		}
 	}

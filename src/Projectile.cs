@@ -111,7 +111,7 @@ public class Projectile : PausableMonoBehaviour
             }
             else if (a.name == "damagebomb")
             {
-                if ((bool)(instance = Utils.GetSpecificUpperTaggedObject(a.gameObject, "Boss")))
+                if ((instance = Utils.GetSpecificUpperTaggedObject(a.gameObject, "Boss")) != null)
                 {
                     instance.GetComponent<BossDamageable>().Damage(a, a.transform.position, ProjectileType.Bomb);
                 }
@@ -294,7 +294,7 @@ public class Projectile : PausableMonoBehaviour
                 // Arrows deal 3 damage with knockback 7 to a Damageable. The player takes 1.
                 d.SetDamage(3f, v0.normalized * 7f, -1, "arrow", type, c);
             }
-            if ((bool)(instance = Utils.GetPlayer(t.gameObject)))
+            if ((instance = Utils.GetPlayer(t.gameObject)) != null)
             {
                 instance.GetComponent<MainCharacterControl>().Damage(1f, v0.normalized * 7f, -1, "arrow");
             }
@@ -310,7 +310,7 @@ public class Projectile : PausableMonoBehaviour
             {
                 d.SetDamage(3f, v0.normalized * 7f, -1, "robotLaser", type, c);
             }
-            if ((bool)(instance = Utils.GetPlayer(t.gameObject)))
+            if ((instance = Utils.GetPlayer(t.gameObject)) != null)
             {
                 instance.GetComponent<MainCharacterControl>().Damage(1f, v0.normalized * 7f, -1, "robotLaser");
             }
@@ -321,11 +321,11 @@ public class Projectile : PausableMonoBehaviour
             GameObject instance;
             // Checked in order: player, then guard, then any Damageable. Guard damage goes to the
             // Damageable on the guard object itself.
-            if ((bool)(instance = Utils.GetPlayer(t.gameObject)))
+            if ((instance = Utils.GetPlayer(t.gameObject)) != null)
             {
                 instance.GetComponent<MainCharacterControl>().Damage(1f, v0.normalized * 7f, -1, "magneticArrow");
             }
-            else if ((bool)(instance = Utils.GetGuard(t.gameObject)))
+            else if ((instance = Utils.GetGuard(t.gameObject)) != null)
             {
                 instance.GetComponent<Damageable>().SetDamage(5f, v0.normalized * 7f, -1, "magneticArrow", type, c);
             }

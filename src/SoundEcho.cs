@@ -60,7 +60,7 @@ public class SoundEcho : MonoBehaviour
         GameObject guard;
 
         //Ias against noise
-        if ((bool)(guard = Utils.GetGuard(c.gameObject)))
+        if ((guard = Utils.GetGuard(c.gameObject)) != null)
         {
             Ia ia = guard.GetComponent<Ia>();
             if (ia != null)
