@@ -337,7 +337,7 @@ public class Griffin : Damageable {
 		float length = 200f;
 		// The beam runs along -head.right and stops at the first laserMask hit, up to 200 units.
 		// The x scale is stretched to that length.
-		bool result = Physics.Raycast(head.position, rayDir, out hit, length, (int) Utils.laserMask);
+		bool result = Physics.Raycast(head.position, rayDir, out hit, length, Utils.laserMask);
 
 		if (result) {
 			length = hit.distance;

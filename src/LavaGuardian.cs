@@ -120,11 +120,11 @@ public class LavaGuardian : BossDamageable {
 			targetPosition = player.transform.position;
 		}
 
-		Vector3 vector = player.transform.position - transform.position;
-		float distance = vector.magnitude;
-		vector  = vector - vector.y*Vector3.up;
+		Vector3 toPlayer = player.transform.position - transform.position;
+		float distance = toPlayer.magnitude;
+		toPlayer  = toPlayer - toPlayer.y*Vector3.up;
 
-		Quaternion rot = Quaternion.LookRotation(vector, Vector3.up);
+		Quaternion rot = Quaternion.LookRotation(toPlayer, Vector3.up);
 		transform.rotation = Quaternion.Lerp(transform.rotation, rot, 0.02f);
 		
 		waitingTime -= Time.deltaTime;
@@ -147,8 +147,8 @@ public class LavaGuardian : BossDamageable {
 
 	void Hide()
 	{
-		Vector3 vector = player.transform.position - transform.position;
-		float distance = vector.magnitude;
+		Vector3 toPlayer = player.transform.position - transform.position;
+		float distance = toPlayer.magnitude;
 
 		// Beyond 60 units there are no stones and the hide timer does not count down.
 		if (distance > 60f)

@@ -332,30 +332,30 @@ public class MainCharacterControl : PausableMonoBehaviour
 
         // Each held item is created once and kept under its hand bone. It is shown and hidden
         // through scale and SetActive, never created again.
-        heldItem[(int)ItemName.Bo] = (GameObject)Utils.Instantiate("Prefabs/Items/boRoot");
+        heldItem[(int)ItemName.Bo] = Utils.Instantiate("Prefabs/Items/boRoot");
         Utils.SetBoneParent(heldItem[(int)ItemName.Bo].transform, rightHandWeaponTransform);
         boWeaponTransform = heldItem[(int)ItemName.Bo].transform;
 
-        heldItem[(int)ItemName.Arrow] = (GameObject)Utils.Instantiate("Prefabs/Items/bowRoot");
+        heldItem[(int)ItemName.Arrow] = Utils.Instantiate("Prefabs/Items/bowRoot");
         Utils.SetBoneParent(heldItem[(int)ItemName.Arrow].transform, leftHandWeaponTransform);
 
-        heldItem[(int)ItemName.Stones] = (GameObject)Utils.Instantiate("Prefabs/Items/slingRoot");
+        heldItem[(int)ItemName.Stones] = Utils.Instantiate("Prefabs/Items/slingRoot");
         Utils.SetBoneParent(heldItem[(int)ItemName.Stones].transform, leftHandWeaponTransform);
 
-        heldItem[(int)ItemName.Grapple] = (GameObject)Utils.Instantiate("Prefabs/Items/grapple");
+        heldItem[(int)ItemName.Grapple] = Utils.Instantiate("Prefabs/Items/grapple");
         Utils.SetBoneParent(heldItem[(int)ItemName.Grapple].transform, rightHandWeaponTransform);
 
-        heldItem[(int)ItemName.Bomb] = (GameObject)Utils.Instantiate("Prefabs/Items/bombInHand");
+        heldItem[(int)ItemName.Bomb] = Utils.Instantiate("Prefabs/Items/bombInHand");
         Utils.SetBoneParent(heldItem[(int)ItemName.Bomb].transform, rightHandWeaponTransform);
 
-        heldItem[(int)ItemName.RegenFruit] = (GameObject)Utils.Instantiate("Prefabs/Items/regenFruitInHand");
+        heldItem[(int)ItemName.RegenFruit] = Utils.Instantiate("Prefabs/Items/regenFruitInHand");
         Utils.SetBoneParent(heldItem[(int)ItemName.RegenFruit].transform, rightHandWeaponTransform);
 
-        heldItem[(int)ItemName.Flute] = (GameObject)Utils.Instantiate("Prefabs/Items/flute");
+        heldItem[(int)ItemName.Flute] = Utils.Instantiate("Prefabs/Items/flute");
         Utils.SetBoneParent(heldItem[(int)ItemName.Flute].transform, leftHandWeaponTransform);
         heldItem[(int)ItemName.Flute].SetActive(true);
 
-        heldItem[(int)ItemName.MagneticArrow] = (GameObject)Utils.Instantiate("Prefabs/Items/magnetiteBow");
+        heldItem[(int)ItemName.MagneticArrow] = Utils.Instantiate("Prefabs/Items/magnetiteBow");
         Utils.SetBoneParent(heldItem[(int)ItemName.MagneticArrow].transform, leftHandWeaponTransform);
         
         boContact = heldItem[(int)ItemName.Bo].GetComponentInChildren<Weapon>();
@@ -364,20 +364,20 @@ public class MainCharacterControl : PausableMonoBehaviour
         boContact.selected = false;
 
         Transform backItem = transform.Find("hero/heroArmature/root/spine1/spine2/spine3/backBo");
-        hungItem[(int)ItemName.Bo] = (GameObject)Utils.Instantiate("Prefabs/Items/backBoRoot");
+        hungItem[(int)ItemName.Bo] = Utils.Instantiate("Prefabs/Items/backBoRoot");
         Utils.SetBoneParent(hungItem[(int)ItemName.Bo].transform, backItem);
 
         // Every held item starts hidden, the flute made active just above included.
         HideAllHeldItems();
 
         GameObject rightHandAccessory;
-        rightHandAccessory = (GameObject)Utils.Instantiate("Prefabs/Items/claw");
+        rightHandAccessory = Utils.Instantiate("Prefabs/Items/claw");
         Utils.SetBoneParent(rightHandAccessory.transform, leftHandTransform);
 
-        rightHandAccessory = (GameObject)Utils.Instantiate("Prefabs/Items/rightclaw");
+        rightHandAccessory = Utils.Instantiate("Prefabs/Items/rightclaw");
         Utils.SetBoneParent(rightHandAccessory.transform, rightHandTransform);
 
-        autoAim = (GameObject)Utils.Instantiate("Prefabs/Utils/autoAim");
+        autoAim = Utils.Instantiate("Prefabs/Utils/autoAim");
         autoAim.transform.localScale = Vector3.zero;
 
         renderers = transform.Find("hero").GetComponentsInChildren<MeshRenderer>();
@@ -1439,7 +1439,7 @@ public class MainCharacterControl : PausableMonoBehaviour
         if(SavedGame.Get().hero.climbForce<0)
         {
             SavedGame.Get().hero.climbForce = 0;
-            GameObject o = (GameObject)Utils.Instantiate("Prefabs/Effects/Particles/zeroMagneticEnergy", leftHandTransform.position, Quaternion.identity);
+            GameObject o = Utils.Instantiate("Prefabs/Effects/Particles/zeroMagneticEnergy", leftHandTransform.position, Quaternion.identity);
             o.transform.parent = leftHandTransform;
             o.transform.localPosition = Vector3.zero;
         }
@@ -1630,7 +1630,7 @@ public class MainCharacterControl : PausableMonoBehaviour
             {
                 MouseCameraControl cc = mainCamera.GetComponent<MouseCameraControl>();          
                 MasterManager.mainCameraControl.SetBuzz(transform.position, 5, 0.1f, 0.25f, 0.25f);
-                GameObject g = (GameObject)Utils.Instantiate(Resources.Load("Prefabs/Utils/SoundEcho"), transform.position+Vector3.up, Quaternion.identity);
+                GameObject g = Utils.Instantiate(Resources.Load("Prefabs/Utils/SoundEcho"), transform.position+Vector3.up, Quaternion.identity);
                 g.GetComponent<SoundEcho>().radius = 5;
                 Utils.Instantiate("Prefabs/Effects/Particles/hitBurst", transform.position + Vector3.up * controller.height, Quaternion.identity);
 
@@ -1961,7 +1961,7 @@ public class MainCharacterControl : PausableMonoBehaviour
             if (MasterManager.input.GetButton("Fire1"))
             {
                 Utils.Instantiate("Prefabs/Effects/Particles/Fight/megaSlashParticles", transform.position, Quaternion.identity);
-                GameObject hitZone = (GameObject)Utils.Instantiate("Prefabs/Utils/hitZone", transform.position, Quaternion.identity);
+                GameObject hitZone = Utils.Instantiate("Prefabs/Utils/hitZone", transform.position, Quaternion.identity);
                 hitZone.transform.parent = transform;
             }
             else if (!MasterManager.input.GetButton("Crouch"))
@@ -2067,7 +2067,7 @@ public class MainCharacterControl : PausableMonoBehaviour
         MasterManager.mainCameraControl.SetBuzz(transform.position, 5, 0.1f, 0.5f, 0.5f);
         Utils.Instantiate("Prefabs/Utils/swooshSound", transform.position, Quaternion.identity);
         Utils.Instantiate("Prefabs/Utils/fireSound", transform.position, Quaternion.identity);
-        GameObject o = (GameObject)Utils.Instantiate("Prefabs/Effects/Particles/Fight/megaSlashParticles", transform.position, Quaternion.identity);
+        GameObject o = Utils.Instantiate("Prefabs/Effects/Particles/Fight/megaSlashParticles", transform.position, Quaternion.identity);
         o.transform.parent = transform;
     }
 
@@ -2285,7 +2285,7 @@ public class MainCharacterControl : PausableMonoBehaviour
 
     private void CreateStepEcho(Transform t, bool activeRender)
     {
-        GameObject echo = (GameObject)Utils.Instantiate("Prefabs/Utils/stepSoundEcho", t.position, Quaternion.identity);
+        GameObject echo = Utils.Instantiate("Prefabs/Utils/stepSoundEcho", t.position, Quaternion.identity);
         echo.transform.GetChild(0).gameObject.SetActive(activeRender);
         echo.GetComponent<SoundEcho>().radius = 4;
         echo.transform.parent = t;
@@ -2964,7 +2964,7 @@ public class MainCharacterControl : PausableMonoBehaviour
         {
             Vector3 h = UnityEngine.Random.Range(-4f, 4f) * Vector3.up + UnityEngine.Random.Range(-4f, 4f) * Vector3.right +
                         UnityEngine.Random.Range(3f, 6f) * Vector3.forward;
-            GameObject o = (GameObject)Utils.Instantiate(Resources.Load("Prefabs/Effects/speedTrailParticle"),
+            GameObject o = Utils.Instantiate(Resources.Load("Prefabs/Effects/speedTrailParticle"),
                                                 transform.TransformPoint(h),
                                                 Quaternion.identity);
             o.GetComponent<SpeedTrailParticle>().target = transform;
@@ -3054,7 +3054,7 @@ public class MainCharacterControl : PausableMonoBehaviour
             {
                 Vector3 h = Random.Range(-8.0f, 0.0f) * Vector3.up + Random.Range(-4.0f, 4.0f) * Vector3.right +
                             Random.Range(-4.0f, 4.0f) * Vector3.forward;
-                GameObject o = (GameObject)Utils.Instantiate(Resources.Load("Prefabs/Effects/speedTrailParticle"),
+                GameObject o = Utils.Instantiate(Resources.Load("Prefabs/Effects/speedTrailParticle"),
                                                     transform.TransformPoint(h),
                                                     Quaternion.identity);
                 o.GetComponent<SpeedTrailParticle>().target = transform;
@@ -3269,7 +3269,7 @@ public class MainCharacterControl : PausableMonoBehaviour
 		    if (SavedGame.Get().hero.climbForce > SavedGame.Get().hero.climbForceMax)
 		    {
 		        SavedGame.Get().hero.climbForce = SavedGame.Get().hero.climbForceMax;
-		        GameObject o = (GameObject)Utils.Instantiate("Prefabs/Effects/Particles/fullMagneticEnergy", leftHandTransform.position, Quaternion.identity);
+		        GameObject o = Utils.Instantiate("Prefabs/Effects/Particles/fullMagneticEnergy", leftHandTransform.position, Quaternion.identity);
 		        o.transform.parent = leftHandTransform;
 		        o.transform.localPosition = Vector3.zero;
 		    }
@@ -3536,7 +3536,7 @@ public class MainCharacterControl : PausableMonoBehaviour
             float delta = 6f;  
             if (shield == null)
             {
-                shield = (GameObject)Utils.Instantiate(shieldPrefab);
+                shield = Utils.Instantiate(shieldPrefab);
                 shield.transform.localScale = Vector3.zero;
             }
             if(!shield.activeSelf)
@@ -3574,10 +3574,10 @@ public class MainCharacterControl : PausableMonoBehaviour
         // The zero-energy effect plays once, when force goes from above 0 to 0 or below.
         if (lastClimbForce > 0 && SavedGame.Get().hero.climbForce <= 0)
         {
-            GameObject o = (GameObject)Utils.Instantiate("Prefabs/Effects/Particles/zeroMagneticEnergy", leftHandTransform.position, Quaternion.identity);
+            GameObject o = Utils.Instantiate("Prefabs/Effects/Particles/zeroMagneticEnergy", leftHandTransform.position, Quaternion.identity);
             o.transform.parent = leftHandTransform;
             o.transform.localPosition = Vector3.zero;
-            o = (GameObject)Utils.Instantiate("Prefabs/Effects/Particles/zeroMagneticEnergy", rightHandTransform.position, Quaternion.identity);
+            o = Utils.Instantiate("Prefabs/Effects/Particles/zeroMagneticEnergy", rightHandTransform.position, Quaternion.identity);
             o.transform.parent = rightHandTransform;
             o.transform.localPosition = Vector3.zero;
 
@@ -3719,7 +3719,7 @@ public class MainCharacterControl : PausableMonoBehaviour
         // A music echo is made every 0.2 s at most while playing.
         if(lastMusicTime+musicDelay < Time.time)
         {
-            GameObject o = (GameObject)Utils.Instantiate("Prefabs/Utils/musicEcho", transform.position + controller.height * Vector3.up * 0.8f, Quaternion.identity);
+            GameObject o = Utils.Instantiate("Prefabs/Utils/musicEcho", transform.position + controller.height * Vector3.up * 0.8f, Quaternion.identity);
             o.GetComponent<MusicEcho>().type = SavedGame.Get().controls.music.ToString();
             Utils.Instantiate("Prefabs/Effects/musicTrail", transform.position + controller.height * Vector3.up * 0.8f, Random.rotationUniform);
             lastMusicTime = Time.time;
@@ -3737,7 +3737,7 @@ public class MainCharacterControl : PausableMonoBehaviour
         {
             if (currentFluteMusicZone != null)
                 DestroyImmediate(currentFluteMusicZone);
-            currentFluteMusicZone = (GameObject)Utils.Instantiate("Prefabs/Utils/musicZone", transform.position, Quaternion.identity);
+            currentFluteMusicZone = Utils.Instantiate("Prefabs/Utils/musicZone", transform.position, Quaternion.identity);
             currentFluteMusicZone.transform.localScale = Vector3.one * 10;
             MusicZone zone = currentFluteMusicZone.GetComponent<MusicZone>();
             Debug.Log("selected Music : " + SavedGame.Get().controls.music);
@@ -3846,7 +3846,7 @@ public class MainCharacterControl : PausableMonoBehaviour
                 if (lastTimeSinceDown[(int) i] <= SavedGame.Get().hero.items[(int)i].charge)
 	            {
 
-	                GameObject o = (GameObject) Utils.Instantiate(
+	                GameObject o = Utils.Instantiate(
 	                    "Prefabs/Effects/Particles/radianceParticles",
 	                    heldItem[(int) ItemName.Bo].transform.position, Quaternion.identity);
 	                o.transform.parent = heldItem[(int) ItemName.Bo].transform;
@@ -3855,7 +3855,7 @@ public class MainCharacterControl : PausableMonoBehaviour
 	            if (Random.Range(0, 4) == 0)
 	            {
 	                Vector3 offset = Random.Range(-1.5f, 0.1f) * Vector3.forward;
-	                GameObject o = (GameObject) Utils.Instantiate(
+	                GameObject o = Utils.Instantiate(
 	                    "Prefabs/Effects/Particles/boEnergyParticle",
 	                    heldItem[(int) ItemName.Bo].transform.TransformPoint(offset), Quaternion.identity);
 	            }
@@ -3873,7 +3873,7 @@ public class MainCharacterControl : PausableMonoBehaviour
 	            if (Random.Range(0, 2) == 0)
 	            {
 	                Vector2 offset = Random.insideUnitCircle * 10;
-	                GameObject o = (GameObject) Utils.Instantiate(
+	                GameObject o = Utils.Instantiate(
 	                    "Prefabs/Effects/Particles/boEnergyParticle",
 	                    MasterManager.playerControl.transform.position + new Vector3(offset.x, 0, offset.y) -
 	                    2 * Vector3.up,
@@ -4043,7 +4043,7 @@ public class MainCharacterControl : PausableMonoBehaviour
                         {
                             iname = ItemName.MagneticArrow2;
                         }
-                        p = (GameObject)Utils.Instantiate(SavedGame.Get().hero.items[(int)iname].prefab,
+                        p = Utils.Instantiate(SavedGame.Get().hero.items[(int)iname].prefab,
                             weapon, Quaternion.identity);
                         TeleportUtils.AddToTeleportList(p);
                         p.transform.LookAt(weapon + weapon2target);

@@ -68,10 +68,10 @@ public class Projectile : PausableMonoBehaviour
             s = "blueExplosionBurst";
         }
 
-        GameObject instance = (GameObject)Utils.Instantiate(Resources.Load("Prefabs/Effects/Particles/Smoke/bombSmoke"), contactPoint, Quaternion.identity);
+        GameObject instance = Utils.Instantiate(Resources.Load("Prefabs/Effects/Particles/Smoke/bombSmoke"), contactPoint, Quaternion.identity);
         Utils.Instantiate(Resources.Load("Prefabs/Effects/Particles/Explosion/" + s), contactPoint, Quaternion.identity);
         Utils.Instantiate(Resources.Load("Prefabs/Sounds/bombSound"), contactPoint, Quaternion.identity);
-        instance = (GameObject)Utils.Instantiate(Resources.Load("Prefabs/Utils/SoundEcho"), contactPoint, Quaternion.identity);
+        instance = Utils.Instantiate(Resources.Load("Prefabs/Utils/SoundEcho"), contactPoint, Quaternion.identity);
         if (type == ProjectileType.BlueBomb)
         {
             instance.GetComponent<SoundEcho>().radius = 25f;
@@ -241,7 +241,7 @@ public class Projectile : PausableMonoBehaviour
             // and magnetic branches below. So targets tagged Water receive no hit damage from
             // those types.
             Utils.Instantiate(Resources.Load("Prefabs/Effects/waterRipples"), point, Quaternion.identity);
-            Utils.Instantiate(Resources.Load("Prefabs/Effects/waterSplash"), point, Quaternion.Euler(0f, (float)UnityEngine.Random.Range(0, 360), 0f));
+            Utils.Instantiate(Resources.Load("Prefabs/Effects/waterSplash"), point, Quaternion.Euler(0f, UnityEngine.Random.Range(0, 360), 0f));
 
             //sound
             if (type == ProjectileType.Bomb)
@@ -255,7 +255,7 @@ public class Projectile : PausableMonoBehaviour
 
             // The echo radius is 25 for stones and 10 for arrows and lasers. Other types keep the
             // prefab's default radius.
-            GameObject instance = (GameObject)Utils.Instantiate(Resources.Load("Prefabs/Utils/SoundEcho"), point, Quaternion.identity);
+            GameObject instance = Utils.Instantiate(Resources.Load("Prefabs/Utils/SoundEcho"), point, Quaternion.identity);
             if (type == ProjectileType.Stone)
             {
                 instance.GetComponent<SoundEcho>().radius = 25f;
@@ -273,7 +273,7 @@ public class Projectile : PausableMonoBehaviour
         else if (type == ProjectileType.Stone)
         {
             Utils.Instantiate(Resources.Load("Prefabs/Effects/Particles/slingStoneBreak"), point, Quaternion.identity);
-            GameObject instance = (GameObject)Utils.Instantiate(Resources.Load("Prefabs/Utils/SoundEcho"), point, Quaternion.identity);
+            GameObject instance = Utils.Instantiate(Resources.Load("Prefabs/Utils/SoundEcho"), point, Quaternion.identity);
             instance.GetComponent<SoundEcho>().radius = 25f;
             Damageable d = t.gameObject.GetComponentInParent<Damageable>();
             if (d != null)
@@ -286,7 +286,7 @@ public class Projectile : PausableMonoBehaviour
         {
             Utils.Instantiate(Resources.Load("Prefabs/Effects/Particles/Smoke/zenSmoke"), point, Quaternion.identity);
             Utils.Instantiate(Resources.Load("Prefabs/Utils/punchSound"), point, Quaternion.identity);
-            GameObject instance = (GameObject)Utils.Instantiate(Resources.Load("Prefabs/Utils/SoundEcho"), point, Quaternion.identity);
+            GameObject instance = Utils.Instantiate(Resources.Load("Prefabs/Utils/SoundEcho"), point, Quaternion.identity);
             instance.GetComponent<SoundEcho>().radius = 10f;
             Damageable d = t.gameObject.GetComponentInParent<Damageable>();
             if (d != null)
@@ -303,7 +303,7 @@ public class Projectile : PausableMonoBehaviour
         {
             Debug.Log("robot laser contact");
             Utils.Instantiate(Resources.Load("Prefabs/Effects/Particles/Explosion/robotLaserExplosion"), point, Quaternion.identity);
-            GameObject instance = (GameObject)Utils.Instantiate(Resources.Load("Prefabs/Utils/SoundEcho"), point, Quaternion.identity);
+            GameObject instance = Utils.Instantiate(Resources.Load("Prefabs/Utils/SoundEcho"), point, Quaternion.identity);
             instance.GetComponent<SoundEcho>().radius = 10f;
             Damageable d = t.gameObject.GetComponentInParent<Damageable>();
             if (d != null)
@@ -346,7 +346,7 @@ public class Projectile : PausableMonoBehaviour
         else if (type == ProjectileType.Fruit)
         {
             Utils.Instantiate(Resources.Load("Prefabs/Effects/Particles/Smoke/bombSmoke"), point, Quaternion.identity);
-            GameObject instance = (GameObject)Utils.Instantiate(Resources.Load("Prefabs/Utils/SoundEcho"), point, Quaternion.identity);
+            GameObject instance = Utils.Instantiate(Resources.Load("Prefabs/Utils/SoundEcho"), point, Quaternion.identity);
             instance.GetComponent<SoundEcho>().radius = 10f;
 
             //Cure illness
@@ -418,7 +418,7 @@ public class Projectile : PausableMonoBehaviour
                     }
                     DestroyObject(gameObject, 10);
                     GameObject instance;
-                    (instance = (GameObject)Utils.Instantiate(Resources.Load("Prefabs/Utils/SoundEcho"), transform.position, Quaternion.identity)).GetComponent<SoundEcho>().radius = 10f;
+                    (instance = Utils.Instantiate(Resources.Load("Prefabs/Utils/SoundEcho"), transform.position, Quaternion.identity)).GetComponent<SoundEcho>().radius = 10f;
                     instance.tag = "Untagged";
                 }
             }

@@ -105,7 +105,7 @@ public class TurtleControl : MonoBehaviour
             return false;
         }
         // The sphere is tested at sea level, so land in the mask at y = 0 rejects the spot.
-        return !Physics.CheckSphere(new Vector3(position.x, 0, position.z), 2, (int)Utils.turtleMoveMask);
+        return !Physics.CheckSphere(new Vector3(position.x, 0, position.z), 2, Utils.turtleMoveMask);
     }
 
     private bool IsNearLevel(Vector3 pos)
