@@ -134,7 +134,7 @@ public class PickableItem : MonoBehaviour
 					SavedGame.Get().hero.EnableItem( ItemName.Bomb );
 					// Set to 9 here; the bomb branch below adds 1 and clamps, giving 10 if ammoMax
 					// allows.
-					SavedGame.Get().hero.items[5].ammo = 9;
+					SavedGame.Get().hero.items[(int)ItemName.Bomb].ammo = 9;
 				}
 			}
 			// some item might trigger dialog more tha once but depends on dialogPeriod
@@ -188,42 +188,42 @@ public class PickableItem : MonoBehaviour
 			
 			if ( nameItem == "regenFruit" )
 			{
-				SavedGame.Get().hero.items[6].ammo += 1;
-				SavedGame.Get().hero.items[6].ammo = Mathf.Clamp(SavedGame.Get().hero.items[6].ammo, 0, SavedGame.Get().hero.items[6].ammoMax);
+				SavedGame.Get().hero.items[(int)ItemName.RegenFruit].ammo += 1;
+				SavedGame.Get().hero.items[(int)ItemName.RegenFruit].ammo = Mathf.Clamp(SavedGame.Get().hero.items[(int)ItemName.RegenFruit].ammo, 0, SavedGame.Get().hero.items[(int)ItemName.RegenFruit].ammoMax);
 			}
 			
 			if ( nameItem == "apple" )
 			{
 				SavedGame.Get().hero.EnableItem( ItemName.Apple );
-				SavedGame.Get().hero.items[10].ammo += 1;
-				SavedGame.Get().hero.items[10].ammo = Mathf.Clamp(SavedGame.Get().hero.items[10].ammo, 0, SavedGame.Get().hero.items[10].ammoMax);
+				SavedGame.Get().hero.items[(int)ItemName.Apple].ammo += 1;
+				SavedGame.Get().hero.items[(int)ItemName.Apple].ammo = Mathf.Clamp(SavedGame.Get().hero.items[(int)ItemName.Apple].ammo, 0, SavedGame.Get().hero.items[(int)ItemName.Apple].ammoMax);
 			}
 			
 			if ( nameItem == "arrows" )
 			{
-				SavedGame.Get().hero.items[2].ammo += 5;
-				SavedGame.Get().hero.items[2].ammo = Mathf.Clamp(SavedGame.Get().hero.items[2].ammo, 0, SavedGame.Get().hero.items[2].ammoMax);
+				SavedGame.Get().hero.items[(int)ItemName.Arrow].ammo += 5;
+				SavedGame.Get().hero.items[(int)ItemName.Arrow].ammo = Mathf.Clamp(SavedGame.Get().hero.items[(int)ItemName.Arrow].ammo, 0, SavedGame.Get().hero.items[(int)ItemName.Arrow].ammoMax);
 			}
 			
 			if ( nameItem == "bomb" )
 			{
-				SavedGame.Get().hero.items[5].ammo += 1;
-				SavedGame.Get().hero.items[5].ammo = Mathf.Clamp(SavedGame.Get().hero.items[5].ammo, 0, SavedGame.Get().hero.items[5].ammoMax);
+				SavedGame.Get().hero.items[(int)ItemName.Bomb].ammo += 1;
+				SavedGame.Get().hero.items[(int)ItemName.Bomb].ammo = Mathf.Clamp(SavedGame.Get().hero.items[(int)ItemName.Bomb].ammo, 0, SavedGame.Get().hero.items[(int)ItemName.Bomb].ammoMax);
 			}
 			
 			if ( nameItem == "magneticArrow" )
 			{
-				SavedGame.Get().hero.items[8].ammo += 5;
-				SavedGame.Get().hero.items[8].ammo = Mathf.Clamp(SavedGame.Get().hero.items[8].ammo, 0, SavedGame.Get().hero.items[8].ammoMax);
+				SavedGame.Get().hero.items[(int)ItemName.MagneticArrow].ammo += 5;
+				SavedGame.Get().hero.items[(int)ItemName.MagneticArrow].ammo = Mathf.Clamp(SavedGame.Get().hero.items[(int)ItemName.MagneticArrow].ammo, 0, SavedGame.Get().hero.items[(int)ItemName.MagneticArrow].ammoMax);
 			}
 			
 			if ( nameItem == "magneticPowder" )
 			{
-				// Each pickup doubles the climb force maximum and the item 4 range, and refills
+				// Each pickup doubles the climb force maximum and the grapple range, and refills
 				// climb force.
 				SavedGame.Get().hero.climbForceMax *= 2.0f;
 				SavedGame.Get().hero.climbForce = SavedGame.Get().hero.climbForceMax;
-				SavedGame.Get().hero.items[4].range *= 2.0f;
+				SavedGame.Get().hero.items[(int)ItemName.Grapple].range *= 2.0f;
 			}
 
 			if ( nameItem == "bo" )
@@ -242,14 +242,14 @@ public class PickableItem : MonoBehaviour
 			{
 				SavedGame.Get().hero.EnableItem( ItemName.Arrow );
 				SavedGame.Get().controls.secondary = ItemName.Arrow;
-				SavedGame.Get().hero.items[2].ammo += 50;
+				SavedGame.Get().hero.items[(int)ItemName.Arrow].ammo += 50;
 			}
 			
 			if ( nameItem == "magneticBow" )
 			{
 				SavedGame.Get().hero.EnableItem( ItemName.MagneticArrow );
 				SavedGame.Get().controls.secondary = ItemName.MagneticArrow;
-				SavedGame.Get().hero.items[8].ammo += 100;
+				SavedGame.Get().hero.items[(int)ItemName.MagneticArrow].ammo += 100;
 			}
 			
 			if ( nameItem == "grapple" )
@@ -257,7 +257,7 @@ public class PickableItem : MonoBehaviour
 				SavedGame.Get().hero.EnableItem( ItemName.Grapple );
 				SavedGame.Get().controls.secondary = ItemName.Grapple;
 				// Sets the range to 40, replacing any doubling applied earlier.
-				SavedGame.Get().hero.items[4].range = 40.0f;
+				SavedGame.Get().hero.items[(int)ItemName.Grapple].range = 40.0f;
 			}
 			
 			if ( nameItem == "flute" )

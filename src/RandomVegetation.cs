@@ -88,7 +88,7 @@ public class RandomVegetation : MonoBehaviour {
 		for( int i=0; i<hitDirs.Length; i++ ) {
 			// The ray starts raycastYUp out along the direction and casts back. With 0.5 and -0.5
 			// it is 1 long and ends 0.5 past pos.
-			if( Physics.Raycast(pos+hitDirs[i]*raycastYUp, -hitDirs[i], out rh, raycastYUp-raycastYDown, (int) Utils.playerCollisionFrameMask) ){
+			if( Physics.Raycast(pos+hitDirs[i]*raycastYUp, -hitDirs[i], out rh, raycastYUp-raycastYDown, Utils.playerCollisionFrameMask) ){
 				// A later hit must beat the current best by more than minDistanceBias.
 				if( (rh.point-pos).magnitude < minDist-minDistanceBias ) {
 					minDist = (rh.point-pos).magnitude;
@@ -110,7 +110,7 @@ public class RandomVegetation : MonoBehaviour {
 		// Any surface within snapOnlyAbove on either side along the normal leaves the position
 		// unsnapped.
 		if( snapOnlyAbove > 0 )
-		createOne = !Physics.Raycast(transform.position-finalNormal*snapOnlyAbove, finalNormal, out rh, snapOnlyAbove*2, (int) Utils.playerCollisionFrameMask);
+		createOne = !Physics.Raycast(transform.position-finalNormal*snapOnlyAbove, finalNormal, out rh, snapOnlyAbove*2, Utils.playerCollisionFrameMask);
 		if(createPatch) {
 		    if(createOne)
                transform.position = finalPos;
@@ -152,7 +152,7 @@ public class RandomVegetation : MonoBehaviour {
         }
 		else {
 			// Integer Range gives whole-degree yaw from 0 to 359.
-			transform.localRotation = transform.localRotation * Quaternion.Euler(0, (float)Random.Range(0,360), 0);
+			transform.localRotation = transform.localRotation * Quaternion.Euler(0, Random.Range(0,360), 0);
 		}
 
 		MeshFilter mf = this.GetComponentInChildren<MeshFilter>();

@@ -1600,10 +1600,10 @@ public class Utils {
 		List<SpawnedItem> availableList = new List<SpawnedItem>();
 		float sum = 0;
 		for (int i = 0; i < items.Length; i++){
-			if (items[i].item == SpawnEnum.Bomb && !SavedGame.Get().hero.items[5].enabled) {
+			if (items[i].item == SpawnEnum.Bomb && !SavedGame.Get().hero.items[(int)ItemName.Bomb].enabled) {
 				continue;
 			}
-			if (items[i].item == SpawnEnum.Arrow && !SavedGame.Get().hero.items[2].enabled) {
+			if (items[i].item == SpawnEnum.Arrow && !SavedGame.Get().hero.items[(int)ItemName.Arrow].enabled) {
 				continue;
 			}
 			// Copies so the probabilities in the caller's array are not normalised in place.
@@ -1662,11 +1662,11 @@ public class Utils {
 		// bomb, spawns nothing. Each outcome has a 1/5 chance.
 		int rand = UnityEngine.Random.Range(0, 5);
 		GameObject g = null;
-		if (rand == 0 && SavedGame.Get().hero.items[2].enabled)
+		if (rand == 0 && SavedGame.Get().hero.items[(int)ItemName.Arrow].enabled)
 		{
 			g = Utils.Instantiate("Prefabs/Items/arrows", position + Vector3.up * 0.5f, Quaternion.identity);
 		}
-		if (rand == 1 && SavedGame.Get().hero.items[5].enabled)
+		if (rand == 1 && SavedGame.Get().hero.items[(int)ItemName.Bomb].enabled)
 		{
 			g = Utils.Instantiate("Prefabs/Items/bombItem", position + Vector3.up * 0.5f, Quaternion.identity);
 		}
@@ -1696,15 +1696,15 @@ public class Utils {
         GameObject g = null;
         // Priority order: arrows, then bombs, then magnetite, each only if unlocked and at zero
         // ammo. At most one is spawned. Otherwise a random GenerateItem is used.
-        if (SavedGame.Get().hero.items[2].enabled && SavedGame.Get().hero.items[2].ammo == 0)
+        if (SavedGame.Get().hero.items[(int)ItemName.Arrow].enabled && SavedGame.Get().hero.items[(int)ItemName.Arrow].ammo == 0)
         {
             g = Utils.Instantiate("Prefabs/Items/arrows", position + Vector3.up * 0.5f, Quaternion.identity);
         }
-        else if (SavedGame.Get().hero.items[5].enabled && SavedGame.Get().hero.items[5].ammo == 0)
+        else if (SavedGame.Get().hero.items[(int)ItemName.Bomb].enabled && SavedGame.Get().hero.items[(int)ItemName.Bomb].ammo == 0)
         {
             g = Utils.Instantiate("Prefabs/Items/bombItem", position + Vector3.up * 0.5f, Quaternion.identity);
         }
-        else if (SavedGame.Get().hero.items[8].enabled && SavedGame.Get().hero.items[8].ammo == 0)
+        else if (SavedGame.Get().hero.items[(int)ItemName.MagneticArrow].enabled && SavedGame.Get().hero.items[(int)ItemName.MagneticArrow].ammo == 0)
         {
             g = Utils.Instantiate("Prefabs/Items/magnetiteItem", position + Vector3.up * 0.5f, Quaternion.identity);
         }
