@@ -21,7 +21,7 @@ public class FlockFish : MonoBehaviour
         return Mathf.Clamp(1 - (dist / radius), 0, 1);
     }
 
-    Vector3 ComputeStuff ()
+    Vector3 ComputeSwimDirection ()
     {
         Vector3 sep = Vector3.zero;
         float factSep = 0;
@@ -68,7 +68,7 @@ public class FlockFish : MonoBehaviour
         }
 
         Vector3 heroDir = Vector3.zero;
-        Vector3 magicMask = Vector3.zero;
+        Vector3 heroAvoid = Vector3.zero;
 
         if (MasterManager.player != null)
         {
@@ -76,7 +76,7 @@ public class FlockFish : MonoBehaviour
             heroDir = transform.position - MasterManager.player.transform.position;
         }
 
-        magicMask = heroDir.normalized * attenuation(heroDir.magnitude, flock.radiusHeroSeparation);
+        heroAvoid = heroDir.normalized * attenuation(heroDir.magnitude, flock.radiusHeroSeparation);
 
         // Each fish aims at its own offset around the shared goal, so the school spreads over the
         // sub-zone.
@@ -90,7 +90,7 @@ public class FlockFish : MonoBehaviour
 
         goalDir = 
 			goalDir + 
-			magicMask  * flock.factorHeroSeparation + 
+			heroAvoid  * flock.factorHeroSeparation + 
 			avoid * flock.factorColliders;
         
 		goalDir.Normalize();
@@ -125,7 +125,7 @@ public class FlockFish : MonoBehaviour
         }
 
         Vector3 dir;
-        dir = ComputeStuff();
+        dir = ComputeSwimDirection();
         Quaternion oldRot = transform.rotation;
         if (dir != Vector3.zero)
         {

@@ -1515,7 +1515,7 @@ public class Utils {
     static public int overlayLayerNumber = 19;
     static public int ignoreRaycastLayerNumber = 2;
     static public int dontRenderOnMapLayerNumber = 17;
-    static public int OnlyCameraRaycast = 18;
+    static public int onlyCameraRaycastLayerNumber = 18;
     static public int defaultLayerNumber = 1;
     static public int blackWaterLayerNumber = 27;
     static public int waterLayerNumber = 4;
